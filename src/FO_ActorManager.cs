@@ -1,0 +1,92 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+/// <summary>
+/// Spawns a new enemy wave once no enemies remain.
+/// </summary>
+public class FO_ActorManager : MonoBehaviour
+{
+
+    [SerializeField]
+    private FO_Region _activeRegion;
+
+    [SerializeField]
+    private FO_EnemyShipBuilder _enemyBuilder;
+
+    [SerializeField]
+    private int _maxSpawnCount = 5;
+
+    [SerializeField]
+    private LayerMask _enemyLayer = new LayerMask();
+
+    private bool _isSpawning;
+    private bool _isGenerating;
+
+    private List<FO_Ship> _queuedShips = new List<FO_Ship>();
+
+    private void Update()
+    {
+        if (FO_InstanceData.Instance.ActiveShip != null)
+        {
+            UpdatePlayerShip();
+        }
+
+        UpdateEnemyCount();
+    }
+
+    private void UpdatePlayerShip()
+    {
+
+    }
+    
+    private void UpdateEnemyCount()
+    {
+        if(_isSpawning)
+        {
+            // This blocks a second wave while a spawn coroutine is still running.
+            return;
+        }
+
+        if (FO_InstanceData.Instance.Enemies.Count == 0 && _enemyBuilder.IsReady() && FO_InstanceData.Instance.ActiveShip != null)
+        {
+            Vector3 shipPos = FO_InstanceData.Instance.ActiveShip.transform.position;
+            // The int Range excludes its max, so 1 to _maxSpawnCount-1 ships are spawned, e.g. 1
+            // to 4 with the default 5. shipPos is passed in but not used.
+            StartCoroutine(SpawnEnemiesOverTime(shipPos, UnityEngine.Random.Range(1, _maxSpawnCount)));
+        }
+    }
+
+    private IEnumerator SpawnEnemiesOverTime(Vector3 playerPos, int numShips)
+    {
+        _isSpawning = true;
+        for(int i = 0; i < numShips; i++)
+        {
+            // Each ship appears on the sphere of the region's spawn radius, around the region
+            // rather than the player.
+            SpawnEnemy(_activeRegion.transform.position + UnityEngine.Random.onUnitSphere * _activeRegion.SpawnRadius);
+            // Ships are spawned half a second apart.
+            yield return new WaitForSeconds(0.5f);
+        }
+        _isSpawning = false;
+    }
+
+    private void SpawnEnemy(Vector3 position)
+    {
+        FO_EnemyShip NewAI = _enemyBuilder.GenerateShip();
+        // If the builder returns null, that ship is skipped and the loop still counts it.
+        if (NewAI == null)
+        {
+            return;
+        }
+
+        NewAI.SetRegion(_activeRegion);
+
+        NewAI.SetMaterialMode(FO_PartConfiguration.Travel);
+        // The true flag is passed through to SetLayer, presumably for children. The mask must hold
+        // exactly one layer for GetSingleLayer.
+        NewAI.gameObject.SetLayer(_enemyLayer.GetSingleLayer(), true);
+        NewAI.transform.position = position;
+        NewAI.transform.SetParent(transform);        
+    }
+}
