@@ -71,12 +71,12 @@ public abstract class CX_IntersectObject
     }
     /// <summary>
     /// Projects the point onto the segment and clamps to [0,1], so points beyond either end snap to
-    /// that endpoint. The projection is used directly as the normalized parameter.
+    /// that endpoint. The projection is divided by the squared length to give the normalized parameter.
     /// </summary>
     public static Vector3 FindClosestPoint_LineSegment(CX_Line line, Vector3 point)
     {
         Vector3 v = point - line.Start;
-        float d = Vector3.Dot(line.DirMag, v);
+        float d = line.MagnitudeSqr > 0f ? Vector3.Dot(line.DirMag, v) / line.MagnitudeSqr : 0f;
 
         d = Mathf.Clamp01(d);
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using System.Threading;
-using Jasper;
 
 /// <summary>
 /// Build visual meshes for  Connections, assigning meshdata to parts that request connection data, or creating 
@@ -379,13 +378,13 @@ public class FO_ConnectionBuilder : MonoBehaviour
     {
         if (_builderThread != null)
         {
-            // Lets the builder loop stop between requests before Abort is called.
+            // Lets the builder loop stop between requests; Join then waits for it to finish.
             _cancelled = true;
         }
 
         if (_builderThread != null)
         {
-            _builderThread.Abort();
+            _builderThread.Join();
         }
     }
 

@@ -94,7 +94,7 @@ public class FO_Details_SurfaceOfRevolution : FO_Details_PartGeneration
 		}
 
 		int targetMeshIndex = 0;
-		FO_Details_PartGeneration.ApplyShapeUVs(mesh, UV_Shapes, new Vector3(0, 0, -Length*0.5f), Vector3.forward*Length, targetMeshIndex);
+		FO_Details_PartGeneration.ApplyShapeUVs(mesh, UV_Shapes, new Vector3(0, 0, -Length*0.5f), Vector3.forward*Length, 0, targetMeshIndex);
 
 		// Shape UVs also go to submesh 3 when it exists, so connection geometry is textured with
 		// the same shapes as the hull.

@@ -63,7 +63,7 @@ public class FO_Details_SurfaceOfRevolution_HardEdge : FO_Details_SurfaceOfRevol
 		}
 		
 		int targetMeshIndex = 0;
-		FO_Details_PartGeneration.ApplyShapeUVs(mesh, UV_Shapes, new Vector3(0, 0, -Length*0.5f), Vector3.forward*Length, targetMeshIndex);
+		FO_Details_PartGeneration.ApplyShapeUVs(mesh, UV_Shapes, new Vector3(0, 0, -Length*0.5f), Vector3.forward*Length, 0, targetMeshIndex);
 		
 		if (mesh.GetMeshCount() > 3)
 		{

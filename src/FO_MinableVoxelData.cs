@@ -1629,8 +1629,9 @@ public class FO_MinableVoxelData
         }
 
         // The fan starts at the first collapsed pair when one was found. Otherwise it starts at
-        // zero, because firstDupe is -1 and Max lifts it to 0.
-        newTri = Mathf.Max(firstDupe, newTri);
+        // zero, because firstDupe is -1 and Max lifts it to 0. A collapse of the closing pair
+        // leaves firstDupe one past the end, which wraps to the start of the ring.
+        newTri = Mathf.Max(firstDupe, newTri) % verts.Count;
 
         // Fan triangulation over the cleaned corner ring. Each pass emits one triangle and removes
         // its middle vert, so a ring of n verts yields n - 2 triangles.

@@ -260,12 +260,12 @@ public class FO_PartLibrary : MonoBehaviour
     }
     private void OnDestroy()
     {
-        // The flag stops the loop between requests; Abort then ends any build in progress.
+        // The flag stops the loop between requests; Join then waits for the build in progress.
         if (_builderThread != null)
             _cancelled = true;
 
         if (_builderThread != null)
-            _builderThread.Abort();
+            _builderThread.Join();
     }
     #endregion
 

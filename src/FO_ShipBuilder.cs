@@ -1,4 +1,3 @@
-using CyanFramework;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -115,7 +114,7 @@ public class FO_ShipBuilder : MonoBehaviour
         {
             if (part.IntersectObject != null)
             {
-                part.IntersectObject.Draw(Color.blue, 0.1f);
+                part.IntersectObject.Draw(Color.blue, 0.1f, false);
             }
         }
 
@@ -123,7 +122,7 @@ public class FO_ShipBuilder : MonoBehaviour
         {
             if (connection.IntersectObject != null)
             {
-                connection.IntersectObject.Draw(Color.green, 0.1f);
+                connection.IntersectObject.Draw(Color.green, 0.1f, false);
             }
         }
     }
@@ -218,6 +217,7 @@ public class FO_ShipBuilder : MonoBehaviour
 
             _currentSelected.Clear();
             CX_EventSystem.ThrowEvent<FO_Event_Builder_UpdateCameraState>(new FO_Event_Builder_UpdateCameraState(true));
+            CX_EventSystem.ThrowEvent<FO_Event_Builder_Select>(new FO_Event_Builder_Select(null, _dockedShip.transform.position));
         }
 
         if (FO_Input.LeftMouseButton.IsDownThisFrame || FO_Input.RightMouseButton.IsDownThisFrame)
@@ -231,6 +231,7 @@ public class FO_ShipBuilder : MonoBehaviour
                 _currentSelected.Add(selectable);
 
                 IncludeSelectedPair();
+                CX_EventSystem.ThrowEvent<FO_Event_Builder_Select>(new FO_Event_Builder_Select(_currentFrameMouseoverData, _dockedShip.transform.position));
             }
 
             //Dragging
@@ -1224,6 +1225,7 @@ public class FO_ShipBuilder : MonoBehaviour
         _dockedShip.SetCollidersActive(false);
         _dockedShip.Repair();
         _dockedShip.SetMaterialMode(FO_PartConfiguration.Build);
+        CX_EventSystem.ThrowEvent<FO_Event_Builder_TargetSelected>(new FO_Event_Builder_TargetSelected(_dockedShip.transform.position, false));
     }
 
     internal void Depart()

@@ -1,0 +1,9 @@
+/// <summary>
+/// Look of an inventory entry button.
+/// </summary>
+public enum FO_PartButtonState
+{
+    Default,
+    MouseOver,
+    Selected
+}
