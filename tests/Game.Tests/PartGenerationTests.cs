@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Part generation: parts of both build types from seeds, the part library's cache, connection
+/// pairs, thruster housings and region part seeds, in the scene the host builds.
+/// </summary>
+public class PartGenerationTests : IDisposable
+{
+    readonly List<string> _errors = new List<string>();
+
+    public PartGenerationTests()
+    {
+        Application.logMessageReceived += OnLog;
+        GameScene.Build();
+    }
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        EngineHost.Reset();
+    }
+
+    void OnLog(string message, string stackTrace, LogType type)
+    {
+        if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+            _errors.Add(type + ": " + message + " " + stackTrace);
+    }
+
+    static void RunUntil(Func<bool> done, int maxFrames = 600)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+            EngineHost.Step();
+        Assert.True(done(), "not done after " + maxFrames + " frames");
+    }
+
+    static FO_PG_ShipPart BuildPart(int seed, FO_PartBuildType type)
+    {
+        FO_PG_ShipPart part = FO_PG_ShipPart.Generate(seed, type);
+        RunUntil(() => part.IsInitialized);
+        return part;
+    }
+
+    /// <summary>Calls an internal game method (the game grants the tests no internals access).</summary>
+    static object Call(object target, string method, params object[] args)
+    {
+        MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        try { return m.Invoke(target, args); }
+        catch (TargetInvocationException e) { throw e.InnerException; }
+    }
+
+    [Theory]
+    [InlineData(FO_PartBuildType.SurfaceOfRevolution_Standard)]
+    [InlineData(FO_PartBuildType.SurfaceOfRevolution_HardEdge_8)]
+    public void Part_FromSeed_HasMeshConnectionsAndManagers_AndRepeats(FO_PartBuildType type)
+    {
+        FO_PG_ShipPart part = BuildPart(4242, type);
+
+        Mesh mesh = part.Filter.sharedMesh;
+        Assert.True(mesh.vertexCount > 0);
+        Assert.True(mesh.triangles.Length >= 3);
+        Assert.NotEmpty(part.Connections);
+        Assert.Equal(part.Connections.Count, part.ComponentManagers.Count);
+        Assert.NotNull(part.IntersectObject);
+
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+
+        // The same seed again, in a new scene with a new library (so it is generated anew), gives the same mesh.
+        Vector3[] a = mesh.vertices;
+        EngineHost.Reset();
+        GameScene.Build();
+        FO_PG_ShipPart again = BuildPart(4242, type);
+        Mesh meshAgain = again.Filter.sharedMesh;
+        Assert.NotSame(mesh, meshAgain);
+        Vector3[] b = meshAgain.vertices;
+        Assert.Equal(a.Length, b.Length);
+        for (int i = 0; i < a.Length; i++)
+            Assert.True(a[i].Equals(b[i]), "vertex " + i + " differs");
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
+    public void PartLibrary_ServesASecondRequestOfTheSameSeedFromTheCache()
+    {
+        FO_PG_ShipPart first = BuildPart(77, FO_PartBuildType.SurfaceOfRevolution_Standard);
+
+        // As FO_RegionData.Initialize does: generate and rebuild at once, no frames between.
+        FO_PG_ShipPart second = FO_PG_ShipPart.Generate(77, FO_PartBuildType.SurfaceOfRevolution_Standard);
+        second.Rebuild();
+
+        Assert.False(FO_PartLibrary.IsQueued(second));
+        Assert.True(second.IsInitialized);
+        Assert.Same(first.Filter.sharedMesh, second.Filter.sharedMesh);
+        Assert.Equal(first.Connections.Count, second.Connections.Count);
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
+    public void ConnectionPair_BetweenTwoParts_HasAMesh()
+    {
+        FO_PG_ShipPart part = BuildPart(11, FO_PartBuildType.SurfaceOfRevolution_Standard);
+        FO_PG_ShipPart other = BuildPart(12, FO_PartBuildType.SurfaceOfRevolution_Standard);
+
+        // As the enemy builder: the best facing connections, the parts set apart along them.
+        FO_PG_Connection conA = (FO_PG_Connection)Call(part, "FindBestConnection", Vector3.right);
+        FO_PG_Connection conB = (FO_PG_Connection)Call(other, "FindBestConnection", Vector3.left);
+        part.transform.rotation = Quaternion.FromToRotation(conA.Normal, Vector3.right);
+        other.transform.rotation = Quaternion.FromToRotation(conB.Normal, Vector3.left);
+        part.transform.position = Vector3.left * 20f;
+        other.transform.position = Vector3.right * 20f;
+
+        FO_PG_ConnectionPair pair = FO_PG_ConnectionPair.Instantiate(new FO_PG_ConnectionPair_Details(conA, conB,
+            (conA.transform.position - conB.transform.position).magnitude));
+        pair.Rebuild();
+        Mesh temporary = pair.Filter.sharedMesh;
+        RunUntil(() => pair.IsInitialized);
+
+        // The builder's visual mesh has replaced the temporary one shown while it was queued.
+        Mesh mesh = pair.Filter.sharedMesh;
+        Assert.NotNull(mesh);
+        Assert.NotSame(temporary, mesh);
+        Assert.True(mesh.vertexCount > 0);
+        Assert.True(mesh.triangles.Length >= 3);
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
+    public void Thruster_HousingOverTwoEngineCores_HasTriangles()
+    {
+        // As in the builder: the part belongs to a ship, whose part manager its component managers report to.
+        FO_PG_ShipPart part = BuildPart(21, FO_PartBuildType.SurfaceOfRevolution_Standard);
+        GameScene.Find("PlayerShip").GetComponent<FO_Ship>().PartManager.AddPart(part);
+        FO_ShipComponent prefab = (FO_ShipComponent)Call(FO_GameData.Instance, "GetComponentPrefab", FO_ShipComponentType.Engine, 1, 1);
+
+        // A face with room for two adjacent 1x1 cores.
+        FO_ComponentManager manager = null;
+        foreach (FO_ComponentManager m in part.ComponentManagers)
+            if (m.Grid.FindAvailableAreas(1, 2).Count > 0) { manager = m; break; }
+        Assert.NotNull(manager);
+        FO_ComponentPlacementOption area = manager.Grid.FindAvailableAreas(1, 2)[0];
+        foreach (FO_ComponentGridCell cell in area.Cells)
+        {
+            FO_ShipComponent core = UnityEngine.Object.Instantiate(prefab);
+            manager.AddComponent(core, new FO_ComponentPlacementOption(new List<FO_ComponentGridCell> { cell }));
+        }
+        manager.UpdateVisuals();
+
+        FO_ThrusterVisual housing = manager.GetComponentInChildren<FO_ThrusterVisual>();
+        Assert.NotNull(housing);
+        Assert.Equal(2, manager.Thrusters.Count);
+        Mesh mesh = housing.Filter.sharedMesh;
+        Assert.True(mesh.triangles.Length >= 3);
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
+    public void Region_SeedsRepeat_AndTheRandomStateIsRestored()
+    {
+        UnityEngine.Random.InitState(5);
+        UnityEngine.Random.State before = UnityEngine.Random.state;
+
+        FO_RegionData region = new FO_RegionData(1001, 1);
+        FO_RegionData same = new FO_RegionData(1001, 1);
+        FO_RegionData other = new FO_RegionData(1002, 1);
+
+        Assert.Equal(5, region.PartSeeds.Count);
+        Assert.Equal(region.PartSeeds, same.PartSeeds);
+        Assert.NotEqual(region.PartSeeds, other.PartSeeds);
+        float next = UnityEngine.Random.value;
+        UnityEngine.Random.state = before;
+        Assert.Equal(UnityEngine.Random.value, next);
+
+        // As the enemy builder starts it: one part a frame, then all of them initialize.
+        FO_EnemyShipBuilder builder = GameScene.Find("EnemyShipBuilder").GetComponent<FO_EnemyShipBuilder>();
+        builder.StartCoroutine(region.Initialize(GameScene.Find("RegionParts").transform));
+        Assert.Single(region.Parts);
+        EngineHost.Step();
+        Assert.Equal(2, region.Parts.Count);
+        RunUntil(region.IsInitialized);
+        Assert.Equal(region.PartSeeds[4], region.Parts[4].Seed);
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+}
