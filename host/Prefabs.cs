@@ -578,10 +578,23 @@ public static class GamePrefabs
         ship.Set("_colliderParent", Child("Colliders", t).transform)
             .Set("TEMP_GravDevice", GravityDevice())
             .Set("_clickableLayer", GameLayers.Mask(GameLayers.Default, GameLayers.Enemy, GameLayers.Voxel, GameLayers.Base, GameLayers.Player))
-            .Set("_energyConfig", new FO_EnergyConfiguration())
+            .Set("_energyConfig", player ? new FO_EnergyConfiguration() : AIEnergy())
             .Set("_maxEnergyRequirements", new FO_EnergyConfiguration());
         SetLayerAll(go, layer);
         return ship;
+    }
+
+    /// <summary>
+    /// The energy an AI ship's prefab holds (nothing throws energy updates to it): an even share for engines,
+    /// weapons and shields, in the units of FO_Ship.Energy / MaxEnergy.
+    /// </summary>
+    static FO_EnergyConfiguration AIEnergy()
+    {
+        return new FO_EnergyConfiguration
+        {
+            Engine = 500f, Weapons = 500f, Shields = 500f,
+            Engine_Normalized = 0.5f, Weapons_Normalized = 0.5f, Shields_Normalized = 0.5f,
+        };
     }
 
     /// <summary>The AI: blackboard and experts on an "AI" child of the ship.</summary>

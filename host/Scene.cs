@@ -103,16 +103,17 @@ public static class GameScene
         audio.Set("_default", new FO_ClipProfile());
         audio.Set("_audioSourcePrefab", GamePrefabs.AudioSourcePrefab);
         // Callers index these with their own serialized indices (0 by default; rock damage uses 0, 1 and 2).
-        audio.Audio_LaserBlast_Profiles = Profiles("LaserBlast", 4, 0.3f);
+        // Blaster shots, collisions and rock hits are played without a stop: their clips are one-shots.
+        audio.Audio_LaserBlast_Profiles = Profiles("LaserBlast", 4, 0.3f, false);
         audio.Audio_LaserBeam_Profiles = Profiles("LaserBeam", 4, 1.0f);
         audio.Audio_TractorBeam_Profiles = Profiles("TractorBeam", 4, 1.0f);
         audio.Audio_Thruster_Profiles = Profiles("Thruster", 4, 1.0f);
-        audio.Audio_ShipCollision_Profiles = Profiles("ShipCollision", 4, 0.5f);
-        audio.Audio_RockDamage_Profiles = Profiles("RockDamage", 4, 0.5f);
+        audio.Audio_ShipCollision_Profiles = Profiles("ShipCollision", 4, 0.5f, false);
+        audio.Audio_RockDamage_Profiles = Profiles("RockDamage", 4, 0.5f, false);
         return go;
     }
 
-    static FO_AudioProfile[] Profiles(string name, int count, float seconds)
+    static FO_AudioProfile[] Profiles(string name, int count, float seconds, bool loop = true)
     {
         FO_AudioProfile[] profiles = new FO_AudioProfile[count];
         for (int i = 0; i < count; i++)
@@ -121,9 +122,9 @@ public static class GameScene
             {
                 Name = "PF_" + i.ToString("000"),
                 PlayOnStart = Clip(name + "_Start_" + i, 0.2f, false),
-                PlayWhileActive = Clip(name + "_Loop_" + i, seconds, true),
+                PlayWhileActive = Clip(name + "_Loop_" + i, seconds, loop),
                 PlayOnVariation = Clip(name + "_VariationStart_" + i, 0.2f, false),
-                PlayWhileVariation = Clip(name + "_VariationLoop_" + i, seconds, true),
+                PlayWhileVariation = Clip(name + "_VariationLoop_" + i, seconds, loop),
                 PlayAtEnd = Clip(name + "_End_" + i, 0.2f, false),
             };
         }
@@ -315,6 +316,7 @@ public static class GameScene
         FO_FreightVessel vessel = UnityEngine.Object.Instantiate(prefab, position,
             Quaternion.LookRotation(asteroid - position));
         vessel.name = "FreightVessel";
+        FreighterSeeder.Seed(vessel);
     }
     #endregion
 
@@ -634,7 +636,7 @@ public static class GameScene
 /// <summary>
 /// Scene-side helper that finishes the player's starting ship the way the enemy builder assembles a
 /// ship: once the two seeded parts are built it mirrors them, joins them with a connection pair and puts
-/// engines (rear faces), a laser beam and a tractor beam (front faces) on their component grids.
+/// engines (rear faces), a laser beam, a tractor beam and a blaster (front faces) on their component grids.
 /// </summary>
 public class ShipSeeder : MonoBehaviour
 {
@@ -743,6 +745,10 @@ public class ShipSeeder : MonoBehaviour
                 FO_ShipComponent component = Instantiate(prefab);
                 component.name = "PlayerShip_" + type;
                 manager.AddComponent(component, options[0]);
+                // An inventory that already took stock of the ship's parts learns of the component as one on the ship.
+                FO_Inventory inventory = FO_Inventory.Instance;
+                if (inventory != null && (bool)inventory.Get("_isInitialized"))
+                    GameScene.Call(inventory, "AddComponent", component, true);
                 used.Add(con);
                 touched.Add(manager);
                 return;

@@ -43,7 +43,7 @@ public class FO_FreightVessel : FO_Ship
                 }
                 // Tractor beams aim at the collection target and pull it in, collecting it once in
                 // range.
-                weapon.Fire(this, (_blackboard.CollectionTarget.WorldCenter - weapon.transform.position).normalized, _energyConfig.Weapons_Normalized);
+                weapon.Fire(this, _blackboard.CollectionTarget.WorldCenter, _energyConfig.Weapons_Normalized);
                 weapon.BringCloser = true;
                 updated.Add(weapon);
                 if (weapon.CanCollect(this))

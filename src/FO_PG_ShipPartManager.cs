@@ -475,8 +475,9 @@ public class FO_PG_ShipPartManager : MonoBehaviour
             newPartA = partManager.Parts[partIndex_OwnerA];
             newPartB = partManager.Parts[partIndex_OwnerB];
 
-            connIndexA = ownerA.Connections.IndexOf(connection.Details.ConnectionA);
-            connIndexB = ownerB.Connections.IndexOf(connection.Details.ConnectionB);
+            // The references hold the sibling indices, which survive a rebuild of the source parts.
+            connIndexA = connection.Details.ConRefA.ConnectionSiblingIndex;
+            connIndexB = connection.Details.ConRefB.ConnectionSiblingIndex;
 
             // Requires the copied part's connections to already exist, which holds only when its
             // rebuild completed synchronously.

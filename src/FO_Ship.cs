@@ -543,7 +543,7 @@ public class FO_Ship : MonoBehaviour {
         // Braking, reversing, or being above the target speed is handled by the artificial
         // deceleration branch; only speeding up in the same direction uses the thrusters' real
         // force.
-        var needsAcceleration = desiredAxisDirection == 0 || Mathf.Sign(desiredAxisDirection) != Mathf.Sign(existingSpeed) || desiredSpeed < existingSpeed;
+        var needsAcceleration = desiredAxisDirection == 0 || Mathf.Sign(desiredAxisDirection) != Mathf.Sign(existingSpeed) || Mathf.Abs(desiredSpeed) < Mathf.Abs(existingSpeed);
 
         var deltaV = desiredSpeed - existingSpeed;
         // The force needed to reach the target in one frame; it is later capped by what is

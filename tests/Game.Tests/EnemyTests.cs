@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Enemies: waves from the region, generated designs, the AI experts and the freighter.</summary>
+public class EnemyTests : SceneTest
+{
+    [Fact]
+    public void Wave_SpawnsOnRegionSpawnSphere()
+    {
+        Assert.Empty(Instance.Enemies);
+        for (int i = 0; i < 60 && Instance.Enemies.Count == 0; i++)
+            Frames(10);
+
+        Assert.NotEmpty(Instance.Enemies);
+        FO_Region region = Find("Region").GetComponent<FO_Region>();
+        foreach (FO_EnemyShip enemy in Instance.Enemies)
+        {
+            Assert.Equal(region.SpawnRadius, (enemy.transform.position - region.transform.position).magnitude, 1);
+            Assert.Equal(GameLayers.Enemy, enemy.gameObject.layer);
+            Assert.NotEmpty(enemy.PartManager.Parts);
+        }
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void Designs_SameSeedsGiveSameParts()
+    {
+        FO_EnemyShipBuilder first = Find("EnemyShipBuilder").GetComponent<FO_EnemyShipBuilder>();
+        List<FO_EnemyShip> designs = new List<FO_EnemyShip>();
+        first.OnShipCompleted += designs.Add;
+
+        // A second builder with the same region and ship seeds, its parts generated out of sight.
+        GameObject go = HostUtil.Make("EnemyShipBuilder2", null, typeof(FO_EnemyShipBuilder));
+        GameObject parts = HostUtil.Make("RegionParts2", go.transform);
+        parts.transform.position = new Vector3(0f, 20000f, 0f);
+        parts.SetActive(true);
+        FO_EnemyShipBuilder second = go.GetComponent<FO_EnemyShipBuilder>();
+        second.Set("_regionsParent", parts.transform)
+              .Set("_regionSeeds", new List<int> { 1001 })
+              .Set("_desiredShipSeeds", new List<int> { 2001 });
+        List<FO_EnemyShip> otherDesigns = new List<FO_EnemyShip>();
+        second.OnShipCompleted += otherDesigns.Add;
+        go.SetActive(true);
+
+        for (int i = 0; i < 100 && (designs.Count == 0 || otherDesigns.Count == 0); i++)
+            Frames(10);
+
+        Assert.NotEmpty(designs);
+        Assert.NotEmpty(otherDesigns);
+        Assert.Equal(Describe(designs[0]), Describe(otherDesigns[0]));
+        Assert.True(designs[0].Weapons.Count > 0 || designs[0].GetComponentsInChildren<FO_Weapon>(true).Length > 0);
+        Assert.Empty(Errors);
+    }
+
+    static string Describe(FO_EnemyShip ship)
+    {
+        return string.Join(";", ship.PartManager.Parts.Select(p =>
+            p.Seed + "@" + Round(p.transform.localPosition) + "/" + Round(p.transform.localRotation.eulerAngles) + ":" +
+            string.Join(",", p.GetComponentsInChildren<FO_ShipComponent>(true).Select(c => c.ComponentType.ToString()).OrderBy(n => n))));
+    }
+
+    static string Round(Vector3 v) { return Mathf.Round(v.x * 100f) + "," + Mathf.Round(v.y * 100f) + "," + Mathf.Round(v.z * 100f); }
+
+    [Fact]
+    public void Enemy_NearPlayer_TargetsTurnsAndFires()
+    {
+        for (int i = 0; i < 60 && Instance.Enemies.Count == 0; i++)
+            Frames(10);
+        FO_EnemyShip enemy = Instance.Enemies[0];
+        FO_Ship player = Instance.ActiveShip;
+
+        // Bring the enemy within its detection radius, looking sideways past the player.
+        enemy.transform.position = player.transform.position + new Vector3(0f, 0f, 150f);
+        enemy.transform.rotation = Quaternion.LookRotation(Vector3.right);
+        enemy.ShipRigidBody.position = enemy.transform.position;
+        enemy.ShipRigidBody.rotation = enemy.transform.rotation;
+        float startDot = Vector3.Dot(enemy.transform.forward, (player.transform.position - enemy.transform.position).normalized);
+
+        int projectiles = 0;
+        for (int i = 0; i < 120 && projectiles == 0; i++)
+        {
+            Frames(5);
+            projectiles = Object.FindObjectsOfType<FO_Projectile>().Count(p => p.FiredFrom == enemy);
+        }
+
+        Assert.Same(player, enemy.TargetedShip);
+        float endDot = Vector3.Dot(enemy.transform.forward, (player.transform.position - enemy.transform.position).normalized);
+        Assert.True(endDot > 0.5f && endDot > startDot, "start " + startDot + " end " + endDot);
+        Assert.True(projectiles > 0);
+    }
+
+    [Fact]
+    public void Freighter_DrainsItsAsteroid()
+    {
+        FO_FreightVessel vessel = Find("FreightVessel").GetComponent<FO_FreightVessel>();
+        Frames(30);
+        Assert.Contains(vessel, Instance.FreightVessels);
+        FO_MinableVoxelManager asteroid = Find("Asteroid 1").GetComponent<FO_MinableVoxelManager>();
+        float start = Health(asteroid);
+
+        for (int i = 0; i < 120 && Health(asteroid) >= start; i++)
+            Frames(10);
+
+        Assert.Same(asteroid, vessel.GetComponentInChildren<FO_AI_Blackboard>().CollectionTarget);
+        Assert.True(Health(asteroid) < start);
+        Assert.Empty(Errors);
+    }
+
+    static float Health(FO_MinableVoxelManager asteroid)
+    {
+        return asteroid.GetComponentsInChildren<FO_MinableVoxel>().Sum(v => v.NormalizedHealth);
+    }
+}

@@ -1,0 +1,122 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Flight from the start: keys and mouse through the host, the game camera, the floating origin, the energy
+/// modes on the HUD, and the exit menu.
+/// </summary>
+public class FlightTests : SceneTest
+{
+    static FO_Ship Ship { get { return Instance.ActiveShip; } }
+
+    static string Text(string name) { return Find(name).GetComponent<Text>().text; }
+
+    static float Fill(string name) { return Find(name).GetComponent<Image>().fillAmount; }
+
+    [Fact]
+    public void Fly_WHeldMovesForward_ShipBrakesAfterRelease()
+    {
+        Frames(60);
+        FO_Ship ship = Ship;
+        Transform camera = Find("GameCamera").transform;
+        float cameraDistance = (camera.position - ship.transform.position).magnitude;
+
+        Run("hold W", "frames 30");
+        float speedHeld = Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
+        Assert.True(speedHeld > 5f, "forward speed " + speedHeld);
+        // The engine cores' thrusters follow the throttle, and the G-force effect follows the accelerating ship.
+        Assert.Contains(ship.GetComponentsInChildren<FO_ThrusterController>(), c => c.Throttle > 0f);
+        GameObject gForce = Find("GForceEffect");
+        Assert.True((gForce.transform.position - ship.transform.position).magnitude < 0.01f);
+        Assert.True(gForce.GetComponent<FO_VisualEffect_GForce>().Get("_effectBase") is MeshRenderer shell
+            && shell.material.GetColor("_TintColor").a > 0f);
+
+        Run("hold W", "frames 30", "release W", "frames 30");
+        Vector3 position = ship.transform.position;
+        Assert.True(position.z > 5f && Mathf.Abs(position.x) < 1f, "position " + position);
+        float speedAfter = Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
+        Assert.True(speedAfter < speedHeld * 0.5f, "speed after release " + speedAfter);
+        // The camera stays over the ship's shoulder, behind it at its starting distance.
+        Assert.Equal(cameraDistance, (camera.position - ship.transform.position).magnitude, 0);
+        Assert.True(camera.position.z < position.z);
+
+        // S backs the ship off no faster than W drove it forward.
+        Run("frames 60", "hold S", "frames 30", "release S");
+        float speedBack = -Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
+        Assert.InRange(speedBack, speedHeld * 0.5f, speedHeld * 1.5f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void Aim_MouseRightOfCentre_TurnsShipRight()
+    {
+        Frames(60);
+        Run("mouse 1600 540", "frames 60");
+        Vector3 forward = Ship.transform.forward;
+        Assert.True(forward.x > 0.1f, "forward " + forward);
+        Assert.True(Mathf.Abs(forward.y) < 0.05f, "forward " + forward);
+    }
+
+    [Fact]
+    public void FloatingOrigin_ShipPast2000_ShiftsShipAndAsteroidsBack()
+    {
+        Frames(60);
+        Vector3 far = new Vector3(1800f, 0f, 900f);
+        Ship.transform.position = far;
+        GameObject[] asteroids = Object.FindObjectsOfType<FO_MinableVoxelManager>().Select(a => a.gameObject).ToArray();
+        Vector3[] before = asteroids.Select(a => a.transform.position).ToArray();
+
+        Frames(1);
+        Vector3 offset = Ship.transform.position - far;
+        Assert.True(Ship.transform.position.magnitude < 1f, "ship at " + Ship.transform.position);
+        Assert.NotEmpty(asteroids);
+        for (int i = 0; i < asteroids.Length; i++)
+            Assert.True((asteroids[i].transform.position - before[i] - offset).magnitude < 0.5f,
+                asteroids[i].name + " moved by " + (asteroids[i].transform.position - before[i]) + ", ship by " + offset);
+        Assert.True((Find("Base").transform.position - (GameScene.BasePosition + offset)).magnitude < 0.5f);
+    }
+
+    [Fact]
+    public void EnergyMode_PickCombat_ChangesModeTextBarsAndWeaponSlots()
+    {
+        Frames(60);
+        Assert.Equal("Mining", Text("EnergyModeText"));
+        Assert.Equal("Laser Beam", Text("LMB_Text"));
+        Assert.Equal("Tractor Beam", Text("RMB_Text"));
+        float engines = Fill("EnginesBar");
+
+        Run("mouse Button_Combat", "press Mouse0", "frames 1");
+        Assert.Equal("Combat", Text("EnergyModeText"));
+        Assert.NotEqual(engines, Fill("EnginesBar"));
+        Assert.Equal(Ship.Energy.Engine_Normalized, Fill("EnginesBar"), 3);
+        Assert.Equal(Ship.Energy.Shields_Normalized, Fill("ShieldBar"), 3);
+        Assert.Equal("Laser Blaster", Text("LMB_Text"));
+        Assert.Equal("Laser Beam", Text("RMB_Text"));
+    }
+
+    [Fact]
+    public void ExitMenu_EscapeInSpaceOpens_ResumeCloses_DockedEscapeDoesNot()
+    {
+        Frames(30);
+        GameObject panel = Find("ExitMenuPanel");
+        Run("press Escape");
+        Assert.True(panel.activeSelf);
+
+        // While the menu is open the ship keeps its heading whatever the mouse does.
+        Run("mouse 1800 900", "frames 30");
+        Assert.True(Vector3.Angle(Vector3.forward, Ship.transform.forward) < 0.5f);
+
+        Run("mouse Button_Resume", "press Mouse0", "frames 1");
+        Assert.False(panel.activeSelf);
+
+        // Fly into the base's access area and dock with F, as the player does.
+        Run("mouse 960 540", "hold W", "frames 360", "release W", "frames 60", "press F", "frames 2");
+        Assert.True(Instance.IsInBase);
+        Assert.True(Find("BuilderCamera").activeSelf);
+        Assert.False(Find("GameCamera").activeSelf);
+        Run("press Escape", "frames 1");
+        Assert.False(panel.activeSelf);
+    }
+}

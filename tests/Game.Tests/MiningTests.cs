@@ -1,0 +1,190 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Mining: asteroids built from voxels, the laser beam breaking them, the tractor beam collecting.</summary>
+public class MiningTests : SceneTest
+{
+    /// <summary>Runs frames until the player's ship has its weapons, then picks mining mode on the HUD.</summary>
+    FO_Ship ReadyShipInMiningMode()
+    {
+        FO_Ship ship = Instance.ActiveShip;
+        for (int i = 0; i < 600 && ship.Weapons.Count == 0; i++)
+            Frames(1);
+        Assert.NotEmpty(ship.Weapons);
+        Run("mouse Button_Mining", "press Mouse0", "frames 1");
+        Assert.Contains("EnergyModeText: Mining", Run("show"));
+        return ship;
+    }
+
+    /// <summary>Places the ship at a distance from a point, facing it, at rest.</summary>
+    static void PlaceShipFacing(FO_Ship ship, Vector3 target, float distance)
+    {
+        Vector3 dir = (target - ship.transform.position).normalized;
+        ship.transform.position = target - dir * distance;
+        ship.transform.rotation = Quaternion.LookRotation(dir);
+        ship.ShipRigidBody.velocity = Vector3.zero;
+        ship.ShipRigidBody.angularVelocity = Vector3.zero;
+    }
+
+    /// <summary>Moves the mouse onto a world point, as a player keeps the cursor on the target.</summary>
+    static void AimAt(Vector3 world)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        Run("mouse " + screen.x.ToString(CultureInfo.InvariantCulture) + " " + screen.y.ToString(CultureInfo.InvariantCulture));
+    }
+
+    static FO_MinableVoxelManager FirstAsteroid()
+    {
+        return Find("Asteroid 1").GetComponent<FO_MinableVoxelManager>();
+    }
+
+    [Fact]
+    public void Asteroid_IsBuiltFromVoxelsWithMeshes()
+    {
+        Frames(2);
+        FO_MinableVoxelManager asteroid = FirstAsteroid();
+        Assert.Contains(asteroid, FO_AsteroidManager.MinableAsteroids);
+        FO_MinableVoxel[] voxels = asteroid.GetComponentsInChildren<FO_MinableVoxel>();
+        Assert.True(voxels.Length > 30, "voxels " + voxels.Length);
+        Assert.Equal(Vector3.one * 20f, asteroid.transform.localScale);
+        FO_MinableVoxelMesh[] meshes = asteroid.GetComponentsInChildren<FO_MinableVoxelMesh>();
+        Assert.Contains(meshes, m => m.name == "Mesh_Earth");
+        Assert.All(meshes, m => Assert.True(m.Filter.mesh.triangles.Length > 0, m.name));
+        FO_MinableVoxel closest = asteroid.FindClosestVoxel(asteroid.WorldCenter + Vector3.up * 1000f);
+        Assert.Contains(closest, voxels);
+        Assert.InRange((closest.transform.position - asteroid.WorldCenter).magnitude, 0f, asteroid.Radius);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    /// <summary>Triangles of a mesh whose centre lies well inside the cell of the voxel at a local position.</summary>
+    static int TrianglesInCell(int[] triangles, Vector3[] vertices, Vector3 cellCenter)
+    {
+        int count = 0;
+        for (int i = 0; i < triangles.Length; i += 3)
+        {
+            Vector3 center = (vertices[triangles[i]] + vertices[triangles[i + 1]] + vertices[triangles[i + 2]]) / 3f;
+            if ((center - cellCenter).magnitude < 0.45f)
+                count++;
+        }
+        return count;
+    }
+
+    [Fact]
+    public void LaserBeam_HeldOnAsteroid_BreaksVoxel_AndRebuildsNeighbours()
+    {
+        FO_Ship ship = ReadyShipInMiningMode();
+        FO_MinableVoxelManager asteroid = FirstAsteroid();
+        PlaceShipFacing(ship, asteroid.WorldCenter, asteroid.Radius + 100f);
+        float massBefore = asteroid.GetComponent<Rigidbody>().mass;
+        Dictionary<string, Mesh> meshes = asteroid.GetComponentsInChildren<FO_MinableVoxelMesh>().ToDictionary(m => m.name, m => m.Filter.mesh);
+        List<FO_MinableVoxel> voxels = asteroid.GetComponentsInChildren<FO_MinableVoxel>().ToList();
+
+        AimAt(asteroid.WorldCenter);
+        Run("hold Mouse0");
+        FO_MinableVoxel broken = null;
+        Dictionary<FO_MinableVoxel, Bounds> shapes = null;
+        Dictionary<string, (int[] triangles, Vector3[] vertices)> before = null;
+        Vector3 centerBefore = Vector3.zero;
+        for (int frame = 0; frame < 1200 && broken == null; frame++)
+        {
+            if (frame % 5 == 0)
+                AimAt(asteroid.WorldCenter);
+            // Shapes and meshes as they were just before the frame that breaks a voxel.
+            shapes = voxels.ToDictionary(v => v, v => new Bounds(v.transform.localPosition + v.Collider.center, v.Collider.size));
+            before = meshes.ToDictionary(m => m.Key, m => (m.Value.triangles, m.Value.vertices));
+            centerBefore = asteroid.transform.InverseTransformPoint(asteroid.WorldCenter);
+            Frames(1);
+            broken = voxels.FirstOrDefault(v => v.IsDestroyed);
+        }
+        Assert.NotNull(broken);
+        Assert.False(broken.gameObject.activeSelf);
+        Assert.NotEmpty(Object.FindObjectsOfType<FO_VoxelDestruction>());
+        Assert.True(asteroid.GetComponent<Rigidbody>().mass < massBefore);
+        Assert.NotSame(broken, asteroid.FindClosestVoxel(broken.transform.position));
+
+        // The broken voxel leaves the asteroid (its centre moves) and its mesh; its face neighbours change shape.
+        Assert.NotEqual(centerBefore, asteroid.transform.InverseTransformPoint(asteroid.WorldCenter));
+        Vector3 cell = broken.transform.localPosition;
+        var own = before["Mesh_" + broken.VoxelType];
+        Mesh ownNow = meshes["Mesh_" + broken.VoxelType];
+        Assert.True(TrianglesInCell(ownNow.triangles, ownNow.vertices, cell) < TrianglesInCell(own.triangles, own.vertices, cell));
+        List<FO_MinableVoxel> neighbours = voxels.Where(v => v != broken && !v.IsDestroyed
+            && (v.transform.localPosition - cell).sqrMagnitude < 1.01f).ToList();
+        Assert.NotEmpty(neighbours);
+        Assert.Contains(neighbours, v => shapes[v] != new Bounds(v.transform.localPosition + v.Collider.center, v.Collider.size));
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void TractorBeam_OnAsteroid_RaisesResources()
+    {
+        FO_Ship ship = ReadyShipInMiningMode();
+        FO_MinableVoxelManager asteroid = FirstAsteroid();
+        FO_Weapon tractor = ship.Weapons.First(w => w.ComponentType == FO_ShipComponentType.Tractor_Beam);
+        // The tractor beam faces the asteroid with it where the beam holds its catch: the radius plus the ship's size ahead.
+        PlaceShipFacing(ship, asteroid.WorldCenter, asteroid.Radius);
+        ship.transform.rotation = Quaternion.FromToRotation(tractor.transform.forward, asteroid.WorldCenter - tractor.transform.position) * ship.transform.rotation;
+        Vector3 holdPoint = tractor.transform.position + tractor.transform.forward * (asteroid.Radius + ship.Bounds.extents.magnitude);
+        ship.transform.position += asteroid.WorldCenter - holdPoint;
+        int before = Instance.TEMP_NumResources;
+        float massBefore = asteroid.GetComponent<Rigidbody>().mass;
+
+        // The cursor in the middle of the screen keeps the ship on its heading.
+        Run("mouse 960 540", "hold Mouse1");
+        for (int frame = 0; frame < 600 && Instance.TEMP_NumResources == before; frame++)
+            Frames(1);
+        Assert.True(Instance.TEMP_NumResources > before, "resources " + Instance.TEMP_NumResources);
+        Assert.True(asteroid.GetComponent<Rigidbody>().mass < massBefore);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void TractorBeam_OnFreePart_CollectsItIntoInventory()
+    {
+        FO_Ship ship = ReadyShipInMiningMode();
+        FO_Weapon tractor = ship.Weapons.First(w => w.ComponentType == FO_ShipComponentType.Tractor_Beam);
+
+        // An enemy ship as the game makes one, destroyed in front of the player: its parts drift free.
+        FO_EnemyShip enemy = Object.Instantiate(GamePrefabs.EnemyShip, tractor.transform.position + ship.transform.forward * 60f, Quaternion.identity);
+        List<FO_PG_ShipPart> parts = new List<FO_PG_ShipPart>();
+        for (int i = 0; i < 4; i++)
+        {
+            FO_PG_ShipPart generated = FO_PG_ShipPart.Generate(new FO_ShipPart_Details(21 + i, 0, FO_PartBuildType.SurfaceOfRevolution_Standard));
+            enemy.PartManager.AddPart(generated, new Vector3(10f * i - 15f, 0f, 0f));
+            generated.gameObject.SetActive(true);
+            parts.Add(generated);
+        }
+        for (int i = 0; i < 600 && parts.Any(p => !p.IsInitialized); i++)
+            Frames(1);
+        enemy.SetMaterialMode(FO_PartConfiguration.Travel);
+        enemy.FinalizeEnemyShip();
+        Frames(1);
+        enemy.InflictDamage(1000f);
+        Frames(1);
+        Assert.NotEmpty(Instance.FreeParts);
+        FO_PG_ShipPart part = Instance.FreeParts[0];
+        foreach (FO_PG_ShipPart other in Instance.FreeParts.Skip(1))
+            other.gameObject.SetActive(false);
+        int seed = part.Seed;
+        Transform inventoryButtons = Find("InventoryButtons").transform;
+        int buttonsBefore = inventoryButtons.GetComponentsInChildren<FO_PartButton>(true).Count(b => b.PartDetails != null && b.PartDetails.Seed == seed);
+
+        Run("hold Mouse1");
+        for (int frame = 0; frame < 900 && Instance.FreeParts.Contains(part); frame++)
+        {
+            if (frame % 5 == 0 && part != null)
+                AimAt(part.transform.position);
+            Frames(1);
+        }
+        Assert.DoesNotContain(part, Instance.FreeParts);
+        FO_PartButton[] buttons = inventoryButtons.GetComponentsInChildren<FO_PartButton>(true);
+        Assert.True(buttons.Count(b => b.PartDetails != null && b.PartDetails.Seed == seed) > buttonsBefore);
+        Assert.Contains(buttons, b => b.PartDetails != null && b.PartDetails.Seed == seed && b.NumberOfParts >= 1);
+        Run("release Mouse1", "frames 120");
+        Assert.True(part == null);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+}
