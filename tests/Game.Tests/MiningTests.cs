@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,10 +9,7 @@ public class MiningTests : SceneTest
     /// <summary>Runs frames until the player's ship has its weapons, then picks mining mode on the HUD.</summary>
     FO_Ship ReadyShipInMiningMode()
     {
-        FO_Ship ship = Instance.ActiveShip;
-        for (int i = 0; i < 600 && ship.Weapons.Count == 0; i++)
-            Frames(1);
-        Assert.NotEmpty(ship.Weapons);
+        FO_Ship ship = ReadyPlayerShip();
         Run("mouse Button_Mining", "press Mouse0", "frames 1");
         Assert.Contains("EnergyModeText: Mining", Run("show"));
         return ship;
@@ -27,13 +23,6 @@ public class MiningTests : SceneTest
         ship.transform.rotation = Quaternion.LookRotation(dir);
         ship.ShipRigidBody.velocity = Vector3.zero;
         ship.ShipRigidBody.angularVelocity = Vector3.zero;
-    }
-
-    /// <summary>Moves the mouse onto a world point, as a player keeps the cursor on the target.</summary>
-    static void AimAt(Vector3 world)
-    {
-        Vector3 screen = Camera.main.WorldToScreenPoint(world);
-        Run("mouse " + screen.x.ToString(CultureInfo.InvariantCulture) + " " + screen.y.ToString(CultureInfo.InvariantCulture));
     }
 
     static FO_MinableVoxelManager FirstAsteroid()
@@ -148,20 +137,7 @@ public class MiningTests : SceneTest
         FO_Weapon tractor = ship.Weapons.First(w => w.ComponentType == FO_ShipComponentType.Tractor_Beam);
 
         // An enemy ship as the game makes one, destroyed in front of the player: its parts drift free.
-        FO_EnemyShip enemy = Object.Instantiate(GamePrefabs.EnemyShip, tractor.transform.position + ship.transform.forward * 60f, Quaternion.identity);
-        List<FO_PG_ShipPart> parts = new List<FO_PG_ShipPart>();
-        for (int i = 0; i < 4; i++)
-        {
-            FO_PG_ShipPart generated = FO_PG_ShipPart.Generate(new FO_ShipPart_Details(21 + i, 0, FO_PartBuildType.SurfaceOfRevolution_Standard));
-            enemy.PartManager.AddPart(generated, new Vector3(10f * i - 15f, 0f, 0f));
-            generated.gameObject.SetActive(true);
-            parts.Add(generated);
-        }
-        for (int i = 0; i < 600 && parts.Any(p => !p.IsInitialized); i++)
-            Frames(1);
-        enemy.SetMaterialMode(FO_PartConfiguration.Travel);
-        enemy.FinalizeEnemyShip();
-        Frames(1);
+        FO_EnemyShip enemy = PlaceEnemy(tractor.transform.position + ship.transform.forward * 60f, 4);
         enemy.InflictDamage(1000f);
         Frames(1);
         Assert.NotEmpty(Instance.FreeParts);

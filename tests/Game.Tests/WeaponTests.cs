@@ -6,37 +6,6 @@ using Xunit;
 /// <summary>Weapons, damage, destruction and sound, driven through the scene the host builds.</summary>
 public class WeaponTests : SceneTest
 {
-    /// <summary>Runs frames until the player's ship has registered its parts and components.</summary>
-    FO_Ship ReadyPlayerShip()
-    {
-        FO_Ship ship = Instance.ActiveShip;
-        for (int i = 0; i < 600 && ship.Weapons.Count == 0; i++)
-            Frames(1);
-        Assert.NotEmpty(ship.Weapons);
-        return ship;
-    }
-
-    /// <summary>An enemy ship as the game makes one (the prefab, a generated part), finalized at a position.</summary>
-    FO_EnemyShip PlaceEnemy(Vector3 position, int partCount = 1)
-    {
-        FO_EnemyShip enemy = Object.Instantiate(GamePrefabs.EnemyShip, position, Quaternion.identity);
-        List<FO_PG_ShipPart> parts = new List<FO_PG_ShipPart>();
-        for (int i = 0; i < partCount; i++)
-        {
-            FO_PG_ShipPart part = FO_PG_ShipPart.Generate(new FO_ShipPart_Details(11 + i, 0, FO_PartBuildType.SurfaceOfRevolution_Standard));
-            enemy.PartManager.AddPart(part, new Vector3(8f * i, 0f, 0f));
-            part.gameObject.SetActive(true);
-            parts.Add(part);
-        }
-        for (int i = 0; i < 600 && parts.Any(p => !p.IsInitialized); i++)
-            Frames(1);
-        Assert.All(parts, p => Assert.True(p.IsInitialized));
-        enemy.SetMaterialMode(FO_PartConfiguration.Travel);
-        enemy.FinalizeEnemyShip();
-        Frames(1);
-        return enemy;
-    }
-
     /// <summary>Puts a 1x1 laser blaster on the ship's most forward-facing free grid, as the builder does, and lets the
     /// energy manager answer the update request the builder throws after a change.</summary>
     static FO_Weapon AddBlaster(FO_Ship ship)
@@ -64,13 +33,6 @@ public class WeaponTests : SceneTest
     {
         Run("mouse Button_" + mode, "press Mouse0");
         Frames(90); // shots fired by the click run out of range
-    }
-
-    static void AimAt(Vector3 world)
-    {
-        Vector3 screen = Camera.main.WorldToScreenPoint(world);
-        Run("mouse " + screen.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " "
-            + screen.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     [Fact]
