@@ -77,12 +77,11 @@ public class FreighterSeeder : MonoBehaviour
     {
         foreach (FO_PG_Connection con in connections)
         {
-            FO_ComponentManager manager = (FO_ComponentManager)GameScene.Call(con.Owner, "FindManager", con);
+            FO_ComponentManager manager = con.Owner.FindManager(con);
             if (manager == null) continue;
             for (int s = 0; s < Sizes.GetLength(0); s++)
             {
-                FO_ShipComponent prefab = (FO_ShipComponent)GameScene.Call(FO_GameData.Instance, "GetComponentPrefab",
-                    FO_ShipComponentType.Tractor_Beam, Sizes[s, 0], Sizes[s, 1]);
+                FO_ShipComponent prefab = FO_GameData.Instance.GetComponentPrefab(FO_ShipComponentType.Tractor_Beam, Sizes[s, 0], Sizes[s, 1]);
                 if (prefab == null) continue;
                 List<FO_ComponentPlacementOption> options = manager.Grid.FindAvailableAreas(prefab);
                 if (options.Count == 0) continue;

@@ -616,7 +616,7 @@ public static class GameScene
 
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-    /// <summary>Calls a (possibly internal) game method by name: the game assembly grants the host no internals access.</summary>
+    /// <summary>Calls a private game method by name, as the scene needs one the game keeps to itself.</summary>
     internal static object Call(object target, string method, params object[] args)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
@@ -690,7 +690,7 @@ public class ShipSeeder : MonoBehaviour
             if (side > best) { best = side; conA = con; }
         }
         if (conA == null) return;
-        FO_PG_Connection conB = (FO_PG_Connection)GameScene.Call(otherPart, "FindBestReflectedConnection", conA.Normal);
+        FO_PG_Connection conB = otherPart.FindBestReflectedConnection(conA.Normal);
         if (conB == null) return;
         part.transform.localRotation = Quaternion.FromToRotation(conA.Normal, Vector3.left);
         otherPart.transform.localRotation = Quaternion.FromToRotation(conB.Normal, Vector3.right);
@@ -734,11 +734,11 @@ public class ShipSeeder : MonoBehaviour
         connections.Sort((a, b) => Vector3.Dot(b.WorldNormal, direction).CompareTo(Vector3.Dot(a.WorldNormal, direction)));
         foreach (FO_PG_Connection con in connections)
         {
-            FO_ComponentManager manager = (FO_ComponentManager)GameScene.Call(part, "FindManager", con);
+            FO_ComponentManager manager = part.FindManager(con);
             if (manager == null) continue;
             for (int s = 0; s < Sizes.GetLength(0); s++)
             {
-                FO_ShipComponent prefab = (FO_ShipComponent)GameScene.Call(FO_GameData.Instance, "GetComponentPrefab", type, Sizes[s, 0], Sizes[s, 1]);
+                FO_ShipComponent prefab = FO_GameData.Instance.GetComponentPrefab(type, Sizes[s, 0], Sizes[s, 1]);
                 if (prefab == null) continue;
                 List<FO_ComponentPlacementOption> options = manager.Grid.FindAvailableAreas(prefab);
                 if (options.Count == 0) continue;

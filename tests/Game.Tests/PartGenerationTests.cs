@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -42,14 +41,6 @@ public class PartGenerationTests : IDisposable
         FO_PG_ShipPart part = FO_PG_ShipPart.Generate(seed, type);
         RunUntil(() => part.IsInitialized);
         return part;
-    }
-
-    /// <summary>Calls an internal game method (the game grants the tests no internals access).</summary>
-    static object Call(object target, string method, params object[] args)
-    {
-        MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        try { return m.Invoke(target, args); }
-        catch (TargetInvocationException e) { throw e.InnerException; }
     }
 
     [Theory]
@@ -105,8 +96,8 @@ public class PartGenerationTests : IDisposable
         FO_PG_ShipPart other = BuildPart(12, FO_PartBuildType.SurfaceOfRevolution_Standard);
 
         // As the enemy builder: the best facing connections, the parts set apart along them.
-        FO_PG_Connection conA = (FO_PG_Connection)Call(part, "FindBestConnection", Vector3.right);
-        FO_PG_Connection conB = (FO_PG_Connection)Call(other, "FindBestConnection", Vector3.left);
+        FO_PG_Connection conA = part.FindBestConnection(Vector3.right);
+        FO_PG_Connection conB = other.FindBestConnection(Vector3.left);
         part.transform.rotation = Quaternion.FromToRotation(conA.Normal, Vector3.right);
         other.transform.rotation = Quaternion.FromToRotation(conB.Normal, Vector3.left);
         part.transform.position = Vector3.left * 20f;
@@ -133,7 +124,7 @@ public class PartGenerationTests : IDisposable
         // As in the builder: the part belongs to a ship, whose part manager its component managers report to.
         FO_PG_ShipPart part = BuildPart(21, FO_PartBuildType.SurfaceOfRevolution_Standard);
         GameScene.Find("PlayerShip").GetComponent<FO_Ship>().PartManager.AddPart(part);
-        FO_ShipComponent prefab = (FO_ShipComponent)Call(FO_GameData.Instance, "GetComponentPrefab", FO_ShipComponentType.Engine, 1, 1);
+        FO_ShipComponent prefab = FO_GameData.Instance.GetComponentPrefab(FO_ShipComponentType.Engine, 1, 1);
 
         // A face with room for two adjacent 1x1 cores.
         FO_ComponentManager manager = null;

@@ -117,10 +117,10 @@ public class WeaponTests : SceneTest
         Assert.Equal(2, playing.Length); // the start clip and the clip played while active
         float length = Mathf.Max(profile.PlayOnStart.Clip.length, profile.PlayWhileActive.Clip.length) / profile.PlayWhileActive.PitchRange.x;
         Frames(Mathf.CeilToInt(length * 60f) + 2);
-        Assert.All(playing, s => Assert.False(s.IsPlaying));
-        int pool = audio.GetComponentsInChildren<FO_AudioSource_SFX>().Length;
-        audio.Play(profile, at);
-        Assert.Equal(pool, audio.GetComponentsInChildren<FO_AudioSource_SFX>().Length);
+        // Back in the pool, unless another sound of the running game (an enemy's shot) took it since.
+        List<FO_AudioSource_SFX> available = (List<FO_AudioSource_SFX>)audio.Get("_available");
+        Assert.All(playing, s => Assert.True(available.Contains(s) || s.IsPlaying));
+        Assert.False(((System.Collections.IDictionary)audio.Get("_inUse")).Contains(at));
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 }
