@@ -38,11 +38,6 @@ public class CX_VisualEffect_Beam : MonoBehaviour
         }
     }
 
-    public Vector3 EndPoint
-    {
-        get { return transform.position + transform.forward * _length; }
-    }
-
     private Transform Visual
     {
         get { return _beamVisual != null ? _beamVisual : transform; }

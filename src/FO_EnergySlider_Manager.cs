@@ -46,11 +46,6 @@ public class FO_EnergySlider_Manager : MonoBehaviour
     private float _lastMaxShields;
     #endregion
     #region Properties
-    public TEMP_EnergyMode CurrentMode
-    {
-        get { return _currentMode; }
-    }
-
     private FO_EnergySliderInstance CurrentPreset
     {
         get { return FindPreset(_currentMode); }
@@ -102,24 +97,6 @@ public class FO_EnergySlider_Manager : MonoBehaviour
     public void SetEnergyMode(int modeIndex)
     {
         SetEnergyMode((TEMP_EnergyMode)Mathf.Clamp(modeIndex, 0, 2));
-    }
-
-    /// <summary> Called by the mining mode button. </summary>
-    public void OnMiningPressed()
-    {
-        SetEnergyMode(TEMP_EnergyMode.Mining);
-    }
-
-    /// <summary> Called by the combat mode button. </summary>
-    public void OnCombatPressed()
-    {
-        SetEnergyMode(TEMP_EnergyMode.Combat);
-    }
-
-    /// <summary> Called by the travel mode button. </summary>
-    public void OnTravelPressed()
-    {
-        SetEnergyMode(TEMP_EnergyMode.Travel);
     }
     #endregion
     #region Private Methods

@@ -59,8 +59,6 @@ namespace UnityEngine
             }
         }
 
-        public void Play() { PlayDelayed(0f); }
-
         // isPlaying is already true during the delay.
         public void PlayDelayed(float delay)
         {

@@ -20,7 +20,6 @@ namespace UnityEngine
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         public void Encapsulate(Bounds b) { Encapsulate(b.center - b.extents); Encapsulate(b.center + b.extents); }
         public void Expand(float amount) { _extents += new Vector3(amount, amount, amount) * 0.5f; }
-        public void Expand(Vector3 amount) { _extents += amount * 0.5f; }
 
         public bool Contains(Vector3 p)
         {
@@ -40,7 +39,6 @@ namespace UnityEngine
         public override int GetHashCode() => _center.GetHashCode() ^ (_extents.GetHashCode() << 2);
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider provider)
             => "Center: " + _center.ToString(format, provider) + ", Extents: " + _extents.ToString(format, provider);
     }

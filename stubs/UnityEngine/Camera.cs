@@ -43,10 +43,7 @@ namespace UnityEngine
         public float fieldOfView { get { return _fieldOfView; } set { _fieldOfView = Mathf.Clamp(value, 1e-5f, 179f); } }
         public float nearClipPlane { get { return _near; } set { _near = value; } }
         public float farClipPlane { get { return _far; } set { _far = value; } }
-        public bool orthographic { get { return _orthographic; } set { _orthographic = value; } }
-        public float orthographicSize { get { return _orthographicSize; } set { _orthographicSize = value; } }
         public float depth { get { return _depth; } set { _depth = value; } }
-        public Color backgroundColor { get { return _backgroundColor; } set { _backgroundColor = value; } }
         public RenderTexture targetTexture { get { return _targetTexture; } set { _targetTexture = value; } }
 
         // Normalised viewport rectangle on the target, clamped to 0..1.
@@ -96,15 +93,6 @@ namespace UnityEngine
             return new Vector3(sx * 0.5f + 0.5f, sy * 0.5f + 0.5f, l.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            Transform t = transform;
-            Vector2 hv = HalfView();
-            float nx = position.x * 2f - 1f, ny = position.y * 2f - 1f, z = position.z;
-            Vector3 l = _orthographic ? new Vector3(nx * hv.x, ny * hv.y, z) : new Vector3(nx * hv.x * z, ny * hv.y * z, z);
-            return t.position + t.rotation * l;
-        }
-
         public Vector3 ViewportToScreenPoint(Vector3 position)
         {
             Rect p = pixelRect;
@@ -116,7 +104,6 @@ namespace UnityEngine
             return new Vector3(p.width != 0f ? (position.x - p.x) / p.width : 0f, p.height != 0f ? (position.y - p.y) / p.height : 0f, position.z);
         }
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
         // Ray from the near plane through the viewport point.
         public Ray ViewportPointToRay(Vector3 position)

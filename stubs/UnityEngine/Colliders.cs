@@ -115,7 +115,6 @@ namespace UnityEngine
         Vector3 _center = Vector3.zero;
         float _radius = 0.5f;
 
-        public Vector3 center { get { return _center; } set { _center = value; } }
         public float radius { get { return _radius; } set { _radius = value; } }
 
         internal override long ShapeSignature() { return Physics.Mix(Physics.Mix(_instanceId, _center), new Vector3(_radius, 0f, 0f)); }
@@ -150,7 +149,6 @@ namespace UnityEngine
         float _radius = 0.5f, _height = 2f;
         int _direction = 1;
 
-        public Vector3 center { get { return _center; } set { _center = value; } }
         public float radius { get { return _radius; } set { _radius = value; } }
         public float height { get { return _height; } set { _height = value; } }
         // 0 = X, 1 = Y, 2 = Z (local axis of the capsule).
@@ -195,10 +193,8 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         Mesh _sharedMesh;
-        bool _convex;
 
         public Mesh sharedMesh { get { return _sharedMesh; } set { _sharedMesh = value; } }
-        public bool convex { get { return _convex; } set { _convex = value; } }
 
         internal override long ShapeSignature()
         {

@@ -12,27 +12,18 @@ namespace UnityEngine
         public GameObject gameObject { get { return _gameObject; } }
         public Transform transform { get { return _gameObject?.transform; } }
         public override string name { get { return _gameObject != null ? _gameObject.name : base.name; } set { if (_gameObject != null) _gameObject.name = value; else base.name = value; } }
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
-        public bool CompareTag(string t) { return _gameObject.CompareTag(t); }
 
         // Hooks for the stand-in's own components (registries etc.).
         protected internal virtual void OnComponentAdded() { }
         protected internal virtual void OnComponentDestroyed() { }
 
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return _gameObject.GetComponentInParent<T>(includeInactive); }
 
-        public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { _gameObject.SendMessage(methodName, options); }
     }
 
     public class Behaviour : Component
@@ -95,14 +86,9 @@ namespace UnityEngine
             }
             return CoroutineRunner.Start(this, routine);
         }
-        public void StopCoroutine(Coroutine routine) { CoroutineRunner.Stop(this, routine, null); }
-        public void StopCoroutine(IEnumerator routine) { CoroutineRunner.Stop(this, null, routine); }
         public void StopAllCoroutines() { CoroutineRunner.Stop(this, null, null); }
 
         // ---- Invoke ----
-        public void Invoke(string methodName, float time) { CoroutineRunner.AddInvoke(this, methodName, time); }
         public void CancelInvoke() { CoroutineRunner.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { CoroutineRunner.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return CoroutineRunner.IsInvoking(this, methodName); }
     }
 }

@@ -139,17 +139,9 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour owner, string method, float delay)
-        {
-            _invokes.Add(new Invocation { Owner = owner, Method = method, Time = Time.time + Math.Max(0f, delay) });
-        }
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
             _invokes.RemoveAll(i => i.Owner == (object)owner && (method == null || i.Method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return _invokes.Exists(i => i.Owner == (object)owner && (method == null || i.Method == method));
         }
         internal static void RunInvokes()
         {

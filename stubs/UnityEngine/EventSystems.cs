@@ -68,8 +68,6 @@ namespace UnityEngine.EventSystems
             return RaycastTop(Input.mousePosition) != null;
         }
 
-        public bool IsPointerOverGameObject(int pointerId) { return IsPointerOverGameObject(); }
-
         protected virtual void Update()
         {
             if (current == null) current = this;

@@ -121,7 +121,6 @@ namespace UnityEngine
             foreach (Component c in _components) if (!c._destroyed && c is T t) list.Add(t);
             return list.ToArray();
         }
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             T[] all = GetComponentsInChildren<T>(includeInactive);
@@ -140,7 +139,6 @@ namespace UnityEngine
             foreach (Component c in go._components) if (!c._destroyed && c is T t) list.Add(t);
             foreach (Transform child in go._transform._children) Collect(child._gameObject, includeInactive, list);
         }
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = _transform; t != null; t = t._parent)
@@ -153,9 +151,6 @@ namespace UnityEngine
         }
 
         // ---- messages ----
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;

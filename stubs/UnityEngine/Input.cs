@@ -22,7 +22,7 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
     }
 
-    // Fed by the host: SetKey / SetMouseButton / SetMousePosition / SetScroll before a frame,
+    // Fed by the host: SetKey / SetMousePosition / SetScroll before a frame,
     // EngineHost.Step calls EndFrame at the end of the frame (clears this-frame down/up and scroll).
     public static class Input
     {
@@ -40,7 +40,6 @@ namespace UnityEngine
         static Input() { Reset(); }
 
         public static Vector3 mousePosition { get { return _mousePosition; } }
-        public static Vector2 mouseScrollDelta { get { return new Vector2(0f, _scroll); } }
 
         public static bool GetKey(KeyCode key) { return _held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
@@ -75,7 +74,6 @@ namespace UnityEngine
             else if (_held.Remove(key)) { _up.Add(key); }
         }
 
-        public static void SetMouseButton(int button, bool down) { SetKey(MouseKey(button), down); }
         public static void SetMousePosition(Vector3 position) { _mousePosition = new Vector3(position.x, position.y, 0f); }
         public static void SetScroll(float notches) { _scroll = notches; }
 

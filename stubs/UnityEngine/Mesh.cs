@@ -37,10 +37,6 @@ namespace UnityEngine
         public Bounds bounds { get { return _bounds; } set { _bounds = value; } }
 
         public Vector3[] vertices { get { return _vertices.ToArray(); } set { SetVertices(value == null ? new List<Vector3>() : new List<Vector3>(value)); } }
-        public Vector3[] normals { get { return _normals.ToArray(); } set { _normals = value == null ? new List<Vector3>() : new List<Vector3>(value); } }
-        public Vector4[] tangents { get { return _tangents.ToArray(); } set { _tangents = value == null ? new List<Vector4>() : new List<Vector4>(value); } }
-        public Vector2[] uv { get { return _uvs[0] == null ? new Vector2[0] : _uvs[0].ToArray(); } set { _uvs[0] = value == null ? null : new List<Vector2>(value); } }
-        public Color[] colors { get { return _colors.ToArray(); } set { _colors = value == null ? new List<Color>() : new List<Color>(value); } }
 
         // All submeshes' indices in order; setting makes a single submesh.
         public int[] triangles
@@ -130,25 +126,10 @@ namespace UnityEngine
         }
         public void SetNormals(List<Vector3> inNormals) { _normals = new List<Vector3>(inNormals ?? new List<Vector3>()); }
         public void SetTangents(List<Vector4> inTangents) { _tangents = new List<Vector4>(inTangents ?? new List<Vector4>()); }
-        public void SetColors(List<Color> inColors) { _colors = new List<Color>(inColors ?? new List<Color>()); }
         public void SetUVs(int channel, List<Vector2> uvs)
         {
             if (channel < 0 || channel >= _uvs.Length) { Debug.LogError("The uv channel index is out of range."); return; }
             _uvs[channel] = uvs == null ? null : new List<Vector2>(uvs);
-        }
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            if (channel >= 0 && channel < _uvs.Length && _uvs[channel] != null) uvs.AddRange(_uvs[channel]);
-        }
-
-        public void Clear() { Clear(true); }
-        public void Clear(bool keepVertexLayout)
-        {
-            _vertices.Clear(); _normals.Clear(); _tangents.Clear(); _colors.Clear();
-            for (int i = 0; i < _uvs.Length; i++) _uvs[i] = null;
-            _submeshes = new List<int[]> { new int[0] };
-            _bounds = new Bounds();
         }
 
         // Box around all vertices.

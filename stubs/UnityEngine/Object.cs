@@ -36,21 +36,9 @@ namespace UnityEngine
         {
             return (T)Cloner.Clone(original, null, false, false, default(Vector3), default(Quaternion));
         }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return Instantiate(original, parent, false);
-        }
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, !instantiateInWorldSpace, false, default(Vector3), default(Quaternion));
-        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Cloner.Clone(original, null, false, true, position, rotation);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, true, position, rotation);
         }
 
         // ---- Destroy ----
@@ -66,11 +54,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
             EngineHost.DestroyNow(obj);
-        }
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject._dontDestroyOnLoad = true;
         }
 
         // ---- Find (live, active scene objects only) ----
@@ -100,7 +83,6 @@ namespace UnityEngine
     {
         internal static readonly Assembly StandIn = typeof(Object).Assembly;
         static readonly Dictionary<Type, FieldInfo[]> _fields = new Dictionary<Type, FieldInfo[]>();
-        static readonly Dictionary<Type, FieldInfo[]> _allFields = new Dictionary<Type, FieldInfo[]>();
         const BindingFlags Decl = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         static bool IsBookkeeping(Type t)

@@ -1,11 +1,10 @@
-// Stand-in for the Unity engine: Physics (simulation step, ray and sphere casts, ignored pairs), RaycastHit, Collision, ContactPoint, ForceMode, written from the game's calls.
+// Stand-in for the Unity engine: Physics (simulation step, ray and sphere casts, ignored pairs), RaycastHit, Collision, ContactPoint, written from the game's calls.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
     public struct RaycastHit
     {
@@ -30,12 +29,6 @@ namespace UnityEngine
     {
         internal Vector3 _point, _normal;
         internal Collider _this, _other;
-        internal float _separation;
-        public Vector3 point { get { return _point; } }
-        public Vector3 normal { get { return _normal; } }
-        public Collider thisCollider { get { return _this; } }
-        public Collider otherCollider { get { return _other; } }
-        public float separation { get { return _separation; } }
     }
 
     public class Collision
@@ -46,21 +39,12 @@ namespace UnityEngine
         internal Vector3 _relativeVelocity, _impulse;
 
         public Collider collider { get { return _collider; } }
-        public Rigidbody rigidbody { get { return _rigidbody; } }
-        public GameObject gameObject { get { return _rigidbody != null ? _rigidbody.gameObject : (_collider != null ? _collider.gameObject : null); } }
-        public Transform transform { get { GameObject go = gameObject; return go != null ? go.transform : null; } }
-        public Vector3 relativeVelocity { get { return _relativeVelocity; } }
-        public Vector3 impulse { get { return _impulse; } }
-        public int contactCount { get { return _contacts.Length; } }
-        public ContactPoint[] contacts { get { return (ContactPoint[])_contacts.Clone(); } }
-        public ContactPoint GetContact(int index) { return _contacts[index]; }
     }
 
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool autoSimulation { get; set; } = true;
@@ -96,35 +80,19 @@ namespace UnityEngine
             long k = PairKey(collider1.GetInstanceID(), collider2.GetInstanceID());
             if (ignore) _ignored.Add(k); else _ignored.Remove(k);
         }
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-        {
-            return collider1 != null && collider2 != null && _ignored.Contains(PairKey(collider1.GetInstanceID(), collider2.GetInstanceID()));
-        }
 
         // ---- queries ----
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Cast(ray.origin, ray.direction, 0f, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Cast(ray.origin, ray.direction, 0f, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Cast(origin, direction, 0f, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Cast(origin, direction, 0f, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Cast(ray.origin, ray.direction, Mathf.Max(0f, radius), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Cast(origin, direction, Mathf.Max(0f, radius), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         // Nearest hit of a ray (radius 0) or swept sphere over every live collider the mask and trigger rule admit.
@@ -193,8 +161,6 @@ namespace UnityEngine
         static readonly List<ColliderGroup> _groupList = new List<ColliderGroup>();
         static bool _groupsDirty = true;
         static int _syncedFrame = -1;
-
-        public static void SyncTransforms() { EnsureGroups(true); }
 
         static void EnsureGroups(bool force)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         public Plane(Vector3 a, Vector3 b, Vector3 c) { _normal = Vector3.Cross(b - a, c - a).normalized; _distance = -Vector3.Dot(_normal, a); }
 
         public Vector3 normal { get => _normal; set => _normal = value; }
-        public float distance { get => _distance; set => _distance = value; }
 
         // False when parallel (enter = 0) or when the plane is behind the ray (enter negative).
         public bool Raycast(Ray ray, out float enter)

@@ -14,7 +14,6 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) => _origin + _direction * distance;
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider provider)
             => "Origin: " + _origin.ToString(format, provider) + ", Dir: " + _direction.ToString(format, provider);
     }

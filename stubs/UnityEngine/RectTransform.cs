@@ -10,7 +10,6 @@ namespace UnityEngine
         public Vector2 sizeDelta { get { return _sizeDelta; } set { _sizeDelta = value; } }
 
         // Local rectangle around the centre.
-        public Rect rect { get { return new Rect(-_sizeDelta.x * 0.5f, -_sizeDelta.y * 0.5f, _sizeDelta.x, _sizeDelta.y); } }
 
         // Screen-pixel rectangle; setting it moves the centre and sets the size.
         public Rect ScreenRect

@@ -110,7 +110,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
-        static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
 
         public static Shader Find(string name)
         {
@@ -118,12 +117,6 @@ namespace UnityEngine
             Shader s;
             if (!_shaders.TryGetValue(name, out s) || s == null) _shaders[name] = s = new Shader { name = name };
             return s;
-        }
-        public static int PropertyToID(string name)
-        {
-            int id;
-            if (!_ids.TryGetValue(name, out id)) _ids[name] = id = _ids.Count + 1;
-            return id;
         }
     }
 
@@ -146,18 +139,11 @@ namespace UnityEngine
             _textures = new Dictionary<string, Texture>(source._textures);
         }
 
-        public Shader shader { get { return _shader; } set { _shader = value; } }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
         public void SetColor(string name, Color value) { _colors[name] = value; }
         // A colour never set reads as white, the default of the colour properties the game uses.
         public Color GetColor(string name) { Color c; return _colors.TryGetValue(name, out c) ? c : Color.white; }
         public void SetFloat(string name, float value) { _floats[name] = value; }
         public float GetFloat(string name) { float f; return _floats.TryGetValue(name, out f) ? f : 0f; }
-        public void SetTexture(string name, Texture value) { _textures[name] = value; }
-        public Texture GetTexture(string name) { Texture t; return _textures.TryGetValue(name, out t) ? t : null; }
-        public bool HasProperty(string name) { return _colors.ContainsKey(name) || _floats.ContainsKey(name) || _textures.ContainsKey(name); }
         public bool SetPass(int pass) { return pass >= 0; }
     }
 
@@ -179,11 +165,6 @@ namespace UnityEngine
             for (int i = 0; i < _pixels.Length; i++) _pixels[i] = Color.white;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, _width - 1); y = Mathf.Clamp(y, 0, _height - 1);
-            return _pixels[y * _width + x];
-        }
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= _width || y >= _height) return;
@@ -220,10 +201,6 @@ namespace UnityEngine
         Rect _rect;
         Vector2 _pivot;
 
-        public Texture2D texture { get { return _texture; } }
-        public Rect rect { get { return _rect; } }
-        public Vector2 pivot { get { return _pivot; } }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             if (texture == null) return null;
@@ -233,12 +210,9 @@ namespace UnityEngine
 
     public class Light : Behaviour
     {
-        float _intensity = 1f, _range = 10f;
-        Color _color = Color.white;
+        float _intensity = 1f;
 
         public float intensity { get { return _intensity; } set { _intensity = value; } }
-        public float range { get { return _range; } set { _range = value; } }
-        public Color color { get { return _color; } set { _color = value; } }
     }
 
     // Plays for its duration (plus the particles' lifetime), or until stopped when looping; draws nothing.
@@ -254,9 +228,6 @@ namespace UnityEngine
         {
             float _min, _max;
             public MinMaxCurve(float constant) { _min = _max = constant; }
-            public MinMaxCurve(float min, float max) { _min = min; _max = max; }
-            public float constant { get { return _max; } set { _min = _max = value; } }
-            public float constantMin { get { return _min; } set { _min = value; } }
             public float constantMax { get { return _max; } set { _max = value; } }
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
@@ -281,7 +252,6 @@ namespace UnityEngine
                 return _playing;
             }
         }
-        public bool isStopped { get { return !isPlaying; } }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren)
@@ -301,14 +271,11 @@ namespace UnityEngine
     public static class GL
     {
         public const int LINES = 1;
-        public const int TRIANGLES = 4;
-        public const int QUADS = 7;
         static int _mode = -1;
 
         public static void Begin(int mode) { _mode = mode; }
         public static void End() { _mode = -1; }
         public static void Vertex(Vector3 v) { }
-        public static void Vertex3(float x, float y, float z) { }
         public static void Color(Color c) { }
     }
 }

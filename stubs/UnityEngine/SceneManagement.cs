@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         AsyncOperation _chained;
         public bool isDone { get; private set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation = true;
         public event Action<AsyncOperation> completed;
 
         internal void Chain(AsyncOperation other)
@@ -37,7 +35,6 @@ namespace UnityEngine.SceneManagement
             EngineHost.RequestSceneLoad(op);
             return op;
         }
-        public static void LoadScene(int sceneBuildIndex) { LoadSceneAsync(sceneBuildIndex); }
 
         // Unloading the only scene does nothing by itself; the operation finishes with the pending reload.
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)

@@ -7,7 +7,6 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float deltaTime { get { return FrameLength * timeScale; } }
         public static float unscaledDeltaTime { get { return FrameLength; } }
-        public static float fixedDeltaTime { get { return FrameLength * timeScale; } }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float timeSinceLevelLoad { get; internal set; }

@@ -14,8 +14,6 @@ namespace UnityEngine.Events
         [NonSerialized] private List<UnityAction> _listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { if (call != null) _listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
-        public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke()
         {
             // A copy, so listeners may add or remove listeners while it runs.
@@ -35,7 +33,6 @@ namespace UnityEngine.UI
 
         public virtual Color color { get { return _color; } set { _color = value; } }
         public virtual bool raycastTarget { get { return _raycastTarget; } set { _raycastTarget = value; } }
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
     public class Text : Graphic
@@ -64,8 +61,6 @@ namespace UnityEngine.UI
         public Color highlightedColor { get { return _highlightedColor; } set { _highlightedColor = value; } }
         public Color pressedColor { get { return _pressedColor; } set { _pressedColor = value; } }
         public Color disabledColor { get { return _disabledColor; } set { _disabledColor = value; } }
-        public float colorMultiplier { get { return _colorMultiplier; } set { _colorMultiplier = value; } }
-        public float fadeDuration { get { return _fadeDuration; } set { _fadeDuration = value; } }
 
         public static ColorBlock defaultColorBlock
         {
@@ -88,7 +83,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool _interactable = true;
         [SerializeField] private ColorBlock _colors = ColorBlock.defaultColorBlock;
 
-        public bool interactable { get { return _interactable; } set { _interactable = value; } }
         public ColorBlock colors { get { return _colors; } set { _colors = value; } }
 
         public virtual bool IsInteractable() { return _interactable; }
