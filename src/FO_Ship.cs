@@ -513,7 +513,12 @@ public class FO_Ship : MonoBehaviour {
         ShipRigidBody.velocity = transform.TransformVector(desiredVelocity);
         // The player's ship reports its acceleration (world, per second) for the G-force effect, as
         // a share of the guaranteed one (minimum top speed reached within the deceleration time).
-        if (IsPlayerShip()) { CX_EventSystem.ThrowEvent(new FO_PlayerShipUpdate(this) { Acceleration = transform.TransformDirection(localForceThisFrame * MassInv), AccelerationPercentage = Mathf.Clamp01(localForceThisFrame.magnitude * MassInv * FO_GameData.Instance.Ship_MaxDecelerationTime / FO_GameData.Instance.Ship_Speed_MinMax) }); }
+        if (IsPlayerShip()) {
+            CX_EventSystem.ThrowEvent(new FO_PlayerShipUpdate(this) {
+                Acceleration = transform.TransformDirection(localForceThisFrame * MassInv),
+                AccelerationPercentage = Mathf.Clamp01(localForceThisFrame.magnitude * MassInv * FO_GameData.Instance.Ship_MaxDecelerationTime / FO_GameData.Instance.Ship_Speed_MinMax),
+            });
+        }
     }
 
     private float FindMaxSpeedInDirection(Vector3 direction, float minMaximumSpeed) {
