@@ -46,8 +46,6 @@ public class FreighterSeeder : MonoBehaviour
         return nearest != null && nearest.IsInitialized ? nearest : null;
     }
 
-    static readonly int[,] Sizes = { { 2, 2 }, { 1, 2 }, { 2, 1 }, { 1, 1 } };
-
     void Update()
     {
         if (Ship == null || Part == null) { enabled = false; return; }
@@ -69,29 +67,10 @@ public class FreighterSeeder : MonoBehaviour
         List<FO_PG_Connection> connections = Part.Connections;
         Vector3 forward = Ship.transform.forward;
         connections.Sort((a, b) => Vector3.Dot(b.WorldNormal, forward).CompareTo(Vector3.Dot(a.WorldNormal, forward)));
-        if (!PlaceTractorBeam(connections))
+        FO_ShipComponent beam = ShipSeeder.PlaceComponent(connections, FO_ShipComponentType.Tractor_Beam, "FreightVessel_TractorBeam");
+        if (beam != null)
+            beam.ComponentManager.UpdateVisuals();
+        else
             Debug.LogWarning("FreighterSeeder: no room for a tractor beam on " + Ship.name);
-    }
-
-    bool PlaceTractorBeam(List<FO_PG_Connection> connections)
-    {
-        foreach (FO_PG_Connection con in connections)
-        {
-            FO_ComponentManager manager = con.Owner.FindManager(con);
-            if (manager == null) continue;
-            for (int s = 0; s < Sizes.GetLength(0); s++)
-            {
-                FO_ShipComponent prefab = FO_GameData.Instance.GetComponentPrefab(FO_ShipComponentType.Tractor_Beam, Sizes[s, 0], Sizes[s, 1]);
-                if (prefab == null) continue;
-                List<FO_ComponentPlacementOption> options = manager.Grid.FindAvailableAreas(prefab);
-                if (options.Count == 0) continue;
-                FO_ShipComponent component = Instantiate(prefab);
-                component.name = "FreightVessel_TractorBeam";
-                manager.AddComponent(component, options[0]);
-                manager.UpdateVisuals();
-                return true;
-            }
-        }
-        return false;
     }
 }

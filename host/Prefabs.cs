@@ -210,7 +210,7 @@ public static class GamePrefabs
     }
 
     /// <summary>An axis-aligned box mesh of the given size around center.</summary>
-    static Mesh BoxMesh(Vector3 size, Vector3 center)
+    internal static Mesh BoxMesh(Vector3 size, Vector3 center)
     {
         Vector3 h = size * 0.5f;
         var v = new List<Vector3>();
@@ -304,11 +304,6 @@ public static class GamePrefabs
         return ps;
     }
 
-    static void SetLayerAll(GameObject go, int layer)
-    {
-        go.layer = layer;
-        for (int i = 0; i < go.transform.childCount; i++) SetLayerAll(go.transform.GetChild(i).gameObject, layer);
-    }
     #endregion
 
     #region Parts and connections
@@ -580,7 +575,7 @@ public static class GamePrefabs
             .Set("_clickableLayer", GameLayers.Mask(GameLayers.Default, GameLayers.Enemy, GameLayers.Voxel, GameLayers.Base, GameLayers.Player))
             .Set("_energyConfig", player ? new FO_EnergyConfiguration() : AIEnergy())
             .Set("_maxEnergyRequirements", new FO_EnergyConfiguration());
-        SetLayerAll(go, layer);
+        go.SetLayer(layer, true);
         return ship;
     }
 

@@ -44,9 +44,6 @@ public static class GameScene
     public static void Build()
     {
         EngineHost.SceneBuilder = Build;
-        // Static list of FO_AsteroidManager is never cleared by the game; a reload would keep dead entries.
-        FO_AsteroidManager.MinableAsteroids.Clear();
-
         GamePrefabs.Build();
 
         // The seeder goes first so its Update runs before the ship's part manager in the frame its parts finish.
@@ -206,7 +203,7 @@ public static class GameScene
 
         GameObject glow = HostUtil.Make("BaseGlow", go.transform, typeof(MeshFilter), typeof(MeshRenderer));
         glow.layer = GameLayers.Base;
-        glow.GetComponent<MeshFilter>().sharedMesh = BoxMesh(new Vector3(30f, 6f, 30f));
+        glow.GetComponent<MeshFilter>().sharedMesh = GamePrefabs.BoxMesh(new Vector3(30f, 6f, 30f), Vector3.zero);
         glow.GetComponent<MeshRenderer>().sharedMaterial = HostUtil.Material("BaseGlow");
 
         // FO_PlayerBase tests the ship's position against this collider's bounds; it takes no raycasts.
@@ -346,7 +343,7 @@ public static class GameScene
         builderCamera.nearClipPlane = 0.3f;
         builderCamera.farClipPlane = 20000f;
         GameObject focal = HostUtil.Make("FocalPoint", go.transform, typeof(MeshFilter), typeof(MeshRenderer));
-        focal.GetComponent<MeshFilter>().sharedMesh = BoxMesh(Vector3.one * 0.5f);
+        focal.GetComponent<MeshFilter>().sharedMesh = GamePrefabs.BoxMesh(Vector3.one * 0.5f, Vector3.zero);
         focal.GetComponent<MeshRenderer>().sharedMaterial = HostUtil.Material("FocalPoint");
         builder.GetComponent<FO_Builder_Camera>()
             .Set("temp", HostUtil.Material("BuilderGrid")).Set("TEMP_HalfSize", new CX_GridIndex(10, 10, 10))
@@ -376,7 +373,7 @@ public static class GameScene
         {
             GameObject shell = HostUtil.Make(names[i], go.transform, typeof(MeshFilter), typeof(MeshRenderer));
             shell.layer = IgnoreRaycastLayer;
-            shell.GetComponent<MeshFilter>().sharedMesh = BoxMesh(new Vector3(12f, 12f, 24f));
+            shell.GetComponent<MeshFilter>().sharedMesh = GamePrefabs.BoxMesh(new Vector3(12f, 12f, 24f), Vector3.zero);
             Material material = HostUtil.Material(names[i]);
             material.SetColor("_TintColor", new Color(1f, 1f, 1f, i == 0 ? 0.4f : 0.25f));
             shells[i] = shell.GetComponent<MeshRenderer>();
@@ -596,24 +593,6 @@ public static class GameScene
         }
     }
 
-    static Mesh BoxMesh(Vector3 size)
-    {
-        Vector3 h = size * 0.5f;
-        Mesh mesh = new Mesh();
-        mesh.vertices = new[]
-        {
-            new Vector3(-h.x, -h.y, -h.z), new Vector3(h.x, -h.y, -h.z), new Vector3(h.x, h.y, -h.z), new Vector3(-h.x, h.y, -h.z),
-            new Vector3(-h.x, -h.y, h.z), new Vector3(h.x, -h.y, h.z), new Vector3(h.x, h.y, h.z), new Vector3(-h.x, h.y, h.z),
-        };
-        mesh.triangles = new[]
-        {
-            0, 2, 1, 0, 3, 2, 4, 5, 6, 4, 6, 7, 0, 1, 5, 0, 5, 4, 3, 7, 6, 3, 6, 2, 0, 4, 7, 0, 7, 3, 1, 2, 6, 1, 6, 5,
-        };
-        mesh.RecalculateNormals();
-        mesh.RecalculateBounds();
-        return mesh;
-    }
-
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
     /// <summary>Calls a private game method by name, as the scene needs one the game keeps to itself.</summary>
@@ -732,9 +711,29 @@ public class ShipSeeder : MonoBehaviour
         List<FO_PG_Connection> connections = part.Connections;
         connections.RemoveAll(c => used.Contains(c));
         connections.Sort((a, b) => Vector3.Dot(b.WorldNormal, direction).CompareTo(Vector3.Dot(a.WorldNormal, direction)));
+        FO_ShipComponent component = PlaceComponent(connections, type, "PlayerShip_" + type);
+        if (component != null)
+        {
+            // An inventory that already took stock of the ship's parts learns of the component as one on the ship.
+            FO_Inventory inventory = FO_Inventory.Instance;
+            if (inventory != null && (bool)inventory.Get("_isInitialized"))
+                GameScene.Call(inventory, "AddComponent", component, true);
+            used.Add(component.ComponentManager.Connection);
+            touched.Add(component.ComponentManager);
+            return;
+        }
+        Debug.LogWarning("ShipSeeder: no room for " + type + " on " + part.name);
+    }
+
+    /// <summary>
+    /// As the builder's AddComponent: the largest prefab of the type that fits on the first of the
+    /// connections (in order) whose component grid has room. Null when none has.
+    /// </summary>
+    public static FO_ShipComponent PlaceComponent(List<FO_PG_Connection> connections, FO_ShipComponentType type, string name)
+    {
         foreach (FO_PG_Connection con in connections)
         {
-            FO_ComponentManager manager = part.FindManager(con);
+            FO_ComponentManager manager = con.Owner.FindManager(con);
             if (manager == null) continue;
             for (int s = 0; s < Sizes.GetLength(0); s++)
             {
@@ -743,17 +742,11 @@ public class ShipSeeder : MonoBehaviour
                 List<FO_ComponentPlacementOption> options = manager.Grid.FindAvailableAreas(prefab);
                 if (options.Count == 0) continue;
                 FO_ShipComponent component = Instantiate(prefab);
-                component.name = "PlayerShip_" + type;
+                component.name = name;
                 manager.AddComponent(component, options[0]);
-                // An inventory that already took stock of the ship's parts learns of the component as one on the ship.
-                FO_Inventory inventory = FO_Inventory.Instance;
-                if (inventory != null && (bool)inventory.Get("_isInitialized"))
-                    GameScene.Call(inventory, "AddComponent", component, true);
-                used.Add(con);
-                touched.Add(manager);
-                return;
+                return component;
             }
         }
-        Debug.LogWarning("ShipSeeder: no room for " + type + " on " + part.name);
+        return null;
     }
 }
