@@ -76,7 +76,11 @@ public class FO_Projectile : MonoBehaviour
         {
             transform.position = hitInfo.point;
             Hit(hitInfo.collider);
-            return;
+            // A collider of its own ship does not stop the shot: it flies on from there.
+            if (_isFinished)
+            {
+                return;
+            }
         }
         transform.position += step;
 
