@@ -101,8 +101,8 @@ public static class Program
     {
         foreach (MonoBehaviour worker in new MonoBehaviour[] { FO_PartLibrary.Instance, FO_ConnectionBuilder.Instance })
         {
-            if (worker != null && worker.Get("_builderThread") is Thread thread)
-                thread.Join(10000);
+            if (worker != null && worker.Get("_builderThread") is Thread thread && !thread.Join(10000))
+                Debug.LogWarning(worker.GetType().Name + " is still building after 10 s; the frame goes on without it");
         }
     }
 

@@ -12,7 +12,7 @@ namespace UnityEngine
 
         static void Write(LogType type, string message, string stackTrace)
         {
-            if (Echo) Console.Error.WriteLine("[" + type + "] " + message);
+            if (Echo) Console.Error.WriteLine("[" + type + "] " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
             Application.RaiseLog(message, stackTrace ?? "", type);
         }
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
