@@ -1,3 +1,4 @@
+using CrossoverExtensions;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,12 +25,7 @@ public static class CX_SurfaceOfRevolution
             return meshInfo;
         }
 
-        Vector3 center = Vector3.zero;
-        foreach (Vector3 point in outline)
-        {
-            center += point;
-        }
-        center /= outline.Count;
+        Vector3 center = outline.Average();
 
         Vector3 normal = FindNormal(outline);
 
@@ -73,7 +69,7 @@ public static class CX_SurfaceOfRevolution
     /// <summary>
     /// Newell's normal of the closed outline; forward when the outline has no area.
     /// </summary>
-    private static Vector3 FindNormal(List<Vector3> outline)
+    internal static Vector3 FindNormal(List<Vector3> outline)
     {
         Vector3 normal = Vector3.zero;
         for (int i = 0; i < outline.Count; i++)

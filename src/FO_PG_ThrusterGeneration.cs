@@ -1,3 +1,4 @@
+using CrossoverExtensions;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -38,15 +39,10 @@ public static class FO_PG_ThrusterGeneration
             return meshInfo;
         }
 
-        Vector3 center = Vector3.zero;
-        foreach (Vector3 point in outline)
-        {
-            center += point;
-        }
-        center /= outline.Count;
+        Vector3 center = outline.Average();
 
         Vector3 up = normal.normalized;
-        Vector3 loopNormal = FindNewellNormal(outline);
+        Vector3 loopNormal = CX_SurfaceOfRevolution.FindNormal(outline);
         if (up == Vector3.zero)
         {
             up = loopNormal.normalized;
@@ -125,20 +121,6 @@ public static class FO_PG_ThrusterGeneration
             }
         }
         return points;
-    }
-
-    private static Vector3 FindNewellNormal(List<Vector3> points)
-    {
-        Vector3 normal = Vector3.zero;
-        for (int i = 0; i < points.Count; i++)
-        {
-            Vector3 current = points[i];
-            Vector3 next = points[(i + 1) % points.Count];
-            normal.x += (current.y - next.y) * (current.z + next.z);
-            normal.y += (current.z - next.z) * (current.x + next.x);
-            normal.z += (current.x - next.x) * (current.y + next.y);
-        }
-        return normal;
     }
 
     private static Vector3 Flatten(Vector3 vector, Vector3 up)
