@@ -476,26 +476,16 @@ public static class GameScene
         // Preview models sit in world space under these parents, shown by the inventory cameras.
         GameObject partsParent = HostUtil.Make("InventoryParts", go.transform);
         GameObject componentsParent = HostUtil.Make("InventoryComponents", go.transform);
-        GameObject previewCam = HostUtil.Make("PreviewCamera", go.transform, typeof(Camera));
-        previewCam.transform.position = new Vector3(0f, 16f, 0f);
-        previewCam.transform.LookAt(Vector3.zero);
-        RenderTexture previewTexture = new RenderTexture(256, 256, 16);
-        previewCam.GetComponent<Camera>().targetTexture = previewTexture;
-        previewCam.GetComponent<Camera>().depth = -10f;
-        GameObject inventoryCam = HostUtil.Make("InventoryCamera", go.transform, typeof(Camera));
-        inventoryCam.transform.position = new Vector3(0f, 16f, 0f);
-        inventoryCam.transform.LookAt(Vector3.zero);
-        RenderTexture inventoryTexture = new RenderTexture(128, 128, 16);
-        inventoryCam.GetComponent<Camera>().targetTexture = inventoryTexture;
-        inventoryCam.GetComponent<Camera>().depth = -10f;
+        Camera previewCam = TextureCamera("PreviewCamera", go.transform, 256);
+        Camera inventoryCam = TextureCamera("InventoryCamera", go.transform, 128);
 
         inventory.Set("_inventoryPanel", panel.GetComponent<RectTransform>())
             .Set("_previewPanel", preview.GetComponent<RectTransform>())
             .Set("_default", new FO_CameraSetup { ViewportRectXY = Vector2.zero, ViewportRectWH = Vector2.one })
             .Set("_inventoryOpen", new FO_CameraSetup { ViewportRectXY = Vector2.zero, ViewportRectWH = new Vector2(1300f / 1920f, 1f) })
-            .Set("_previewCamera", previewCam.GetComponent<Camera>())
-            .Set("_inventoryCamera", inventoryCam.GetComponent<Camera>())
-            .Set("_renderTexture_inventory", inventoryTexture)
+            .Set("_previewCamera", previewCam)
+            .Set("_inventoryCamera", inventoryCam)
+            .Set("_renderTexture_inventory", inventoryCam.targetTexture)
             .Set("_viewableLayer", GameLayers.Mask(GameLayers.Preview))
             .Set("_previewRotation", new Vector3(0f, 45f, 0f))
             .Set("_buttonPrefab", GamePrefabs.PartButtonPrefab)
@@ -510,7 +500,7 @@ public static class GameScene
             .Set("_previewDetails", previewDetails)
             .Set("_inventoryButton", invFO);
 
-        foreach (GameObject child in new[] { partsParent, componentsParent, previewCam, inventoryCam })
+        foreach (GameObject child in new[] { partsParent, componentsParent, previewCam.gameObject, inventoryCam.gameObject })
             child.SetActive(true);
         // Closed at start: panel, preview and forge options are shown by the inventory itself.
         panel.SetActive(false);
@@ -583,6 +573,17 @@ public static class GameScene
     #endregion
 
     #region Misc helpers ------------------------------------------------------
+    /// <summary>A camera above the preview models that draws into a square render texture of the given size.</summary>
+    static Camera TextureCamera(string name, Transform parent, int size)
+    {
+        Camera camera = HostUtil.Make(name, parent, typeof(Camera)).GetComponent<Camera>();
+        camera.transform.position = new Vector3(0f, 16f, 0f);
+        camera.transform.LookAt(Vector3.zero);
+        camera.targetTexture = new RenderTexture(size, size, 16);
+        camera.depth = -10f;
+        return camera;
+    }
+
     /// <summary>Activates every object below parent (not parent itself).</summary>
     static void ActivateChildren(Transform parent)
     {
