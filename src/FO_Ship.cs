@@ -534,11 +534,8 @@ public class FO_Ship : MonoBehaviour {
 
         // NATURAL DECELERATION
         float desiredSpeed = 0;
-        // With no input on this axis the target speed is the negated current speed, so deltaV
-        // becomes twice the current speed and braking is aimed past zero.
         if (desiredAxisDirection == 0) {
-            desiredSpeed = -Vector3.Dot(existingVelocity, axis); // already in local space
-                                                                 // try to make speed as close to 0 as possible
+            desiredSpeed = 0; // try to make speed as close to 0 as possible
         } else {
             var maxSpeed = _movementMangager.FindMaxSpeed(axis * desiredAxisDirection) * boost;
             desiredSpeed = desiredAxisDirection * Mathf.Max(currentMinSpeed,maxSpeed);

@@ -50,6 +50,16 @@ public class FlightTests : SceneTest
     }
 
     [Fact]
+    public void Fly_WReleased_ShipComesToRestAndGForceFades()
+    {
+        Frames(60);
+        Run("hold W", "frames 30", "release W", "frames 300");
+        Assert.True(Ship.ShipRigidBody.velocity.magnitude < 0.01f, "velocity " + Ship.ShipRigidBody.velocity);
+        Assert.True(Find("GForceEffect").GetComponent<FO_VisualEffect_GForce>().Get("_effectBase") is MeshRenderer shell
+            && shell.material.GetColor("_TintColor").a < 0.01f);
+    }
+
+    [Fact]
     public void Aim_MouseRightOfCentre_TurnsShipRight()
     {
         Frames(60);

@@ -58,6 +58,7 @@ public class WeaponTests : SceneTest
         // Beyond the ship's centre as seen from the blaster: the shots cross the firing ship's own hull on their way.
         Vector3 across = ship.Bounds.center - blaster.transform.position;
         FO_EnemyShip enemy = PlaceEnemy(blaster.transform.position + across * 2.5f);
+        Frames(2); // its first move forward has ended and it has braked to rest
         float before = enemy.NormalizedHealth;
         AimAt(enemy.transform.position);
         Run("press Mouse0");
