@@ -25,6 +25,10 @@ public class FO_AI_Expert_Target : FO_AI_Expert_Objective
                 data.Target = null;
             }
         }
+        else
+        {
+            data.Target = null;
+        }
 
 
         // Urgent while a target exists but no objective is set. Otherwise it is a weak bid that

@@ -92,6 +92,25 @@ public class EnemyTests : SceneTest
     }
 
     [Fact]
+    public void Enemy_PlayerDocks_DropsTheTarget()
+    {
+        FO_Ship player = ReadyPlayerShip();
+        Vector3 access = GameScene.BasePosition + new Vector3(0f, 0f, -20f);
+        player.ShipRigidBody.position = access;
+        player.transform.position = access;
+        FO_EnemyShip enemy = PlaceEnemy(access + new Vector3(0f, 0f, -150f));
+        for (int i = 0; i < 60 && enemy.TargetedShip == null; i++)
+            Frames(5);
+        Assert.Same(player, enemy.TargetedShip);
+
+        // Docked, there is no active ship to target.
+        Run("press F", "frames 30");
+        Assert.True(Instance.IsInBase);
+        Assert.Null(enemy.TargetedShip);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void Freighter_DrainsItsAsteroid()
     {
         FO_FreightVessel vessel = Find("FreightVessel").GetComponent<FO_FreightVessel>();
