@@ -322,7 +322,7 @@ public class FO_Details_SurfaceOfRevolution : FO_Details_PartGeneration
 				List<FO_Generator_SurfaceOfRevolution.ExclusionArea> newExclusions = new List<FO_Generator_SurfaceOfRevolution.ExclusionArea>();
 				foreach (FO_Generator_SurfaceOfRevolution.ExclusionArea finishedExclusion in results)
 				{
-					if (finishedExclusion.Base_Angle == inverseBaseAngle)
+					if (Mathf.Approximately(finishedExclusion.Base_Angle, inverseBaseAngle))
 					{
 						newExclusions.Add(new FO_Generator_SurfaceOfRevolution.ExclusionArea(baseAngle,
 						                                                                     finishedExclusion.Angle_Range,

@@ -74,6 +74,18 @@ public class PartGenerationTests : IDisposable
     }
 
     [Fact]
+    public void Part_SideConnections_EachHasItsMirror()
+    {
+        // Side areas past 180 degrees copy their mirror's, so every normal has one mirrored across x = 0.
+        FO_PG_ShipPart part = BuildPart(4242, FO_PartBuildType.SurfaceOfRevolution_Standard);
+        foreach (FO_PG_Connection connection in part.Connections)
+        {
+            Vector3 mirror = Vector3.Scale(connection.Normal, new Vector3(-1f, 1f, 1f));
+            Assert.Contains(part.Connections, c => (c.Normal - mirror).magnitude < 0.05f);
+        }
+    }
+
+    [Fact]
     public void PartLibrary_ServesASecondRequestOfTheSameSeedFromTheCache()
     {
         FO_PG_ShipPart first = BuildPart(77, FO_PartBuildType.SurfaceOfRevolution_Standard);
