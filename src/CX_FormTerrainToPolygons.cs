@@ -240,11 +240,11 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
                 {
                     smallZDis = Mathf.Abs(zValue - z) * terrain.terrainData.heightmapScale.z;
                     ab = (smallXDis * smallXDis + smallZDis * smallZDis) * normalised;
-                    if (ab < radius)
+                    if (ab < 1)
                     {
                         // Max keeps any height that is already higher, so smoothing only ever
                         // raises cells.
-                        heights[z, x] = Mathf.Max(heights[z, x], Mathf.SmoothStep(height, zero, ab / radius));
+                        heights[z, x] = Mathf.Max(heights[z, x], Mathf.SmoothStep(height, zero, ab));
                     }
                 }
             }

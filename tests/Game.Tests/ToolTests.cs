@@ -47,6 +47,26 @@ public class ToolTests : IDisposable
     }
 
     [Fact]
+    public void TerrainFitting_SmoothsDownToZeroWithinTheRadius()
+    {
+        // As above: the floor gives height 45 out to sample 32, where smoothing over 20 units (10 samples) begins.
+        GameObject terrainObject = new GameObject("Terrain");
+        Terrain terrain = terrainObject.AddComponent<Terrain>();
+        terrain.terrainData = new TerrainData { heightmapResolution = 65, size = new Vector3(128, 100, 128) };
+        GameObject floor = new GameObject("Floor");
+        Mesh quad = new Mesh();
+        quad.vertices = new[] { new Vector3(20, 50, 20), new Vector3(20, 50, 44), new Vector3(44, 50, 44), new Vector3(44, 50, 20) };
+        quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+        floor.AddComponent<MeshCollider>().sharedMesh = quad;
+        CX_FormTerrainToPolygons tool = new GameObject("Tool").AddComponent<CX_FormTerrainToPolygons>();
+        tool.Set("_terrain", terrain).Set("_floor", floor);
+
+        tool.FitTerrainToFloor();
+        // 18 units out the slope is nearly down, so the last step to the untouched sample 42 is no cliff.
+        Assert.InRange(terrain.terrainData.GetHeight(41, 16), 0f, 5f);
+    }
+
+    [Fact]
     public void ShapeTester_BuildsItsMeshOnStart()
     {
         GameObject go = new GameObject("ShapeTester");
