@@ -18,7 +18,7 @@ public class ToolTests : IDisposable
     }
 
     [Fact]
-    public void TerrainFitting_RaisesUnderTheFloorAndClears()
+    public void TerrainFitting_RaisesUnderTheFloorSmoothsAndClears()
     {
         // A 128 x 128 terrain of 65 x 65 samples (2 units apart), 100 high; a floor quad at y 50 over x, z 20..44.
         GameObject terrainObject = new GameObject("Terrain");
@@ -39,31 +39,13 @@ public class ToolTests : IDisposable
         Assert.Equal(45f, terrain.terrainData.GetHeight(16, 16), 3);
         Assert.Equal(45f, terrain.terrainData.GetHeight(11, 20), 3);
         Assert.Equal(0f, terrain.terrainData.GetHeight(64, 64));
+        // Smoothing over 20 units (10 samples) from the edge at sample 32: 18 units out the slope is nearly down, no cliff.
+        Assert.InRange(terrain.terrainData.GetHeight(41, 16), 0f, 5f);
 
         tool.ClearTerrain();
         float[,] heights = terrain.terrainData.GetHeights(0, 0, 65, 65);
         foreach (float h in heights)
             Assert.Equal(0f, h);
-    }
-
-    [Fact]
-    public void TerrainFitting_SmoothsDownToZeroWithinTheRadius()
-    {
-        // As above: the floor gives height 45 out to sample 32, where smoothing over 20 units (10 samples) begins.
-        GameObject terrainObject = new GameObject("Terrain");
-        Terrain terrain = terrainObject.AddComponent<Terrain>();
-        terrain.terrainData = new TerrainData { heightmapResolution = 65, size = new Vector3(128, 100, 128) };
-        GameObject floor = new GameObject("Floor");
-        Mesh quad = new Mesh();
-        quad.vertices = new[] { new Vector3(20, 50, 20), new Vector3(20, 50, 44), new Vector3(44, 50, 44), new Vector3(44, 50, 20) };
-        quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
-        floor.AddComponent<MeshCollider>().sharedMesh = quad;
-        CX_FormTerrainToPolygons tool = new GameObject("Tool").AddComponent<CX_FormTerrainToPolygons>();
-        tool.Set("_terrain", terrain).Set("_floor", floor);
-
-        tool.FitTerrainToFloor();
-        // 18 units out the slope is nearly down, so the last step to the untouched sample 42 is no cliff.
-        Assert.InRange(terrain.terrainData.GetHeight(41, 16), 0f, 5f);
     }
 
     [Fact]
