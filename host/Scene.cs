@@ -1,7 +1,5 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -46,7 +44,8 @@ public static class GameScene
         EngineHost.SceneBuilder = Build;
         GamePrefabs.Build();
 
-        // The seeder goes first so its Update runs before the ship's part manager in the frame its parts finish.
+        // The seeder goes first so its Update runs before the ship's part manager in the frame its parts finish:
+        // the pair and components go on then, before the ship is finished and the inventory takes stock of it.
         GameObject seederObject = HostUtil.Make("ShipSeeder", null, typeof(ShipSeeder));
 
         // Managers and singletons.
@@ -593,23 +592,6 @@ public static class GameScene
             ActivateChildren(parent.GetChild(i));
         }
     }
-
-    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-    /// <summary>Calls a private game method by name, as the scene needs one the game keeps to itself.</summary>
-    internal static object Call(object target, string method, params object[] args)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            foreach (MethodInfo m in t.GetMethods(Any | BindingFlags.DeclaredOnly))
-            {
-                if (m.Name != method || m.GetParameters().Length != args.Length) continue;
-                try { return m.Invoke(target, args); }
-                catch (TargetInvocationException e) { throw e.InnerException ?? e; }
-            }
-        }
-        throw new MissingMethodException(target.GetType().Name, method);
-    }
     #endregion
 }
 
@@ -639,9 +621,7 @@ public class ShipSeeder : MonoBehaviour
         {
             _partsPlaced = true;
             PlaceParts(parts[0], parts[1]);
-            return;
         }
-        if (_pair != null && !_pair.IsInitialized) return;
         if (!_componentsPlaced)
         {
             _componentsPlaced = true;
@@ -715,10 +695,6 @@ public class ShipSeeder : MonoBehaviour
         FO_ShipComponent component = PlaceComponent(connections, type, "PlayerShip_" + type);
         if (component != null)
         {
-            // An inventory that already took stock of the ship's parts learns of the component as one on the ship.
-            FO_Inventory inventory = FO_Inventory.Instance;
-            if (inventory != null && (bool)inventory.Get("_isInitialized"))
-                GameScene.Call(inventory, "AddComponent", component, true);
             used.Add(component.ComponentManager.Connection);
             touched.Add(component.ComponentManager);
             return;

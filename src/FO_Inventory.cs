@@ -485,11 +485,8 @@ public class FO_Inventory : MonoBehaviour
             FO_ShipPart_Details newPart = new FO_ShipPart_Details(part.Seed, part.PartLevel, part.BuildType);
             AddButton(newPart, isPartOfShip ? 0 : 1);
         }
-        else
+        else if (!isPartOfShip)
         {
-            if (isPartOfShip)
-                return;
-
             // increase part count
             ++detailsUI.StackNum;
             detailsUI.Button.NumberOfParts = detailsUI.StackNum;

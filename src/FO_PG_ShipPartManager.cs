@@ -236,13 +236,11 @@ public class FO_PG_ShipPartManager : MonoBehaviour
 
     public void AddConnectionPair(FO_PG_ConnectionPair connection, bool updateMesh)
     {
-        // The midpoint in world space is assigned as a local position, so it matches only when the
-        // connections parent has an identity transform.
         Vector3 middlePoint = (connection.Details.ConnectionA.transform.position + connection.Details.ConnectionB.transform.position) * 0.5f;
         connection.transform.SetParent(_connectionsParent);
         _connectionPairs.Add(connection);
         
-        connection.transform.localPosition = middlePoint;
+        connection.transform.position = middlePoint;
     }
 
     internal void RemoveConnection(FO_PG_ConnectionPair connection)

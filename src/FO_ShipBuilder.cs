@@ -809,6 +809,10 @@ public class FO_ShipBuilder : MonoBehaviour
             if (_currentSelected.Count > 1 && forcedZero)
             {
                 FO_PG_ShipPart otherSelected = _currentSelected[otherIndex] as FO_PG_ShipPart;
+                foreach (FO_PG_ConnectionPair pair in _dockedShip.PartManager.FindConnectedPairs(new List<FO_PG_ShipPart>() { otherSelected }))
+                {
+                    RemoveConnectionFromShip(pair);
+                }
                 _dockedShip.PartManager.RemovePart(otherSelected);
                 _currentSelected.Remove(otherSelected);
                 _hiddenParts.Add(otherSelected);
@@ -1113,9 +1117,9 @@ public class FO_ShipBuilder : MonoBehaviour
             }
 
             OnPartMoved(ourPart, otherPart); 
-            // The reference angle moves by the raw current angle, so the rounding remainder is
-            // dropped and does not build up.
-            _selectedAnglePrevious = currentAngle;
+            // The reference angle moves by the applied step, so the rounding remainder is kept
+            // for the next step and does not build up.
+            _selectedAnglePrevious += angleDiff;
         }
     }
 
@@ -1163,6 +1167,7 @@ public class FO_ShipBuilder : MonoBehaviour
         for(int i=numRequested;i<_ghostConnections.Count;i++)
         {
             _ghostConnections[i].Reset();
+            _ghostConnections[i].NeedsCollisionVerification = false;
             _ghostConnections[i].gameObject.SetActive(false);
         }
 

@@ -58,10 +58,10 @@ public class FO_ShipDockingPapers
         // Offset to whole units
         if(Ship.PartManager.Parts.Count > 0)
         {
-            // Snaps the first part to whole world units. For example, if the part sits at (3.4, 0,
-            // -1.6), the base position shifts by (-0.4, 0, 0.4). With no parts, the base position
-            // is used as is.
-            Vector3 localpos = Ship.PartManager.Parts[0].transform.position;
+            // Snaps the first part to whole units. For example, if the part sits at (3.4, 0, -1.6)
+            // relative to the ship, the base position shifts by (-0.4, 0, 0.4). With no parts, the
+            // base position is used as is.
+            Vector3 localpos = Ship.transform.InverseTransformPoint(Ship.PartManager.Parts[0].transform.position);
             Vector3 rounded = new Vector3(Mathf.Round(localpos.x), Mathf.Round(localpos.y), Mathf.Round(localpos.z));
             finalPos += (rounded - localpos);
         }

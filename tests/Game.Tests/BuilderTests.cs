@@ -15,7 +15,8 @@ public class BuilderTests : SceneTest
         // Part generation runs on worker threads: wait for the seeded ship and the inventory's stock-taking.
         Until(() => !Find("ShipSeeder").GetComponent<ShipSeeder>().enabled && (bool)FO_Inventory.Instance.Get("_isInitialized"));
         _ship = Instance.ActiveShip;
-        Vector3 access = GameScene.BasePosition + new Vector3(0f, 0f, -20f);
+        // Off whole units, as a ship flown in stops anywhere.
+        Vector3 access = GameScene.BasePosition + new Vector3(0f, 0f, -20.4f);
         _ship.GetComponent<Rigidbody>().position = access;
         _ship.transform.position = access;
         Frames(2);
@@ -77,6 +78,7 @@ public class BuilderTests : SceneTest
         Assert.Same(_ship, Instance.ActiveBase.DockedShip.Ship);
         Assert.Equal("BuilderCamera", Camera.main.name);
         Assert.False(_ship.enabled);
+        Assert.Equal(Mathf.Round(_ship.PartManager.Parts[0].transform.position.z), _ship.PartManager.Parts[0].transform.position.z, 3);
 
         Run("press F", "frames 10");
         Assert.Same(_ship, Instance.ActiveShip);
@@ -229,6 +231,84 @@ public class BuilderTests : SceneTest
 
         Run("scroll 10", "frames 2");
         Assert.True((camera.transform.position - camera.Target).magnitude < distance - 2f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void RightDrag_TurnsPartByNearestStep()
+    {
+        Dock();
+        Transform part = _ship.PartManager.Parts[0].transform;
+        Quaternion before = part.rotation;
+        // A slow right-drag of 6 degrees about the movement plane's normal turns the part one 5 degree step.
+        Vector3 normal = FO_ShipBuilderTools.FindMovementPlane(part.position).normal;
+        Run(Mouse(part.position + Vector3.up * 2f), "frames 1", "hold Mouse1", "frames 1");
+        for (int i = 1; i <= 6; i++) Run(Mouse(part.position + Quaternion.AngleAxis(i, normal) * Vector3.up * 2f), "frames 1");
+        Run("release Mouse1", "frames 2");
+        Assert.Equal(5f, 2f * Mathf.Acos(Mathf.Abs(Quaternion.Dot(before, part.rotation))) * Mathf.Rad2Deg, 1);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void StartingShip_ComponentsOfEveryPartAreListed()
+    {
+        Dock();
+        Run("press I", "frames 3");
+        foreach (FO_ShipComponent component in _ship.PartManager.Parts.SelectMany(p => p.ComponentManagers).SelectMany(m => m.ShipComponents))
+            Assert.Equal(0, Entry(component.ComponentType).NumberOfParts);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ConnectionRemovedAndPutBack_KeepsItsPlace()
+    {
+        Dock();
+        FO_PG_ConnectionPair pair = _ship.PartManager.ConnectionPairs[0];
+        Vector3 position = pair.transform.position;
+        Run(Mouse(position), "frames 2", "press Mouse1", "frames 3");
+        Assert.DoesNotContain(pair, _ship.PartManager.ConnectionPairs);
+        Run("press Mouse0", "frames 3");
+        Assert.Contains(pair, _ship.PartManager.ConnectionPairs);
+        Assert.Equal(0f, (pair.transform.position - position).magnitude, 2);
+        Assert.Empty(Errors);
+    }
+
+    /// <summary>Drags the starting ship's first part onto the centre line, which removes its mirror.</summary>
+    FO_PG_ShipPart SnapToCentre()
+    {
+        FO_PG_ShipPart part = _ship.PartManager.Parts[0];
+        Vector3 start = part.WorldBounds.center;
+        Run(Mouse(start), "frames 2", "hold Mouse0", "frames 1");
+        for (int i = 1; i <= 6; i++) Run(Mouse(start - new Vector3(2f * i, 0f, 0f)), "frames 2");
+        Run("release Mouse0", "frames 3");
+        Assert.Same(part, Assert.Single(_ship.PartManager.Parts));
+        return part;
+    }
+
+    [Fact]
+    public void PartSnappedToCentre_MirrorTakesItsConnectionsAlong()
+    {
+        Dock();
+        FO_PG_ConnectionPair pair = _ship.PartManager.ConnectionPairs[0];
+        SnapToCentre();
+        Assert.DoesNotContain(pair, _ship.PartManager.ConnectionPairs);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void PartWithGhostsTakenAway_LeavesNoErrors()
+    {
+        Dock();
+        FO_PG_ShipPart part = SnapToCentre();
+        Run("press I", "frames 3");
+        FO_PartButton entry = Entry(FO_ShipComponentType.None);
+        Vector3 above = part.transform.position + new Vector3(0f, 16f, 0f);
+        DragEntry(entry, above + new Vector3(0f, 10f, 0f), above);
+        FO_PG_ShipPart added = _ship.PartManager.Parts[1];
+        Vector3 start = added.WorldBounds.center;
+        Run(Mouse(start), "frames 2", "hold Mouse0", "frames 1", Mouse(start + new Vector3(3f, 0f, 0f)), "frames 2");
+        Run(Mouse(Find("InventoryPanel").transform), "frames 3", "release Mouse0", "frames 60");
+        Assert.True(added == null);
         Assert.Empty(Errors);
     }
 }
