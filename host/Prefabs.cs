@@ -156,10 +156,14 @@ public static class GamePrefabs
         });
     }
 
-    /// <summary>The ship's gravity device (movement without engines): force, torque, energy.</summary>
+    /// <summary>
+    /// The ship's gravity device (movement without engines): force, torque, energy. A weak fallback: an engine
+    /// group is taken when its useful force per energy, after the device's compensation, beats the device's own
+    /// (ratio 1), which well-placed engine cores (10 per energy against 0.8) do.
+    /// </summary>
     public static FO_GravityDeviceData GravityDevice()
     {
-        return new FO_GravityDeviceData(400f, 200f, 50f);
+        return new FO_GravityDeviceData(40f, 40f, 50f) { AdditiveRatio = 1f };
     }
     #endregion
 
@@ -470,9 +474,9 @@ public static class GamePrefabs
             return w;
         }
         w.Set("_damage", (type == FO_ShipComponentType.Laser_Beam ? 2f : 0.5f) * scale).Set("_cooldown", 0f);
-        // The straight beam: CX_VisualEffect_Beam stretches its visual (a mesh from z 0 to 1) along z.
+        // The straight beam: CX_VisualEffect_Beam stretches its visual (a mesh from z 0 to 1) along z, from the
+        // weapon's pivot, where FO_Weapon_Beam casts its ray and turns the beam toward the hit.
         GameObject beam = Child("Beam", t);
-        beam.transform.localPosition = new Vector3(0, 0.6f, 0);
         MeshRenderer beamR = Visual("BeamVisual", beam.transform, new Vector3(0.2f * scale, 0.2f * scale, 1f), new Vector3(0, 0, 0.5f), false);
         beamR.sharedMaterial = HostUtil.Material("Beam_" + type);
         CX_VisualEffect_Beam fx = beam.AddComponent<CX_VisualEffect_Beam>();

@@ -12,13 +12,15 @@ using UnityEngine.UI;
 public static class GameScene
 {
     #region Layout ------------------------------------------------------------
-    public static readonly Vector3 ShipStart = Vector3.zero;
-    public static readonly Vector3 BasePosition = new Vector3(0f, 0f, 150f);
+    // The play area lies 1000 below the world origin: there the enemy builder assembles its design ships and the
+    // region's part sets stand, hidden but with their colliders (both are built at the origin).
+    public static readonly Vector3 ShipStart = new Vector3(0f, -1000f, 0f);
+    public static readonly Vector3 BasePosition = ShipStart + new Vector3(0f, 0f, 150f);
     public static readonly Vector3[] AsteroidPositions =
     {
-        new Vector3(250f, 0f, 350f),
-        new Vector3(-320f, 40f, 380f),
-        new Vector3(120f, -60f, -420f),
+        ShipStart + new Vector3(250f, 0f, 350f),
+        ShipStart + new Vector3(-320f, 40f, 380f),
+        ShipStart + new Vector3(120f, -60f, -420f),
     };
     const int IgnoreRaycastLayer = 2; // Unity's built-in "Ignore Raycast" layer
     #endregion
@@ -281,18 +283,19 @@ public static class GameScene
     static GameObject BuildRegion()
     {
         GameObject go = HostUtil.Make("Region", null, typeof(FO_Region), typeof(FO_LevelObject));
-        go.transform.position = new Vector3(0f, 0f, 600f);
+        go.transform.position = ShipStart + new Vector3(0f, 0f, 600f);
         FO_Region region = go.GetComponent<FO_Region>();
         region.Set("_ID", 0).Set("_radius", 1500f).Set("_spawnRadius", 500f);
 
         GameObject builder = HostUtil.Make("EnemyShipBuilder", go.transform, typeof(FO_EnemyShipBuilder));
-        // Region part sets are generated out of sight, far below the play area.
+        // Region part sets are generated under this parent; they keep the world origin as their place.
         GameObject regionParts = HostUtil.Make("RegionParts", builder.transform);
-        regionParts.transform.position = new Vector3(0f, -20000f, 0f);
         FO_EnemyShipBuilder enemyBuilder = builder.GetComponent<FO_EnemyShipBuilder>();
         enemyBuilder.Set("_regionsParent", regionParts.transform)
             .Set("_regionSeeds", new List<int> { 1001 })
-            .Set("_desiredShipSeeds", new List<int> { 2001, 2002 });
+            .Set("_desiredShipSeeds", new List<int> { 2001, 2002 })
+            // Room for the first mirrored pair of generated parts (each up to about 13 across) and secondary parts beside them.
+            .Set("_shipSize", new Vector3(50f, 25f, 50f));
         regionParts.SetActive(true);
 
         GameObject actors = HostUtil.Make("ActorManager", go.transform, typeof(FO_ActorManager));
@@ -652,8 +655,10 @@ public class ShipSeeder : MonoBehaviour
         if (conA == null) return;
         FO_PG_Connection conB = otherPart.FindBestReflectedConnection(conA.Normal);
         if (conB == null) return;
-        part.transform.localRotation = Quaternion.FromToRotation(conA.Normal, Vector3.left);
-        otherPart.transform.localRotation = Quaternion.FromToRotation(conB.Normal, Vector3.right);
+        // Turned about their axis of revolution only, which stays on the ship's forward axis: the end caps face
+        // straight ahead and back, so engines on the rear caps push along the ship.
+        part.transform.localRotation = Quaternion.FromToRotation(new Vector3(conA.Normal.x, conA.Normal.y, 0f), Vector3.left);
+        otherPart.transform.localRotation = Quaternion.FromToRotation(new Vector3(conB.Normal.x, conB.Normal.y, 0f), Vector3.right);
         float xSize = part.WorldBounds.extents.x;
         float min = FO_GameData.Instance.ConnectionPair_minPartSpacing + xSize;
         Vector3 pos = Vector3.right * (min + FO_GameData.Instance.ConnectionPair_minPartSpacing * 0.5f);
@@ -674,9 +679,13 @@ public class ShipSeeder : MonoBehaviour
     {
         HashSet<FO_PG_Connection> used = new HashSet<FO_PG_Connection> { _conA, _conB };
         HashSet<FO_ComponentManager> touched = new HashSet<FO_ComponentManager>();
-        // Engines on both parts' most rear-facing faces, weapons on their most forward-facing faces.
-        foreach (FO_PG_ShipPart part in parts)
-            Place(part, Vector3.back, FO_ShipComponentType.Engine, used, touched);
+        // Engines on both parts' most rear-facing faces as twins (FO_EnemyShipBuilder.GenerateTwinComponents), the
+        // second at the first one's mirror image across x = 0, so their thrust is balanced; weapons on the most
+        // forward-facing faces.
+        FO_ShipComponent engine = Place(parts[0], Vector3.back, FO_ShipComponentType.Engine, used, touched);
+        if (engine != null)
+            Place(parts[1], Vector3.back, FO_ShipComponentType.Engine, used, touched, Ship.transform.TransformPoint(
+                Vector3.Scale(Ship.transform.InverseTransformPoint(engine.transform.position), new Vector3(-1f, 1f, 1f))));
         Place(parts[0], Vector3.forward, FO_ShipComponentType.Laser_Beam, used, touched);
         Place(parts[1], Vector3.forward, FO_ShipComponentType.Tractor_Beam, used, touched);
         Place(parts[0], Vector3.forward, FO_ShipComponentType.Laser_Blaster, used, touched);
@@ -686,27 +695,30 @@ public class ShipSeeder : MonoBehaviour
 
     static readonly int[,] Sizes = { { 2, 2 }, { 1, 2 }, { 2, 1 }, { 1, 1 } };
 
-    void Place(FO_PG_ShipPart part, Vector3 direction, FO_ShipComponentType type,
-        HashSet<FO_PG_Connection> used, HashSet<FO_ComponentManager> touched)
+    FO_ShipComponent Place(FO_PG_ShipPart part, Vector3 direction, FO_ShipComponentType type,
+        HashSet<FO_PG_Connection> used, HashSet<FO_ComponentManager> touched, Vector3? near = null)
     {
         List<FO_PG_Connection> connections = part.Connections;
         connections.RemoveAll(c => used.Contains(c));
         connections.Sort((a, b) => Vector3.Dot(b.WorldNormal, direction).CompareTo(Vector3.Dot(a.WorldNormal, direction)));
-        FO_ShipComponent component = PlaceComponent(connections, type, "PlayerShip_" + type);
+        FO_ShipComponent component = PlaceComponent(connections, type, "PlayerShip_" + type, near);
         if (component != null)
         {
             used.Add(component.ComponentManager.Connection);
             touched.Add(component.ComponentManager);
-            return;
+            return component;
         }
         Debug.LogWarning("ShipSeeder: no room for " + type + " on " + part.name);
+        return null;
     }
 
     /// <summary>
     /// As the builder's AddComponent: the largest prefab of the type that fits on the first of the
-    /// connections (in order) whose component grid has room. Null when none has.
+    /// connections (in order) whose component grid has room, at the free area nearest the given world
+    /// point (else the face's centre). Null when none has.
     /// </summary>
-    public static FO_ShipComponent PlaceComponent(List<FO_PG_Connection> connections, FO_ShipComponentType type, string name)
+    public static FO_ShipComponent PlaceComponent(List<FO_PG_Connection> connections, FO_ShipComponentType type, string name,
+        Vector3? near = null)
     {
         foreach (FO_PG_Connection con in connections)
         {
@@ -718,6 +730,9 @@ public class ShipSeeder : MonoBehaviour
                 if (prefab == null) continue;
                 List<FO_ComponentPlacementOption> options = manager.Grid.FindAvailableAreas(prefab);
                 if (options.Count == 0) continue;
+                Vector3 target = near ?? con.transform.position;
+                options.Sort((a, b) => (manager.transform.TransformPoint(a.LocalLocation) - target).sqrMagnitude
+                    .CompareTo((manager.transform.TransformPoint(b.LocalLocation) - target).sqrMagnitude));
                 FO_ShipComponent component = Instantiate(prefab);
                 component.name = name;
                 manager.AddComponent(component, options[0]);

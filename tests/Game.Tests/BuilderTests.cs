@@ -16,7 +16,7 @@ public class BuilderTests : SceneTest
         Until(() => !Find("ShipSeeder").GetComponent<ShipSeeder>().enabled && (bool)FO_Inventory.Instance.Get("_isInitialized"));
         _ship = Instance.ActiveShip;
         // Off whole units, as a ship flown in stops anywhere.
-        Vector3 access = GameScene.BasePosition + new Vector3(0f, 0f, -20.4f);
+        Vector3 access = Find("Base").transform.position + new Vector3(0f, 0f, -20.4f);
         _ship.GetComponent<Rigidbody>().position = access;
         _ship.transform.position = access;
         Frames(2);

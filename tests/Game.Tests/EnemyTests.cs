@@ -10,8 +10,8 @@ public class EnemyTests : SceneTest
     public void Wave_SpawnsOnRegionSpawnSphere()
     {
         Assert.Empty(Instance.Enemies);
-        for (int i = 0; i < 60 && Instance.Enemies.Count == 0; i++)
-            Frames(10);
+        for (int i = 0; i < 600 && Instance.Enemies.Count == 0; i++)
+            Frames(1);
 
         Assert.NotEmpty(Instance.Enemies);
         FO_Region region = Find("Region").GetComponent<FO_Region>();
@@ -31,13 +31,12 @@ public class EnemyTests : SceneTest
         List<FO_EnemyShip> designs = new List<FO_EnemyShip>();
         first.OnShipCompleted += designs.Add;
 
-        // A second builder with the same region and ship seeds, its parts generated out of sight.
+        // A second builder with the same region and ship seeds and ship size.
         GameObject go = HostUtil.Make("EnemyShipBuilder2", null, typeof(FO_EnemyShipBuilder));
         GameObject parts = HostUtil.Make("RegionParts2", go.transform);
-        parts.transform.position = new Vector3(0f, 20000f, 0f);
         parts.SetActive(true);
         FO_EnemyShipBuilder second = go.GetComponent<FO_EnemyShipBuilder>();
-        second.Set("_regionsParent", parts.transform)
+        second.Set("_regionsParent", parts.transform).Set("_shipSize", first.Get("_shipSize"))
               .Set("_regionSeeds", new List<int> { 1001 })
               .Set("_desiredShipSeeds", new List<int> { 2001 });
         List<FO_EnemyShip> otherDesigns = new List<FO_EnemyShip>();
@@ -50,6 +49,8 @@ public class EnemyTests : SceneTest
         Assert.NotEmpty(designs);
         Assert.NotEmpty(otherDesigns);
         Assert.Equal(Describe(designs[0]), Describe(otherDesigns[0]));
+        // The design grew past its first part set (one centred part or a mirrored pair).
+        Assert.True(designs[0].PartManager.Parts.Count > 2, "parts " + designs[0].PartManager.Parts.Count);
         Assert.True(designs[0].Weapons.Count > 0 || designs[0].GetComponentsInChildren<FO_Weapon>(true).Length > 0);
         Assert.Empty(Errors);
     }

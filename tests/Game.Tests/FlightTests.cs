@@ -33,19 +33,25 @@ public class FlightTests : SceneTest
         Assert.True(gForce.GetComponent<FO_VisualEffect_GForce>().Get("_effectBase") is MeshRenderer shell
             && shell.material.GetColor("_TintColor").a > 0f);
 
-        Run("hold W", "frames 30", "release W", "frames 30");
-        Vector3 position = ship.transform.position;
+        // Held on, the engines carry the ship well past the speed the gravity device alone guarantees in this mode.
+        Run("frames 90");
+        float topSpeed = Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
+        float guaranteed = FO_GameData.Instance.Ship_Speed_MinMax * ship.Energy.Engine / ship.MaxEnergy.Engine;
+        Assert.True(topSpeed > guaranteed * 2f, "top speed " + topSpeed + ", guaranteed " + guaranteed);
+
+        Run("release W", "frames 30");
+        Vector3 position = ship.transform.position - GameScene.ShipStart;
         Assert.True(position.z > 5f && Mathf.Abs(position.x) < 1f, "position " + position);
         float speedAfter = Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
-        Assert.True(speedAfter < speedHeld * 0.5f, "speed after release " + speedAfter);
+        Assert.True(speedAfter < topSpeed * 0.5f, "speed after release " + speedAfter);
         // The camera stays over the ship's shoulder, behind it at its starting distance.
         Assert.Equal(cameraDistance, (camera.position - ship.transform.position).magnitude, 0);
-        Assert.True(camera.position.z < position.z);
+        Assert.True(camera.position.z < ship.transform.position.z);
 
-        // S backs the ship off no faster than W drove it forward.
+        // S has no engine behind it: the gravity device backs the ship off at its own pace.
         Run("frames 60", "hold S", "frames 30", "release S");
         float speedBack = -Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
-        Assert.InRange(speedBack, speedHeld * 0.5f, speedHeld * 1.5f);
+        Assert.InRange(speedBack, 1f, guaranteed * 0.5f);
         Assert.Empty(Errors);
     }
 
@@ -122,7 +128,7 @@ public class FlightTests : SceneTest
         Assert.False(panel.activeSelf);
 
         // Fly into the base's access area and dock with F, as the player does.
-        Run("mouse 960 540", "hold W", "frames 360", "release W", "frames 60", "press F", "frames 2");
+        Run("mouse 960 540", "hold W", "frames 70", "release W", "frames 90", "press F", "frames 2");
         Assert.True(Instance.IsInBase);
         Assert.True(Find("BuilderCamera").activeSelf);
         Assert.False(Find("GameCamera").activeSelf);

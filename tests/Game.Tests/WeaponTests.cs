@@ -46,6 +46,9 @@ public class WeaponTests : SceneTest
         AimAt(enemy.transform.position);
         Run("hold Mouse0", "frames 30");
         Assert.True(enemy.NormalizedHealth < before, "health " + enemy.NormalizedHealth);
+        // The beam's visual starts where the weapon casts its ray and points at what it hits.
+        Transform visual = beam.GetComponentInChildren<CX_VisualEffect_Beam>().transform;
+        Assert.True(Vector3.Angle(visual.forward, enemy.transform.position - visual.position) < 5f, "beam turned " + visual.eulerAngles);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
