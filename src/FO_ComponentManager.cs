@@ -216,6 +216,7 @@ public class FO_ComponentManager : FO_BuilderSelectable
     {
         CX_Utility.DestroyChildren(_generatedVisualsParent);
         _shipComponentVisuals.Clear();
+        _thrusters.Clear();
         List<FO_ComponentGridNeighbourGroup> neighbourGroups = Grid.FindNeighbourGroups(FO_ShipComponentType.Engine);
 
         foreach (FO_ComponentGridNeighbourGroup nog in neighbourGroups)
@@ -237,9 +238,6 @@ public class FO_ComponentManager : FO_BuilderSelectable
             }
 
             thrust.Generate(border, transform.InverseTransformDirection(_connection.WorldNormal), _owner.SectionSize, engineCores, _owner.UV_Shapes, Connection.Owner);
-            // The thruster list is cleared for each group, so after the loop it holds only the
-            // last group's engines.
-            _thrusters.Clear();
             for (int i = 0; i < engineCores.Count; i++)
             {
                 _thrusters.Add(engineCores[i]);

@@ -178,6 +178,28 @@ public class BuilderTests : SceneTest
     }
 
     [Fact]
+    public void EngineDroppedOverInventory_ShipIsSlowerAfterLeaving()
+    {
+        Dock();
+        Run("press F", "frames 5", "hold W", "frames 95", "release W");
+        float before = _ship.ShipRigidBody.velocity.magnitude;
+        Run("frames 120");
+        Dock();
+        Run("press I", "frames 3");
+        FO_EngineCore engine = _ship.GetComponentsInChildren<FO_EngineCore>().First();
+        Vector3 start = engine.GetComponentInChildren<Collider>().bounds.center;
+        Run(Mouse(start), "frames 2", "hold Mouse0", "frames 1");
+        for (int i = 1; i <= 6; i++) Run(Mouse(start + new Vector3(3f * i, 0f, 0f)), "frames 2");
+        Run(Mouse(Find("InventoryPanel").transform), "frames 3", "release Mouse0", "frames 3");
+        Assert.DoesNotContain(engine, _ship.PartManager.FindEngineCores());
+
+        Run("press I", "frames 2", "press F", "frames 5", "hold W", "frames 95", "release W");
+        Assert.True(_ship.ShipRigidBody.velocity.magnitude < before * 0.5f,
+            "top speed " + _ship.ShipRigidBody.velocity.magnitude + " against " + before + " with both engines");
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void ItemDroppedOverInventory_GoesBackToStock()
     {
         Dock();
