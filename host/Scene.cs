@@ -22,6 +22,8 @@ public static class GameScene
         ShipStart + new Vector3(-320f, 40f, 380f),
         ShipStart + new Vector3(120f, -60f, -420f),
     };
+    /// <summary>The game camera's place over the ship's shoulder, relative to the ship.</summary>
+    public static readonly Vector3 CameraOffset = new Vector3(0f, 6f, -22f);
     const int IgnoreRaycastLayer = 2; // Unity's built-in "Ignore Raycast" layer
     #endregion
 
@@ -323,10 +325,12 @@ public static class GameScene
     static GameObject BuildCameras(FO_Ship ship)
     {
         GameObject go = HostUtil.Make("CameraManager", null, typeof(FO_CameraManager));
+        go.transform.position = ShipStart;
 
+        // FO_GameCamera_OTS keeps its distance from its local position: the over-the-shoulder offset.
         GameObject game = HostUtil.Make("GameCamera", go.transform, typeof(Camera), typeof(FO_GameCamera_OTS));
         game.tag = "MainCamera";
-        game.transform.position = ShipStart + new Vector3(0f, 6f, -22f);
+        game.transform.localPosition = CameraOffset;
         game.transform.LookAt(ShipStart + new Vector3(0f, 2f, 0f));
         Camera gameCamera = game.GetComponent<Camera>();
         gameCamera.fieldOfView = 60f;

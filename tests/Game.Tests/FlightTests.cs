@@ -21,7 +21,6 @@ public class FlightTests : SceneTest
         Frames(60);
         FO_Ship ship = Ship;
         Transform camera = Find("GameCamera").transform;
-        float cameraDistance = (camera.position - ship.transform.position).magnitude;
 
         Run("hold W", "frames 30");
         float speedHeld = Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
@@ -44,8 +43,8 @@ public class FlightTests : SceneTest
         Assert.True(position.z > 5f && Mathf.Abs(position.x) < 1f, "position " + position);
         float speedAfter = Vector3.Dot(ship.ShipRigidBody.velocity, ship.transform.forward);
         Assert.True(speedAfter < topSpeed * 0.5f, "speed after release " + speedAfter);
-        // The camera stays over the ship's shoulder, behind it at its starting distance.
-        Assert.Equal(cameraDistance, (camera.position - ship.transform.position).magnitude, 0);
+        // The camera stays over the ship's shoulder, behind it at the scene's offset.
+        Assert.Equal(GameScene.CameraOffset.magnitude, (camera.position - ship.transform.position).magnitude, 0);
         Assert.True(camera.position.z < ship.transform.position.z);
 
         // S has no engine behind it: the gravity device backs the ship off at its own pace.
