@@ -75,13 +75,18 @@ public class FlightTests : SceneTest
     }
 
     [Fact]
-    public void FloatingOrigin_ShipPast2000_ShiftsShipAndAsteroidsBack()
+    public void FloatingOrigin_ShipPast2000_ShiftsShipAsteroidsAndEnemiesBack()
     {
-        Frames(60);
+        for (int i = 0; i < 600 && Instance.Enemies.Count == 0; i++)
+            Frames(1);
         Vector3 far = new Vector3(1800f, 0f, 900f);
         Ship.transform.position = far;
         GameObject[] asteroids = Object.FindObjectsOfType<FO_MinableVoxelManager>().Select(a => a.gameObject).ToArray();
         Vector3[] before = asteroids.Select(a => a.transform.position).ToArray();
+        Transform enemy = Instance.Enemies[0].transform;
+        Transform region = Find("Region").transform;
+        Vector3 enemyFromRegion = enemy.position - region.position;
+        Vector3 enemyFromShip = enemy.position - far;
 
         Frames(1);
         Vector3 offset = Ship.transform.position - far;
@@ -91,6 +96,9 @@ public class FlightTests : SceneTest
             Assert.True((asteroids[i].transform.position - before[i] - offset).magnitude < 0.5f,
                 asteroids[i].name + " moved by " + (asteroids[i].transform.position - before[i]) + ", ship by " + offset);
         Assert.True((Find("Base").transform.position - (GameScene.BasePosition + offset)).magnitude < 0.5f);
+        // An enemy moves once, with the region it sits in: it keeps its place relative to both (up to a frame's flight).
+        Assert.True((enemy.position - region.position - enemyFromRegion).magnitude < 5f, "enemy from region " + (enemy.position - region.position));
+        Assert.True((enemy.position - Ship.transform.position - enemyFromShip).magnitude < 5f, "enemy from ship " + (enemy.position - Ship.transform.position));
     }
 
     [Fact]
