@@ -758,9 +758,9 @@ public class FO_Ship : MonoBehaviour {
 
         if (brakeEvaluation != null) {
             for (int i = 0; i < thrusterUsage.Count; ++i) {
-                thrusterUsage[i].Usage = Mathf.Max(thrusterUsage[i].Usage, Mathf.Clamp01(evaluation.ThrusterUsage[i].Usage * desiredUsage + brakeEvaluation.ThrusterUsage[i].Usage * brakeUsage));
+                thrusterUsage[i].Usage = Mathf.Max(thrusterUsage[i].Usage, Mathf.Clamp01((evaluation == null ? 0 : evaluation.ThrusterUsage[i].Usage * desiredUsage) + brakeEvaluation.ThrusterUsage[i].Usage * brakeUsage));
             }
-        } else {
+        } else if (evaluation != null) {
             for (int i = 0; i < thrusterUsage.Count; ++i) {
                 thrusterUsage[i].Usage = Mathf.Max(thrusterUsage[i].Usage, Mathf.Clamp01(evaluation.ThrusterUsage[i].Usage * desiredUsage));
             }
@@ -878,6 +878,7 @@ public class FO_Ship : MonoBehaviour {
         _engineCores.Clear();
         foreach (var part in PartManager.Parts) {
             foreach (var componentManager in part.ComponentManagers) {
+                componentManager.RecalculateComponentStats();
                 _engineCores.AddRange(componentManager.Thrusters);
             }
         }

@@ -262,12 +262,17 @@ public class BuilderTests : SceneTest
         Dock();
         Transform part = _ship.PartManager.Parts[0].transform;
         Quaternion before = part.rotation;
+        FO_EngineCore engine = part.GetComponentInChildren<FO_EngineCore>();
+        Vector3 torqueBefore = engine.CalculatedTorque;
         // A slow right-drag of 6 degrees about the movement plane's normal turns the part one 5 degree step.
         Vector3 normal = FO_ShipBuilderTools.FindMovementPlane(part.position).normal;
         Run(Mouse(part.position + Vector3.up * 2f), "frames 1", "hold Mouse1", "frames 1");
         for (int i = 1; i <= 6; i++) Run(Mouse(part.position + Quaternion.AngleAxis(i, normal) * Vector3.up * 2f), "frames 1");
         Run("release Mouse1", "frames 2");
         Assert.Equal(5f, 2f * Mathf.Acos(Mathf.Abs(Quaternion.Dot(before, part.rotation))) * Mathf.Rad2Deg, 1);
+        // Once the ship leaves, the part's engine pushes from its new place.
+        Run("press F", "frames 5");
+        Assert.True((engine.CalculatedTorque - torqueBefore).magnitude > 10f, "torque " + engine.CalculatedTorque + ", before " + torqueBefore);
         Assert.Empty(Errors);
     }
 

@@ -20,9 +20,25 @@ public class EnemyTests : SceneTest
             Assert.Equal(region.SpawnRadius, (enemy.transform.position - region.transform.position).magnitude, 1);
             Assert.Equal(GameLayers.Enemy, enemy.gameObject.layer);
             Assert.NotEmpty(enemy.PartManager.Parts);
+            // The copy's engines push as the design's do from the same places.
+            FO_EngineCore[] cores = enemy.GetComponentsInChildren<FO_EngineCore>(true);
+            FO_EngineCore[] designCores = Designs().First(d => Seeds(d) == Seeds(enemy)).GetComponentsInChildren<FO_EngineCore>(true);
+            Assert.Equal(designCores.Length, cores.Length);
+            for (int i = 0; i < cores.Length; i++)
+            {
+                Assert.True((cores[i].CalculatedForce - designCores[i].CalculatedForce).magnitude < 5f, "force " + cores[i].CalculatedForce + ", design's " + designCores[i].CalculatedForce);
+                Assert.True((cores[i].CalculatedTorque - designCores[i].CalculatedTorque).magnitude < 5f, "torque " + cores[i].CalculatedTorque + ", design's " + designCores[i].CalculatedTorque);
+            }
         }
         Assert.Empty(Errors);
     }
+
+    static IEnumerable<FO_EnemyShip> Designs()
+    {
+        return ((List<FO_ShipDesign>)Find("EnemyShipBuilder").GetComponent<FO_EnemyShipBuilder>().Get("_generatedShipDesigns")).Select(d => d.ShipDesign);
+    }
+
+    static string Seeds(FO_EnemyShip ship) { return string.Join(",", ship.PartManager.Parts.Select(p => p.Seed)); }
 
     [Fact]
     public void Designs_SameSeedsGiveSameParts()
@@ -90,6 +106,7 @@ public class EnemyTests : SceneTest
         float endDot = Vector3.Dot(enemy.transform.forward, (player.transform.position - enemy.transform.position).normalized);
         Assert.True(endDot > 0.5f && endDot > startDot, "start " + startDot + " end " + endDot);
         Assert.True(projectiles > 0);
+        Assert.Empty(Errors);
     }
 
     [Fact]
