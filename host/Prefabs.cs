@@ -555,9 +555,7 @@ public static class GamePrefabs
         body.drag = 0.5f;
         body.angularDrag = 2f;
         T ship = go.AddComponent<T>();
-        // Enemies sit under the region's actor manager, which the floating origin already moves.
-        if (typeof(T) != typeof(FO_EnemyShip))
-            go.AddComponent<FO_LevelObject>();
+        go.AddComponent<FO_LevelObject>();
         Transform t = go.transform;
         GameObject pm = Child("PartManager", t);
         FO_PG_ShipPartManager manager = player || typeof(T) == typeof(FO_FreightVessel)

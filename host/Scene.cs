@@ -300,10 +300,12 @@ public static class GameScene
             .Set("_shipSize", new Vector3(50f, 25f, 50f));
         regionParts.SetActive(true);
 
-        GameObject actors = HostUtil.Make("ActorManager", go.transform, typeof(FO_ActorManager));
+        // Outside the region: the enemies it parents move with a floating-origin shift by their own FO_LevelObject.
+        GameObject actors = HostUtil.Make("ActorManager", null, typeof(FO_ActorManager));
         actors.GetComponent<FO_ActorManager>()
             .Set("_activeRegion", region).Set("_enemyBuilder", enemyBuilder)
             .Set("_maxSpawnCount", 3).Set("_enemyLayer", GameLayers.Mask(GameLayers.Enemy));
+        actors.SetActive(true);
         ActivateChildren(go.transform);
         return go;
     }
