@@ -285,7 +285,8 @@ public static class GameScene
     static GameObject BuildRegion()
     {
         GameObject go = HostUtil.Make("Region", null, typeof(FO_Region), typeof(FO_LevelObject));
-        go.transform.position = ShipStart + new Vector3(0f, 0f, 600f);
+        // Every point of the spawn sphere lies farther than an enemy's detection radius (500) from the ship's start and the base.
+        go.transform.position = ShipStart + new Vector3(0f, 0f, 1200f);
         FO_Region region = go.GetComponent<FO_Region>();
         region.Set("_ID", 0).Set("_radius", 1500f).Set("_spawnRadius", 500f);
 

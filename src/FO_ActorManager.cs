@@ -51,9 +51,8 @@ public class FO_ActorManager : MonoBehaviour
         if (FO_InstanceData.Instance.Enemies.Count == 0 && _enemyBuilder.IsReady() && FO_InstanceData.Instance.ActiveShip != null)
         {
             Vector3 shipPos = FO_InstanceData.Instance.ActiveShip.transform.position;
-            // The int Range excludes its max, so 1 to _maxSpawnCount-1 ships are spawned, e.g. 1
-            // to 4 with the default 5. shipPos is passed in but not used.
-            StartCoroutine(SpawnEnemiesOverTime(shipPos, UnityEngine.Random.Range(1, _maxSpawnCount)));
+            // 1 to _maxSpawnCount ships are spawned (the int Range excludes its max). shipPos is passed in but not used.
+            StartCoroutine(SpawnEnemiesOverTime(shipPos, UnityEngine.Random.Range(1, _maxSpawnCount + 1)));
         }
     }
 

@@ -255,8 +255,7 @@ public class FO_Ship : MonoBehaviour {
     public virtual void InflictDamage(float damage) {
         if (_isDestroyed) { return; }
         _currentHullHealth -= damage;
-        // Health may reach exactly zero without destruction; only a value below zero starts it.
-        if (_currentHullHealth < 0) {
+        if (_currentHullHealth <= 0) {
             StartDestroy();
         }
     }

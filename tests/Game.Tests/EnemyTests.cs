@@ -15,9 +15,15 @@ public class EnemyTests : SceneTest
 
         Assert.NotEmpty(Instance.Enemies);
         FO_Region region = Find("Region").GetComponent<FO_Region>();
+        float detection = (float)Instance.Enemies[0].GetComponentInChildren<FO_AI_Expert_Target>(true).Get("_detectionRadius");
+        // No point of the spawn sphere lies in detection range of the ship's start or the base.
+        foreach (Vector3 place in new[] { GameScene.ShipStart, GameScene.BasePosition })
+            Assert.True((region.transform.position - place).magnitude - region.SpawnRadius > detection, "region at " + region.transform.position);
         foreach (FO_EnemyShip enemy in Instance.Enemies)
         {
             Assert.Equal(region.SpawnRadius, (enemy.transform.position - region.transform.position).magnitude, 1);
+            // It appears out of detection range of the ship's start, so an idle ship is not attacked at once.
+            Assert.True((enemy.transform.position - GameScene.ShipStart).magnitude > detection, "enemy at " + enemy.transform.position);
             Assert.Equal(GameLayers.Enemy, enemy.gameObject.layer);
             Assert.NotEmpty(enemy.PartManager.Parts);
             // The copy's engines push as the design's do from the same places.

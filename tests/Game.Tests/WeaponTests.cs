@@ -96,7 +96,8 @@ public class WeaponTests : SceneTest
     public void PlayerDeath_RebuildsSceneWithNewShip()
     {
         FO_Ship ship = ReadyPlayerShip();
-        ship.InflictDamage(1000f);
+        // Damage equal to the hull leaves it at exactly 0, which destroys the ship.
+        ship.InflictDamage((float)ship.Get("_totalHullHealth"));
         Frames(10);
         Assert.True(ship == null);
         FO_Ship newShip = Instance.ActiveShip;
