@@ -248,7 +248,7 @@ public class CX_Box : CX_IntersectObject
     {
       pointDistances.Add(new PointDistance
       {
-        Point = point,
+        Point = Corners[i],
         Distance = (point - Corners[i]).magnitude,
         Index = i
       });

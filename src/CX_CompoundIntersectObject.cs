@@ -31,7 +31,7 @@ public class CX_CompoundIntersectObject : CX_IntersectObject
     }
 
     /// <summary>
-    /// Members are refreshed before the group's own dirty flag is cleared.
+    /// Members, boxes included, are refreshed before the group's own dirty flag is cleared.
     /// </summary>
     public override void UpdateCoordinates()
     {
@@ -43,6 +43,9 @@ public class CX_CompoundIntersectObject : CX_IntersectObject
         }
         foreach (CX_Line line in _lines) {
             line.UpdateCoordinates();
+        }
+        foreach (CX_Box box in _boxes) {
+            box.UpdateCoordinates();
         }
         base.UpdateCoordinates();
     }

@@ -124,9 +124,10 @@ public abstract class CX_IntersectObject
         float sc, sN = D, sD = D;
         float tc, tN = D, tD = D;
 
-        // Near-parallel when the determinant is below 0.01 or the cosine between directions
-        // exceeds 0.99. For example, unit vectors 8 degrees apart give a cosine of about 0.990.
-        if ((D < 0.01f) || (c / (L1.Magnitude * L2.Magnitude) > 0.99f))
+        // Near-parallel when D / (a * b), the squared sine of the angle between the segments, is
+        // at most 0.01 or the cosine between directions exceeds 0.99. For example, unit vectors 8
+        // degrees apart give a cosine of about 0.990.
+        if ((D <= 0.01f * a * b) || (c / (L1.Magnitude * L2.Magnitude) > 0.99f))
         {
             sN = 0.0f;
             sD = 1.0f;
@@ -184,10 +185,9 @@ public abstract class CX_IntersectObject
             }
         }
 
-        // Numerators below 0.01 snap to 0. A tiny but real start-side parameter therefore reports
-        // as exactly 0.
-        sc = (Mathf.Abs(sN) < 0.01f ? 0.0f : sN / sD);
-        tc = (Mathf.Abs(tN) < 0.01f ? 0.0f : tN / tD);
+        // A point within 0.01 units of a segment's start snaps to parameter 0.
+        sc = (Mathf.Abs(sN) * L1.Magnitude <= 0.01f * sD ? 0.0f : sN / sD);
+        tc = (Mathf.Abs(tN) * L2.Magnitude <= 0.01f * tD ? 0.0f : tN / tD);
         distance1 = sc;
         distance2 = tc;
         // isParallel is true whenever s ends at 0, including non-parallel cases where the closest
@@ -254,7 +254,7 @@ public abstract class CX_IntersectObject
         float sc, tc;
 
         // compute the line parameters of the two closest points
-        if ((D < 0.01f) || (c / (L1.Magnitude * L2.Magnitude) > 0.99f))
+        if ((D <= 0.01f * a * b) || (c / (L1.Magnitude * L2.Magnitude) > 0.99f))
         {
             // the lines are almost parallel
             sc = 0.0f;
@@ -347,8 +347,8 @@ public abstract class CX_IntersectObject
     }
 
     /// <summary>
-    /// Separating-axis test on the box's axes only, with the segment's two endpoints projected onto
-    /// each axis. Leeway is not applied here.
+    /// Separating-axis test on the box's axes and on their cross products with the segment, with
+    /// the segment's two endpoints projected onto each axis. Leeway is not applied here.
     /// </summary>
     public static bool Intersects(CX_Box box, CX_Line line, float leeway)
     {
@@ -363,14 +363,20 @@ public abstract class CX_IntersectObject
             if (kvp.Value.Max < axis.Min || kvp.Value.Min > axis.Max) {
                 return false;
             }
+            Vector3 crossAxis = Vector3.Cross(line.Direction, kvp.Key);
+            axis = new AxisProjection(crossAxis, dirs);
+            AxisProjection boxAxis = new AxisProjection(crossAxis, box.Corners);
+            if (boxAxis.Max < axis.Min || boxAxis.Min > axis.Max) {
+                return false;
+            }
         }
         return true;
     }
 
     /// <summary>
     /// Coarse check: the capsule endpoints are moved into box space via TransformPoint, padded by
-    /// the radius, and compared against the extents. The fine test then checks only spheres at the
-    /// two endpoints, so a contact along the middle of the capsule's length is not tested.
+    /// the radius, and compared against the extents. The fine test then checks spheres at the two
+    /// endpoints and the segment between them.
     /// </summary>
     public static bool Intersects(CX_Box box, CX_Capsule capsule, float leeway)
     {
@@ -386,7 +392,8 @@ public abstract class CX_IntersectObject
             -box.Extents.y < cMax.y && box.Extents.y > cMin.y &&
             -box.Extents.z < cMax.z && box.Extents.z > cMin.z) {
             intersects = Intersects(box, new CX_Sphere(capsule.Line.Start, capsule.Radius), leeway) ||
-                Intersects(box, new CX_Sphere(capsule.Line.End, capsule.Radius), leeway);
+                Intersects(box, new CX_Sphere(capsule.Line.End, capsule.Radius), leeway) ||
+                Intersects(box, capsule.Line, leeway);
         }
 
         if (intersects) {

@@ -67,6 +67,37 @@ public class IntersectTests
     }
 
     [Fact]
+    public void Box_HitByCapsuleThroughIt()
+    {
+        CX_Box box = Placed(new CX_Box(Vector3.zero, new Vector3(2, 2, 2)));
+        Assert.True(box.Intersects(Placed(new CX_Capsule(new Vector3(-3, 0, 0), new Vector3(3, 0, 0), 0.25f))));
+    }
+
+    [Fact]
+    public void Box_MissedByLinePastItsCorner()
+    {
+        // The line's span overlaps the box's on each box axis, yet it passes 0.7 from the corner edge.
+        CX_Box box = Placed(new CX_Box(Vector3.zero, new Vector3(2, 2, 2)));
+        Assert.False(box.Intersects(Placed(new CX_Line(new Vector3(0, 3, 0), new Vector3(3, 0, 0)))));
+    }
+
+    [Fact]
+    public void Lines_ShortCrossingTouch()
+    {
+        // 0.2 long, crossing at their middles.
+        CX_Line a = Placed(new CX_Line(new Vector3(-0.1f, 0, 0), new Vector3(0.1f, 0, 0)));
+        Assert.True(a.Intersects(Placed(new CX_Line(new Vector3(0, -0.1f, 0), new Vector3(0, 0.1f, 0)))));
+    }
+
+    [Fact]
+    public void Lines_ShortCrossingAQuarterAlongTouch()
+    {
+        // 0.4 long, crossing a quarter along the first.
+        CX_Line a = Placed(new CX_Line(Vector3.zero, new Vector3(0.4f, 0, 0)));
+        Assert.True(a.Intersects(Placed(new CX_Line(new Vector3(0.1f, -0.2f, 0), new Vector3(0.1f, 0.2f, 0)))));
+    }
+
+    [Fact]
     public void Compound_HitsThroughAnyMember()
     {
         CX_CompoundIntersectObject compound = new CX_CompoundIntersectObject();
@@ -91,6 +122,21 @@ public class IntersectTests
         Assert.False(compound.Intersects(probe));
         holder.transform.position = new Vector3(9, 0, 0);
         compound.UpdateCoordinates();
+        Assert.True(compound.Intersects(probe));
+        EngineHost.Reset();
+    }
+
+    [Fact]
+    public void Compound_RefreshesABoxOnItsOwnTransform()
+    {
+        GameObject holder = new GameObject("holder");
+        CX_Box box = new CX_Box(Vector3.zero, new Vector3(2, 2, 2));
+        box.AssignTransform(holder.transform);
+        CX_CompoundIntersectObject compound = new CX_CompoundIntersectObject();
+        compound.AddObject(box);
+        CX_Sphere probe = Placed(new CX_Sphere(new Vector3(10, 0, 0), 1f));
+        Assert.False(compound.Intersects(probe));
+        holder.transform.position = new Vector3(9, 0, 0);
         Assert.True(compound.Intersects(probe));
         EngineHost.Reset();
     }
