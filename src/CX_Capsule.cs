@@ -108,7 +108,7 @@ public class CX_Capsule : CX_IntersectObject
 
     /// <summary>
     /// Draws the end spheres, with the second one always blue, plus generator lines between circles
-    /// on the two end caps. Each two-point line is drawn on its own, and the last one is skipped.
+    /// on the two end caps. Each two-point line is drawn on its own.
     /// </summary>
     public override void Draw(Color color, float time, bool depthTest)
     {
@@ -120,7 +120,7 @@ public class CX_Capsule : CX_IntersectObject
         List<List<Vector3>> lines = new List<List<Vector3>>();
         List<float> data = new List<float>();
         for (int i = 0; i < points; i++) {
-            data.Add((i / (float)points) * (180f * Mathf.Deg2Rad));
+            data.Add((i / (float)points) * (360f * Mathf.Deg2Rad));
         }
         for (int i = 0; i < data.Count; i++) {
             List<Vector3> line;
@@ -130,7 +130,7 @@ public class CX_Capsule : CX_IntersectObject
             });
         }
 
-        for (int n = 0; n < lines.Count - 1; n++) {
+        for (int n = 0; n < lines.Count; n++) {
             List<Vector3> points1 = lines[n];
             for (int i = 0; i < points1.Count - 1; i++) {
                 Debug.DrawLine(points1[i], points1[i + 1], color, time, depthTest);

@@ -96,8 +96,8 @@ public class CX_Sphere : CX_IntersectObject
     }
 
     /// <summary>
-    /// Builds 10 latitude rings and 10 meridians at 18-degree and 36-degree steps. Each meridian is
-    /// closed back to its first point.
+    /// Builds 10 latitude rings and 10 meridians at 18-degree and 36-degree steps. Each ring is
+    /// closed back to its first point and each meridian runs from pole to pole.
     /// </summary>
     public override void Draw(Color color, float time, bool depthTest)
     {
@@ -122,6 +122,7 @@ public class CX_Sphere : CX_IntersectObject
             for (int j = 0; j < latitudeData.Count; j++) {
                 vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, heightData[i], latitudeData[j]));
             }
+            vectors.Add(vectors[0]);
         }
         for (int j = 0; j < latitudeData.Count; j++) {
             List<Vector3> vectors = new List<Vector3>();
@@ -129,12 +130,10 @@ public class CX_Sphere : CX_IntersectObject
             for (int i = 0; i < heightData.Count; i++) {
                 vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, heightData[i], latitudeData[j]));
             }
-            vectors.Add(vectors[0]);
+            vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, Mathf.PI, latitudeData[j]));
         }
 
-        // Stops one list short, so the last meridian is not drawn. Rings are drawn as open
-        // polylines.
-        for (int n = 0; n < allPoints.Count - 1; n++) {
+        for (int n = 0; n < allPoints.Count; n++) {
             List<Vector3> points = allPoints[n];
             for (int i = 0; i < points.Count - 1; i++) {
                 Debug.DrawLine(points[i], points[i + 1], color, time, depthTest);
