@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 [System.Serializable]
 public class CX_Intersect_Line
@@ -55,11 +56,11 @@ public class CX_Intersect_Line
 		elem.AppendChild(minElem);
 		elem.AppendChild(maxElem);
 		
-		// ToString and float.Parse both use the current culture, so saved values load back
-		// correctly only under the same culture.
-		elem.AppendAttribute(doc, "Magnitude",		Magnitude.ToString());
-		elem.AppendAttribute(doc, "Magnitude2D",	Magnitude2D.ToString());
-		elem.AppendAttribute(doc, "PolyIndex",		PolyIndex.ToString());
+		// ToString and float.Parse both use the invariant culture, so saved values load back
+		// correctly under any culture.
+		elem.AppendAttribute(doc, "Magnitude",		Magnitude.ToString(CultureInfo.InvariantCulture));
+		elem.AppendAttribute(doc, "Magnitude2D",	Magnitude2D.ToString(CultureInfo.InvariantCulture));
+		elem.AppendAttribute(doc, "PolyIndex",		PolyIndex.ToString(CultureInfo.InvariantCulture));
 		
 		return elem;
 	}
@@ -72,15 +73,15 @@ public class CX_Intersect_Line
 		{
 			if (attribute.Name == "Magnitude")
 			{
-				returnLine.Magnitude = float.Parse(attribute.Value);
+				returnLine.Magnitude = float.Parse(attribute.Value, CultureInfo.InvariantCulture);
 			}
 			else if (attribute.Name == "Magnitude2D")
 			{
-				returnLine.Magnitude2D = float.Parse(attribute.Value);
+				returnLine.Magnitude2D = float.Parse(attribute.Value, CultureInfo.InvariantCulture);
 			}
 			else if (attribute.Name == "PolyIndex")
 			{
-				returnLine.PolyIndex = int.Parse(attribute.Value);
+				returnLine.PolyIndex = int.Parse(attribute.Value, CultureInfo.InvariantCulture);
 			}
 		}
 		
@@ -248,7 +249,7 @@ public class CX_Intersect_Line
 		
 		Vector3 remainder = point2D - edge.Start2D;
 		if (remainder.sqrMagnitude == 0.0f)
-			return edge.Start;
+			return edge.Start2D;
 		
 		float dot = Vector3.Dot(remainder, edge.Direction2D);
 		// Both ends are excluded, and a tie between the ends goes to Start2D.
@@ -258,7 +259,7 @@ public class CX_Intersect_Line
 		float sqrStartDist	= (point2D - edge.Start2D).sqrMagnitude;
 		float sqrEndDist	= (point2D - edge.End2D).sqrMagnitude;
 		
-		return sqrStartDist > sqrEndDist ? edge.End : edge.Start2D;
+		return sqrStartDist > sqrEndDist ? edge.End2D : edge.Start2D;
 	}
 	
 	internal static Vector3 FindHeightOfPointOnEdge(Vector3 currentPoint, CX_Intersect_Line edge)

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Extension helpers that write vectors, rotations and int lists as XML elements, and the matching
@@ -17,25 +18,25 @@ public static class XmlExtensions
     }
 
     /// <summary>
-    /// Each component becomes an attribute named X, Y or Z. Values are written with the current
+    /// Each component becomes an attribute named X, Y or Z. Values are written with the invariant
     /// culture's number format, and the readers below parse them with that same format.
     /// </summary>
     public static XmlElement ToXML(this Vector3 vector, XmlDocument doc, string elementName)
     {
         XmlElement vectorEle = doc.CreateElement(elementName);
-        vectorEle.AppendAttribute(doc, "X", vector.x.ToString());
-        vectorEle.AppendAttribute(doc, "Y", vector.y.ToString());
-        vectorEle.AppendAttribute(doc, "Z", vector.z.ToString());
+        vectorEle.AppendAttribute(doc, "X", vector.x.ToString(CultureInfo.InvariantCulture));
+        vectorEle.AppendAttribute(doc, "Y", vector.y.ToString(CultureInfo.InvariantCulture));
+        vectorEle.AppendAttribute(doc, "Z", vector.z.ToString(CultureInfo.InvariantCulture));
         return vectorEle;
     }
 
     public static XmlElement ToXML(this Quaternion quat, XmlDocument doc, string elementName)
     {
         XmlElement quaternionEle = doc.CreateElement(elementName);
-        quaternionEle.AppendAttribute(doc, "W", quat.w.ToString());
-        quaternionEle.AppendAttribute(doc, "X", quat.x.ToString());
-        quaternionEle.AppendAttribute(doc, "Y", quat.y.ToString());
-        quaternionEle.AppendAttribute(doc, "Z", quat.z.ToString());
+        quaternionEle.AppendAttribute(doc, "W", quat.w.ToString(CultureInfo.InvariantCulture));
+        quaternionEle.AppendAttribute(doc, "X", quat.x.ToString(CultureInfo.InvariantCulture));
+        quaternionEle.AppendAttribute(doc, "Y", quat.y.ToString(CultureInfo.InvariantCulture));
+        quaternionEle.AppendAttribute(doc, "Z", quat.z.ToString(CultureInfo.InvariantCulture));
         return quaternionEle;
     }
 
@@ -51,7 +52,7 @@ public static class XmlExtensions
         for (int i = 0; i < list.Count; i++)
         {
             //append each member of the list to the parent as attributes
-            listEle.AppendAttribute(doc, "I" + i.ToString(), list[i].ToString());
+            listEle.AppendAttribute(doc, "I" + i.ToString(), list[i].ToString(CultureInfo.InvariantCulture));
         }
 
         return listEle;
@@ -89,19 +90,19 @@ public static class XmlExtensions
         {
             if (att.Name == "W")
             {
-                quat.w = float.Parse(att.Value);
+                quat.w = float.Parse(att.Value, CultureInfo.InvariantCulture);
             }
             else if (att.Name == "X")
             {
-                quat.x = float.Parse(att.Value);
+                quat.x = float.Parse(att.Value, CultureInfo.InvariantCulture);
             }
             else if (att.Name == "Y")
             {
-                quat.y = float.Parse(att.Value);
+                quat.y = float.Parse(att.Value, CultureInfo.InvariantCulture);
             }
             else if (att.Name == "Z")
             {
-                quat.z = float.Parse(att.Value);
+                quat.z = float.Parse(att.Value, CultureInfo.InvariantCulture);
             }
         }
         return quat;
@@ -119,15 +120,15 @@ public static class XmlExtensions
         {
             if (att.Name == "X")
             {
-                v.x = float.Parse(att.Value);
+                v.x = float.Parse(att.Value, CultureInfo.InvariantCulture);
             }
             else if (att.Name == "Y")
             {
-                v.y = float.Parse(att.Value);
+                v.y = float.Parse(att.Value, CultureInfo.InvariantCulture);
             }
             else if (att.Name == "Z")
             {
-                v.z = float.Parse(att.Value);
+                v.z = float.Parse(att.Value, CultureInfo.InvariantCulture);
             }
         }
         return v;
@@ -145,7 +146,7 @@ public static class XmlExtensions
         //get all the elements and store them in the list
         foreach (XmlAttribute att in ele.Attributes)
         {
-            list.Add(int.Parse(att.Value));
+            list.Add(int.Parse(att.Value, CultureInfo.InvariantCulture));
         }
 
         return list;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -139,6 +140,37 @@ public class IntersectTests
         holder.transform.position = new Vector3(9, 0, 0);
         Assert.True(compound.Intersects(probe));
         EngineHost.Reset();
+    }
+
+    [Fact]
+    public void IntersectLine_ClosestPointOnEdge2DIsFlat()
+    {
+        CX_Intersect_Line edge = new CX_Intersect_Line(new Vector3(0, 5, 0), new Vector3(10, 5, 0));
+        edge.SetDirectionAndMagnitude(Vector3.zero);
+        Assert.Equal(0f, CX_Intersect_Line.DistanceToEdge2D(new Vector3(0, 3, 0), edge));
+        Assert.Equal(2f, CX_Intersect_Line.DistanceToEdge2D(new Vector3(12, 3, 0), edge));
+    }
+
+    [Fact]
+    public void IntersectLine_XmlSavedUnderOneCultureLoadsUnderAnother()
+    {
+        CX_Intersect_Line line = new CX_Intersect_Line(new Vector3(1.5f, -2.25f, 3), new Vector3(4, 5.5f, 6)) { Magnitude = 6.5f };
+        XmlDocument doc = new XmlDocument();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            doc.AppendChild(line.ToXML(doc, "Line"));
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CX_Intersect_Line back = CX_Intersect_Line.FromXML((XmlElement)doc.SelectSingleNode("Line"));
+            Assert.Equal(line.Start, back.Start);
+            Assert.Equal(6.5f, back.Magnitude);
+            Assert.Equal(-1, back.PolyIndex);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
