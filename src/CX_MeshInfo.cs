@@ -343,7 +343,11 @@ public class CX_MeshInfo
             if(meshInfo._submeshes[i].IsVisible)
             {
                 if (meshInfo._submeshes[i].Triangles.Count == 0)
+                {
+                    // Its verts still stand in the combined array.
+                    lastVertsCount += meshInfo.GetVerts(i).Count;
                     continue;
+                }
                 
                 List<int> tris = meshInfo.GetTriangles(i);
                 // When a submesh has triangles but no verts, its indices are used unchanged and
@@ -392,7 +396,6 @@ public class CX_MeshInfo
         }
 
         mesh.RecalculateBounds();
-        mesh.RecalculateNormals();
     }
 
 

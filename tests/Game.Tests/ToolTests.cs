@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The game's tools: terrain fitting, the shape tester, unique IDs and complex raycasts.
+/// The game's tools: terrain fitting, mesh building, the shape tester, unique IDs and complex raycasts.
 /// </summary>
 public class ToolTests : IDisposable
 {
@@ -46,6 +46,22 @@ public class ToolTests : IDisposable
         float[,] heights = terrain.terrainData.GetHeights(0, 0, 65, 65);
         foreach (float h in heights)
             Assert.Equal(0f, h);
+    }
+
+    [Fact]
+    public void MeshInfo_SubmeshWithVertsButNoTriangles_ShiftsLaterTriangles()
+    {
+        CX_MeshInfo info = new CX_MeshInfo();
+        info.AddSubmesh();
+        for (int i = 0; i < 3; i++)
+        {
+            info.AddVert(new Vector3(i, 0, 0), 0);
+            info.AddVert(new Vector3(i, 1, i), 1);
+        }
+        info.AddTriangle(0, 1, 2, 1);
+
+        Mesh mesh = info.Generate();
+        Assert.Equal(new[] { 3, 4, 5 }, mesh.GetTriangles(0));
     }
 
     [Fact]
