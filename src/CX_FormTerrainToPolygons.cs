@@ -133,11 +133,12 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
     }
 
     /// <summary>
-    /// Combines two indexes into a unique hash (fails if z >= 1000 or x * 1000 + z > int.MaxValue)
+    /// Combines two indexes into a unique hash (fails if z >= 10000, beyond the largest heightmap
+    /// resolution of 4097, or x * 10000 + z > int.MaxValue)
     /// </summary>
     static int GetHash(int x, int z)
     {
-        return x * 1000 + z;
+        return x * 10000 + z;
     }
 
     /// <summary>
@@ -185,7 +186,7 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
             num++;
         }
 
-        if (x > 0 && z + 1 < heights.GetLength(0) && z > 0 && locked.Contains(GetHash(x - 1, z + 1)))
+        if (x > 0 && z + 1 < heights.GetLength(0) && locked.Contains(GetHash(x - 1, z + 1)))
         {
             sum += heights[z + 1, x-1];
             num++;

@@ -49,6 +49,26 @@ public class ToolTests : IDisposable
     }
 
     [Fact]
+    public void TerrainFitting_OnA1025Heightmap_FillsBesideTheFloor()
+    {
+        // 1025 x 1025 samples 1 unit apart; a floor strip at y 50 over x 0..10.5 along the whole z side.
+        GameObject terrainObject = new GameObject("Terrain");
+        Terrain terrain = terrainObject.AddComponent<Terrain>();
+        terrain.terrainData = new TerrainData { heightmapResolution = 1025, size = new Vector3(1024, 100, 1024) };
+        GameObject floor = new GameObject("Floor");
+        Mesh quad = new Mesh();
+        quad.vertices = new[] { new Vector3(-0.5f, 50, -0.5f), new Vector3(-0.5f, 50, 1024.5f), new Vector3(10.5f, 50, 1024.5f), new Vector3(10.5f, 50, -0.5f) };
+        quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+        floor.AddComponent<MeshCollider>().sharedMesh = quad;
+        CX_FormTerrainToPolygons tool = new GameObject("Tool").AddComponent<CX_FormTerrainToPolygons>();
+        tool.Set("_terrain", terrain).Set("_floor", floor);
+
+        tool.FitTerrainToFloor();
+        // The first sample beside the strip takes the strip's height; locked samples past z 1000 stand in for no other.
+        Assert.Equal(45f, terrain.terrainData.GetHeight(11, 5), 3);
+    }
+
+    [Fact]
     public void MeshInfo_SubmeshWithVertsButNoTriangles_ShiftsLaterTriangles()
     {
         CX_MeshInfo info = new CX_MeshInfo();
