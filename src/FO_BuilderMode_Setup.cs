@@ -128,15 +128,15 @@ public static class FO_ShipBuilderTools
         return result;
     }
     /// <summary>
-    /// When includeNonVisible is false, only connections whose normal points along the camera
-    /// forward are kept. Duplicate connections in the list would throw on Add.
+    /// When includeNonVisible is false, only connections whose normal points against the camera
+    /// forward (toward the camera) are kept. Duplicate connections in the list would throw on Add.
     /// </summary>
     public static Dictionary<FO_PG_Connection, Vector3> GetScreenSpaceConnectionPoints(List<FO_PG_Connection> worldSpaceConnections, bool includeNonVisible)
     {
         Dictionary<FO_PG_Connection, Vector3> output = new Dictionary<FO_PG_Connection, Vector3>();
         foreach (FO_PG_Connection con in worldSpaceConnections)
         {
-            if (includeNonVisible || Vector3.Dot(con.WorldNormal, Camera.main.transform.forward) > 0)
+            if (includeNonVisible || Vector3.Dot(con.WorldNormal, Camera.main.transform.forward) < 0)
             {
                 output.Add(con, Camera.main.WorldToScreenPoint(con.transform.position));
             }

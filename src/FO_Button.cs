@@ -47,6 +47,11 @@ public class FO_Button : MonoBehaviour
 	private Color _disabledColor = Color.white;
 
 	/// <summary>
+	/// Set once the default colours are cached, so they are cached only once.
+	/// </summary>
+	private bool _coloursCached;
+
+	/// <summary>
 	/// Set to true for the button to be interactable.
 	/// </summary>
 	private bool _interactable;
@@ -75,7 +80,10 @@ public class FO_Button : MonoBehaviour
 	void Awake()
 	{
 		// The inspector colours are cached so they can be restored after the button is shown
-		// disabled.
+		// disabled. A SetInteractable before Awake (on an inactive object) has cached them already.
+		if ( _coloursCached )
+			return;
+		_coloursCached = true;
 		_normalColor = Button.colors.normalColor;
 		_highlightColor = Button.colors.highlightedColor;
 		_pressedColor = Button.colors.pressedColor;
@@ -87,6 +95,9 @@ public class FO_Button : MonoBehaviour
 	/// </summary>
 	void SetInteractable( bool interactable )
 	{
+		// Before Awake the inspector colours are cached first, so the ones written here are not
+		// cached as the defaults.
+		Awake();
 		// ColorBlock is a struct, so it is copied, edited, then assigned back.
 		ColorBlock colors = Button.colors;
 		if ( interactable )

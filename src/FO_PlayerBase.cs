@@ -60,6 +60,7 @@ public class FO_PlayerBase : MonoBehaviour
     {
         // Uses the collider's world AABB, so a rotated access area counts as its axis-aligned box.
         // This requires a non-null active ship whenever IsInBase is false.
+        bool hadAccess = _enableAccess;
         _enableAccess = _accessArea.bounds.Contains(FO_InstanceData.Instance.ActiveShip.transform.position);
         if (_enableAccess && !FO_ExitMenu.Instance.ExitPanelActive)
         {
@@ -69,8 +70,10 @@ public class FO_PlayerBase : MonoBehaviour
                 EnterBase();
             }
         }
-        else
+        else if (hadAccess)
         {
+            // Only a base the ship was in range of clears the shared message, so a base out of
+            // range does not clear the prompt another base has set.
             FO_UI_ActiveMessage.Instance.SetMessage(string.Empty);
         }
         // This reads .material, which makes a per-renderer material instance, so other bases
@@ -108,6 +111,11 @@ public class FO_PlayerBase : MonoBehaviour
     void UpdateInBase()
     {
         FO_UI_ActiveMessage.Instance.SetMessage(string.Empty);
+        // Only the base the ship is docked at holds papers and handles the keys for leaving.
+        if (_dockingPapers == null)
+        {
+            return;
+        }
         if (Input.GetKeyDown(KeyCode.F))
         {
             ExitBase();

@@ -192,6 +192,14 @@ public class FO_ShipBuilder : MonoBehaviour
                     {
                         foreach (FO_BuilderSelectable component in _currentSelected)
                         {
+                            // A component still placed on a face (the cursor ray hit the ship
+                            // through the panel) leaves its manager before it is destroyed.
+                            FO_ComponentManager pastManager = (component as FO_ShipComponent).ComponentManager;
+                            if (pastManager != null)
+                            {
+                                pastManager.RemoveComponent(component as FO_ShipComponent);
+                                pastManager.UpdateVisuals();
+                            }
                             _floatingComponents.Remove(component as FO_ShipComponent);
                             Destroy(component.gameObject);
                         }

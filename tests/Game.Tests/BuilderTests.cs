@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -9,14 +10,14 @@ public class BuilderTests : SceneTest
 {
     FO_Ship _ship;
 
-    /// <summary>Lets the ship finish building, puts it in the base's access area and docks with F.</summary>
-    void Dock()
+    /// <summary>Lets the ship finish building, puts it in the access area of the base (or another one) and docks with F.</summary>
+    void Dock(GameObject at = null)
     {
         // Part generation runs on worker threads: wait for the seeded ship and the inventory's stock-taking.
         Until(() => !Find("ShipSeeder").GetComponent<ShipSeeder>().enabled && (bool)FO_Inventory.Instance.Get("_isInitialized"));
         _ship = Instance.ActiveShip;
         // Off whole units, as a ship flown in stops anywhere.
-        Vector3 access = Find("Base").transform.position + new Vector3(0f, 0f, -20.4f);
+        Vector3 access = (at ?? Find("Base")).transform.position + new Vector3(0f, 0f, -20.4f);
         _ship.GetComponent<Rigidbody>().position = access;
         _ship.transform.position = access;
         Frames(2);
@@ -91,6 +92,21 @@ public class BuilderTests : SceneTest
     }
 
     [Fact]
+    public void SecondBase_DocksAndLeavesThere()
+    {
+        // A second base, made after the first so it updates later in the frame.
+        GameObject first = Find("Base");
+        GameObject second = Object.Instantiate(first, first.transform.position + new Vector3(300f, 0f, 0f), Quaternion.identity);
+        Dock(second);
+        Assert.Same(second.GetComponent<FO_PlayerBase>(), Instance.ActiveBase);
+
+        Run("press F", "frames 10");
+        Assert.Same(_ship, Instance.ActiveShip);
+        Assert.Null(Instance.ActiveBase);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void Forge_SpendsResourcesAndRaisesStack()
     {
         Dock();
@@ -107,6 +123,21 @@ public class BuilderTests : SceneTest
         Assert.Equal("12", Find("ResourceCostText").GetComponent<Text>().text);
         Assert.Equal(stack + 1, entry.NumberOfParts);
         Assert.Equal(18, Instance.TEMP_NumResources);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ForgeButton_FirstSetWhileHidden_KeepsItsColours()
+    {
+        Dock();
+        // Out of base an entry picked in the inventory sets the hidden forge button (too few resources).
+        Run("press F", "frames 5", "press I", "frames 3");
+        Run(Mouse(Entry(FO_ShipComponentType.None)), "frames 2", "press Mouse0", "frames 2", "press I", "frames 3");
+        Dock();
+        Forge(FO_ShipComponentType.None, 0);
+        Button forge = Find("Forge").GetComponent<Button>();
+        Assert.True(forge.gameObject.activeInHierarchy);
+        Assert.Equal(ColorBlock.defaultColorBlock.pressedColor, forge.colors.pressedColor);
         Assert.Empty(Errors);
     }
 
@@ -153,6 +184,18 @@ public class BuilderTests : SceneTest
     }
 
     [Fact]
+    public void ScreenSpaceConnectionPoints_KeepOnlyThoseFacingTheCamera()
+    {
+        Dock();
+        Vector3 forward = Camera.main.transform.forward;
+        List<FO_PG_Connection> connections = _ship.PartManager.Parts.SelectMany(p => p.Connections)
+            .OrderBy(c => Vector3.Dot(c.WorldNormal, forward)).ToList();
+        var visible = FO_ShipBuilderTools.GetScreenSpaceConnectionPoints(connections, false);
+        Assert.Contains(connections.First(), visible.Keys);
+        Assert.DoesNotContain(connections.Last(), visible.Keys);
+    }
+
+    [Fact]
     public void EngineDroppedOnFace_IsPlacedAndGivesThrustAfterLeaving()
     {
         Dock();
@@ -196,6 +239,25 @@ public class BuilderTests : SceneTest
         Run("press I", "frames 2", "press F", "frames 5", "hold W", "frames 95", "release W");
         Assert.True(_ship.ShipRigidBody.velocity.magnitude < before * 0.5f,
             "top speed " + _ship.ShipRigidBody.velocity.magnitude + " against " + before + " with both engines");
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ComponentDroppedOverInventoryWhileOnAFace_LeavesTheFace()
+    {
+        Dock();
+        // Zoomed in, the ship's right side lies under the open inventory panel.
+        Run("mouse 650 540");
+        for (int i = 0; i < 12; i++) Run("scroll 10", "frames 3");
+        FO_PartButton entry = Forge(FO_ShipComponentType.Engine, 1);
+        // From the entry onto the ship, then onto the panel where the cursor ray still meets an open face.
+        Run(Mouse(entry), "frames 2", "hold Mouse0", "frames 1", "mouse 1100 440", "frames 3", "mouse 1340 440", "frames 3");
+        FO_ComponentManager[] managers = _ship.PartManager.Parts.SelectMany(p => p.ComponentManagers).ToArray();
+        Assert.Contains(managers.SelectMany(m => m.ShipComponents), c => c.GetPartConfiguration() == FO_PartConfiguration.Build_Invisible);
+
+        Run("release Mouse0", "frames 3");
+        Assert.All(managers.SelectMany(m => m.ShipComponents), c => Assert.True(c != null, "a destroyed component is still listed"));
+        Assert.Equal(1, entry.NumberOfParts);
         Assert.Empty(Errors);
     }
 
