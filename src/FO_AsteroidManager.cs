@@ -9,12 +9,15 @@ public class FO_AsteroidManager : MonoBehaviour {
     public static List<FO_MinableVoxelManager> MinableAsteroids = new List<FO_MinableVoxelManager>();
 
     private bool _initialized;
+    // This manager's own asteroids: each manager initializes and scales only its children.
+    private FO_MinableVoxelManager[] _asteroids;
     private void Awake() {
-        MinableAsteroids.AddRange(GetComponentsInChildren<FO_MinableVoxelManager>());
+        _asteroids = GetComponentsInChildren<FO_MinableVoxelManager>();
+        MinableAsteroids.AddRange(_asteroids);
     }
 
     private void Start() {
-        foreach (FO_MinableVoxelManager asteroid in MinableAsteroids) {
+        foreach (FO_MinableVoxelManager asteroid in _asteroids) {
             asteroid.Initialize();   
         }
     }
@@ -27,7 +30,7 @@ public class FO_AsteroidManager : MonoBehaviour {
         if (!_initialized) {
             _initialized = true;
 
-            foreach (FO_MinableVoxelManager asteroid in MinableAsteroids) {
+            foreach (FO_MinableVoxelManager asteroid in _asteroids) {
                 asteroid.transform.localScale = asteroid.transform.localScale * 20f;
             }
         }

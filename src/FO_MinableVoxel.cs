@@ -106,8 +106,9 @@ public class FO_MinableVoxel : MonoBehaviour
 
 
     /// <summary>
-    /// Catches health set before Start, such as a serialized value or SetRandomHealth. It reports
-    /// the drop once, then destroys silently if health is already zero or below.
+    /// Catches health set before Start, such as a serialized value or one set through
+    /// NormalizedHealth. It reports the drop once, then destroys silently if health is already zero
+    /// or below.
     /// </summary>
     private void Start()
     {
@@ -121,14 +122,14 @@ public class FO_MinableVoxel : MonoBehaviour
 
             _storedNormalizedHealth = _normalizedHealth;
             if (OnDamaged != null)
-                OnDamaged(difference);
+                OnDamaged(difference * _maxMass);
         }
 
         // Destruction only happens when an OnDestroy listener is attached. Without one, the voxel
         // stays alive at zero or negative health.
         if (_normalizedHealth <= 0f && OnDestroy != null)
         {
-            OnDestroy(_storedNormalizedHealth);
+            OnDestroy(_storedNormalizedHealth * _maxMass);
 
             Destroy(false);
         }
@@ -171,19 +172,19 @@ public class FO_MinableVoxel : MonoBehaviour
 
 
         // The stored value holds the last reported health, so each report carries only the change
-        // since the previous one.
+        // since the previous one, in mass units.
         if (_storedNormalizedHealth != _normalizedHealth)
         {
             float difference = _storedNormalizedHealth - _normalizedHealth;
 
             _storedNormalizedHealth = _normalizedHealth;
             if (OnDamaged != null)
-                OnDamaged(difference);
+                OnDamaged(difference * _maxMass);
         }
 
         if (_normalizedHealth <= 0f && OnDestroy != null)
         {
-            OnDestroy(_storedNormalizedHealth);
+            OnDestroy(_storedNormalizedHealth * _maxMass);
 
             Destroy(true);
         }
@@ -191,11 +192,12 @@ public class FO_MinableVoxel : MonoBehaviour
 
     /// <summary>
     /// The value passed is in mass units, not health. For example, health 0.6 with a max mass of 1
-    /// reports 0.4.
+    /// reports 0.4. The drop is stored as reported, so Start does not report it again.
     /// </summary>
     internal void SetRandomHealth()
     {
         NormalizedHealth = UnityEngine.Random.Range(0.3f, 0.9f);
+        _storedNormalizedHealth = NormalizedHealth;
 
         if (OnDamaged != null)
             OnDamaged(_maxMass * (1f - NormalizedHealth));
@@ -241,7 +243,7 @@ public class FO_MinableVoxel : MonoBehaviour
             mainAxis.Normalize();
             // The helper axis is switched when the main axis is near vertical, so the cross
             // product never collapses toward zero.
-            Vector3 secondary = Mathf.Abs(Vector3.Dot(mainAxis, Vector3.up)) > .5f ? Vector3.Cross(mainAxis, Vector3.right) : Vector3.Cross(mainAxis, Vector3.up);
+            Vector3 secondary = (Mathf.Abs(Vector3.Dot(mainAxis, Vector3.up)) > .5f ? Vector3.Cross(mainAxis, Vector3.right) : Vector3.Cross(mainAxis, Vector3.up)).normalized;
             Vector3 tertiary = Vector3.Cross(secondary, mainAxis);
 
             Vector3 boundsMin = Vector3.one * float.MaxValue;

@@ -900,11 +900,16 @@ public class FO_MinableVoxelData
     /// <summary>
     /// Diagonal and opposite neighbours are reached through whichever side neighbour exists. Later
     /// lookups fill only slots still null, so a single missing side neighbour does not hide the
-    /// diagonal. Slots are never cleared here, so a neighbour that was found stays set until this
-    /// is rerun after the links change.
+    /// diagonal. The slots are cleared first, so a neighbour destroyed since the last run is
+    /// dropped.
     /// </summary>
     private static void RecalculateSubNeighbours(FO_MinableVoxelIndex index)
     {
+        index.SecondaryPrimaryNeighbour = null;
+        index.TertiaryPrimaryNeighbour = null;
+        index.TertiarySecondaryNeighbour = null;
+        index.OppositeNeighbour = null;
+
         if (index.PrimaryNeighbour != null)
         {
             index.SecondaryPrimaryNeighbour =
@@ -1145,9 +1150,10 @@ public class FO_MinableVoxelData
         // Any missing side makes the voxel exposed, which feeds CheckIfDestructable.
         voxel.WorldVoxel.IsOuterVoxel = neighbourCount < 6;
 
-        // we only allow recalculations where we destroy something rather than also on construct
-        if (voxel.WeightedOffset.sqrMagnitude == 0f || Vector3.Dot(voxel.WeightedOffset, weightedOffset) >
-            voxel.WeightedOffset.magnitude)
+        // we only allow recalculations where we destroy something rather than also on construct:
+        // the new offset must keep the whole of the old one along its direction
+        if (voxel.WeightedOffset.sqrMagnitude == 0f || Vector3.Dot(voxel.WeightedOffset, weightedOffset) >=
+            voxel.WeightedOffset.sqrMagnitude)
         {
             voxel.WeightedOffset = weightedOffset;
             voxel.WeightedPosition = voxel.WorldVoxel.transform.localPosition + voxel.WeightedOffset;
@@ -1758,7 +1764,7 @@ public class FO_MinableVoxelData
             if ((vertA.Vert - vertB.Vert).sqrMagnitude < 0.01f)
             {
                 // existing mesh verts have priority
-                if (vertA.MeshIndex > 0)
+                if (vertA.MeshIndex >= 0)
                 {
                     verts.RemoveAt(positionB);
                 }

@@ -99,7 +99,7 @@ public class FO_MinableVoxelManager : MonoBehaviour
     /// </summary>
     public void Initialize()
     {
-        // The asteroid list is static, so it can still name an asteroid of an unloaded scene.
+        // The manager's list is taken in its Awake, so it can name an asteroid destroyed since.
         if (_initialized || this == null)
         {
             return;
@@ -131,6 +131,16 @@ public class FO_MinableVoxelManager : MonoBehaviour
             _grid.Add(cell.Key, new FO_MinableVoxelData(cell.Key, voxel, type));
         }
 
+        // Listening starts before the build: the random health the build hands out is reported
+        // once, as it is set, and counts against the mass. Health set through NormalizedHealth (the
+        // starting health, a lone voxel's zero) is reported by each voxel's Start.
+        foreach (FO_MinableVoxelData data in _grid.Values)
+        {
+            data.OnRequestUpdate += OnVoxelRequestUpdate;
+            data.OnDestroyVoxel += OnVoxelDestroyed;
+            data.OnMassLost += OnVoxelMassLost;
+        }
+
         // Each step needs the previous one done for every voxel: links, then shared verts, then
         // the weighted centres the vert positions read from the neighbours.
         foreach (FO_MinableVoxelData data in _grid.Values)
@@ -148,15 +158,6 @@ public class FO_MinableVoxelManager : MonoBehaviour
         foreach (FO_MinableVoxelData data in _grid.Values)
         {
             FO_MinableVoxelData.Update(data);
-        }
-
-        // Listening starts after the build: the health the build itself hands out is reported
-        // again by each voxel's Start, and only then counts against the mass.
-        foreach (FO_MinableVoxelData data in _grid.Values)
-        {
-            data.OnRequestUpdate += OnVoxelRequestUpdate;
-            data.OnDestroyVoxel += OnVoxelDestroyed;
-            data.OnMassLost += OnVoxelMassLost;
         }
 
         UpdateBodyMass();

@@ -48,6 +48,70 @@ public class MiningTests : SceneTest
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
+    [Fact]
+    public void SecondAsteroidManager_LeavesOtherAsteroidsScaledOnce()
+    {
+        new GameObject("SecondAsteroidField").AddComponent<FO_AsteroidManager>();
+        Frames(2);
+        Assert.Equal(Vector3.one * 20f, FirstAsteroid().transform.localScale);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void AsteroidMass_IsTheMassOfItsVoxels()
+    {
+        Frames(2);
+        FO_MinableVoxelManager asteroid = FirstAsteroid();
+        float mass = asteroid.GetComponentsInChildren<FO_MinableVoxel>().Where(v => !v.IsDestroyed).Sum(v => v.Mass);
+        Assert.Equal(mass, asteroid.GetComponent<Rigidbody>().mass, 2);
+    }
+
+    [Fact]
+    public void VoxelLosingNeighboursOnTwoAxes_LeansAwayFromBoth()
+    {
+        // A voxel with all six neighbours, linked as an asteroid's build links them.
+        Dictionary<CX_GridIndex, FO_MinableVoxelData> grid = new Dictionary<CX_GridIndex, FO_MinableVoxelData>();
+        Vector3[] cells = { Vector3.zero, Vector3.left, Vector3.right, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
+        foreach (Vector3 cell in cells)
+        {
+            FO_MinableVoxel voxel = Object.Instantiate(FO_GameData.Instance.Prefab_MinableVoxel_Default);
+            voxel.transform.localPosition = cell;
+            CX_GridIndex index = new CX_GridIndex((int)cell.x, (int)cell.y, (int)cell.z);
+            grid.Add(index, new FO_MinableVoxelData(index, voxel, FO_MinableVoxelType.Earth));
+        }
+        foreach (FO_MinableVoxelData data in grid.Values)
+            FO_MinableVoxelData.InitializeNeighbours(data, data.GridIndex, grid);
+        FO_MinableVoxelData centre = grid[new CX_GridIndex(0, 0, 0)];
+        FO_MinableVoxelData.UpdateWeightedPosition(centre);
+
+        // The left neighbour goes, then the one below: the centre leans toward those left each time.
+        grid[new CX_GridIndex(-1, 0, 0)].OnDestroy(0f);
+        FO_MinableVoxelData.UpdateWeightedPosition(centre);
+        Assert.Equal(new Vector3(0.25f, 0f, 0f), centre.WeightedOffset);
+        grid[new CX_GridIndex(0, -1, 0)].OnDestroy(0f);
+        FO_MinableVoxelData.UpdateWeightedPosition(centre);
+        Assert.Equal(new Vector3(0.25f, 0.25f, 0f), centre.WeightedOffset);
+    }
+
+    [Fact]
+    public void OuterVoxelCollider_FitsACubeSeenAlongAnEdgeDiagonal()
+    {
+        FO_MinableVoxel voxel = Object.Instantiate(FO_GameData.Instance.Prefab_MinableVoxel_Default);
+        Dictionary<FO_MinableVoxelIndex, FO_MinableVoxelVert> corners = new Dictionary<FO_MinableVoxelIndex, FO_MinableVoxelVert>();
+        for (int i = 0; i < 8; i++)
+        {
+            Vector3 x = (i & 1) == 0 ? Vector3.left : Vector3.right, y = (i & 2) == 0 ? Vector3.down : Vector3.up, z = (i & 4) == 0 ? Vector3.back : Vector3.forward;
+            corners.Add(new FO_MinableVoxelIndex(x, y, z, FO_VoxelNeighbourDirection.Right, FO_VoxelNeighbourDirection.Up, FO_VoxelNeighbourDirection.Forward),
+                new FO_MinableVoxelVert { Vert = (x + y + z) * 0.5f });
+        }
+        // A main axis at 45 degrees to up: the box spans the cube's diagonal twice and its edge once.
+        voxel.SetColliderShape(corners, new Vector3(1f, 1f, 0f));
+        Vector3 size = voxel.Collider.size;
+        Assert.Equal(Mathf.Sqrt(2f), size.x, 3);
+        Assert.Equal(1f, size.y, 3);
+        Assert.Equal(Mathf.Sqrt(2f), size.z, 3);
+    }
+
     /// <summary>Triangles of a mesh whose centre lies well inside the cell of the voxel at a local position.</summary>
     static int TrianglesInCell(int[] triangles, Vector3[] vertices, Vector3 cellCenter)
     {
