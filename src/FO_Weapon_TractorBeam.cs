@@ -111,7 +111,7 @@ public class FO_Weapon_TractorBeam : FO_Weapon_Beam
         RaycastHit hitInfo;
         // A new target is searched for only while none is held, so the beam keeps its lock as aim
         // moves.
-        if (_targetRigidBody == null && Physics.Raycast(transform.position, direction, out hitInfo, _range, _mask) && hitInfo.rigidbody != owner.ShipRigidBody)
+        if (_targetRigidBody == null && Physics.Raycast(transform.position, direction, out hitInfo, _range, _mask) && hitInfo.rigidbody != null && hitInfo.rigidbody != owner.ShipRigidBody)
         {
             _targetVoxelManager = hitInfo.rigidbody.GetComponent<FO_MinableVoxelManager>();
             _targetShipPart = hitInfo.rigidbody.GetComponent<FO_PG_ShipPart>();

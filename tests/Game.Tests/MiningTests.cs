@@ -131,6 +131,20 @@ public class MiningTests : SceneTest
     }
 
     [Fact]
+    public void TractorBeam_OnStaticRock_RunsOn()
+    {
+        FO_Ship ship = ReadyShipInMiningMode();
+        FO_Weapon tractor = ship.Weapons.First(w => w.ComponentType == FO_ShipComponentType.Tractor_Beam);
+        // Scenery: a collider with no body, in the tractor beam's path.
+        GameObject rock = new GameObject("Rock", typeof(BoxCollider));
+        rock.GetComponent<BoxCollider>().size = Vector3.one * 40f;
+        rock.transform.position = tractor.transform.position + tractor.transform.forward * 80f;
+        AimAt(rock.transform.position);
+        Run("hold Mouse1", "frames 30");
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
     public void TractorBeam_OnFreePart_CollectsItIntoInventory()
     {
         FO_Ship ship = ReadyShipInMiningMode();
