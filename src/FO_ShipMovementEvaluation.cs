@@ -82,7 +82,7 @@ public class FO_ShipMovementEvaluation {
             Vector3 projectedNonDirectionalForce = NonDirectionalForceIntroduced + evaluation.NonDirectionalForceIntroduced;
 
             float projectedEnergyUsed = EnergyUsed + evaluation.EnergyUsed;
-            float projectedGravDeviceEnergy = EnergyRequiredToCompinsate + deviceData.CalculateEnergyToCompinsate(projectedNonAxialTorque, projectedNonDirectionalForce);
+            float projectedGravDeviceEnergy = deviceData.CalculateEnergyToCompinsate(projectedNonAxialTorque, projectedNonDirectionalForce);
 
             float projectedEnergyEvaluation = projectedEnergyUsed + projectedGravDeviceEnergy;
 
@@ -207,7 +207,7 @@ public class FO_ShipMovementEvaluation {
             // Torque
             TorqueGained = Vector3.Dot(CalculatedTorque, rotationAxis);
             if (TorqueGained < 0) {
-                NonAxialTorqueIntrodced = rotationAxis * TorqueGained;
+                NonAxialTorqueIntrodced = CalculatedTorque;
                 TorqueGained = 0f;
             }
             else {
@@ -215,7 +215,7 @@ public class FO_ShipMovementEvaluation {
             }
             ForceGained = Vector3.Dot(movementDirection, CalculatedForce);
             if (ForceGained < 0) {
-                NonDirectionalForceIntroduced = movementDirection * ForceGained;
+                NonDirectionalForceIntroduced = CalculatedForce;
                 ForceGained = 0f;
             }
             else {
@@ -271,7 +271,7 @@ public class FO_ShipMovementEvaluation {
         // A core's usage is the highest coefficient among the chosen groups that contain it, and 0
         // if none.
         foreach(FO_EngineCore core in cores) {
-            FO_ThrusterUsage usage = new FO_ThrusterUsage();
+            FO_ThrusterUsage usage = new FO_ThrusterUsage() { Core = core };
             result.ThrusterUsage.Add(usage);
             foreach(KeyValuePair<ThrusterEvalution, float> evalData in solution.EvaluationData) {
                 foreach(FO_EngineCore testCore in evalData.Key.Thrusters) {
@@ -300,7 +300,7 @@ public class FO_ShipMovementEvaluation {
         result.EnergyUsed = solution.EnergyUsed;
 
         foreach (FO_EngineCore core in cores) {
-            FO_ThrusterUsage usage = new FO_ThrusterUsage();
+            FO_ThrusterUsage usage = new FO_ThrusterUsage() { Core = core };
             result.ThrusterUsage.Add(usage);
             foreach (KeyValuePair<ThrusterEvalution, float> evalData in solution.EvaluationData) {
                 foreach (FO_EngineCore testCore in evalData.Key.Thrusters) {

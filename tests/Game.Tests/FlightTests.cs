@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -72,6 +73,52 @@ public class FlightTests : SceneTest
         Vector3 forward = Ship.transform.forward;
         Assert.True(forward.x > 0.1f, "forward " + forward);
         Assert.True(Mathf.Abs(forward.y) < 0.05f, "forward " + forward);
+    }
+
+    /// <summary>Two engine cores splayed left and right as the movement evaluation reads them (force, energy), sized to
+    /// the player's ship's engine budget: alone each needs 10 times its energy from the gravity device to cancel its
+    /// sideways push; together the pushes cancel and the pair needs 2 of the budget's 11.5.</summary>
+    static List<FO_EngineCore> SplayedCores(FO_Ship ship, out FO_GravityDeviceData device)
+    {
+        float energy = ship.MaxEnergy.Engine / 11.5f;
+        device = new FO_GravityDeviceData(8f, 8f, 10f * energy);
+        List<FO_EngineCore> cores = new List<FO_EngineCore>();
+        foreach (float side in new[] { 4f, -4f })
+        {
+            GameObject go = new GameObject("Core");
+            go.SetActive(false);
+            FO_EngineCore core = go.AddComponent<FO_EngineCore>();
+            core.CalculatedForce = new Vector3(side, 0f, 100f);
+            core.EnergyRequired_Thrust = energy;
+            cores.Add(core);
+        }
+        return cores;
+    }
+
+    static List<FO_ShipMovementEvaluation.ThrusterEvalution> Singles(List<FO_EngineCore> cores)
+    {
+        return cores.Select(c => new FO_ShipMovementEvaluation.ThrusterEvalution(c)).ToList();
+    }
+
+    [Fact]
+    public void MovementEvaluation_SplayedPairWithinBudget_BothPushFully()
+    {
+        FO_Ship ship = ReadyPlayerShip();
+        List<FO_EngineCore> cores = SplayedCores(ship, out FO_GravityDeviceData device);
+        FO_ShipMovementEvaluation forward = FO_ShipMovementEvaluation.EvaluateForce(ship, device, Vector3.forward, Singles(cores), cores);
+        Assert.Equal(200f, forward.Force, 1);
+    }
+
+    [Fact]
+    public void MovementEvaluation_UsagesNameTheirCores()
+    {
+        FO_Ship ship = ReadyPlayerShip();
+        List<FO_EngineCore> cores = SplayedCores(ship, out FO_GravityDeviceData device);
+        FO_ShipMovementEvaluation forward = FO_ShipMovementEvaluation.EvaluateForce(ship, device, Vector3.forward, Singles(cores), cores);
+        FO_ShipMovementEvaluation turn = FO_ShipMovementEvaluation.EvaluateTorque(ship, device, Vector3.up, Singles(cores), cores);
+        Assert.Equal(cores, forward.ThrusterUsage.Select(u => u.Core));
+        // Neither core turns the ship: unused, each still names its core.
+        Assert.Equal(cores, turn.ThrusterUsage.Select(u => u.Core));
     }
 
     [Fact]
