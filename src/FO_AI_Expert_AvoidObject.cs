@@ -102,9 +102,9 @@ public class FO_AI_Expert_AvoidObject : FO_AI_Expert_Move
             Vector3 forceToControl = data.Ship.ShipRigidBody.velocity;
             
             // Builds two axes perpendicular to the direction to the target. The cross product uses
-            // the ship's right axis when the target lies mostly above, so the product does not
-            // collapse.
-            Vector3 optionA = Vector3.Dot(toTarget, data.Ship.transform.up) < 0.5f ? Vector3.Cross(toTarget, data.Ship.transform.up) : Vector3.Cross(toTarget, data.Ship.transform.right);
+            // the ship's right axis when the target lies mostly above or below, so the product does
+            // not collapse.
+            Vector3 optionA = Mathf.Abs(Vector3.Dot(toTarget, data.Ship.transform.up)) < 0.5f ? Vector3.Cross(toTarget, data.Ship.transform.up) : Vector3.Cross(toTarget, data.Ship.transform.right);
             Vector3 optionB = Vector3.Cross(toTarget, optionA);
 
             FO_DecisionSystem<Vector3> decisionTree = new FO_DecisionSystem<Vector3>();
@@ -130,7 +130,7 @@ public class FO_AI_Expert_AvoidObject : FO_AI_Expert_Move
             }
             Vector3 decision = decisionTree.GetDecision();
             data.DesiredDirection = (decision + toTarget).normalized;               
-            data.DesiredLookDirection = (dotValue > 0) ? Vector3.forward : data.DesiredDirection;          
+            data.DesiredLookDirection = (dotValue > 0) ? data.Ship.transform.forward : data.DesiredDirection;          
         }
         data.Ship.ShipRigidBody.detectCollisions = true;
     }

@@ -134,6 +134,49 @@ public class EnemyTests : SceneTest
         Assert.Empty(Errors);
     }
 
+    /// <summary>A wave's enemy near enough to target the player, turned as given and rushing at it, with a rock on the
+    /// way that it reaches in about a second.</summary>
+    static FO_EnemyShip EnemyRushingAtRock(Vector3 fromPlayer, Quaternion rotation)
+    {
+        FO_Ship player = ReadyPlayerShip();
+        for (int i = 0; i < 60 && Instance.Enemies.Count == 0; i++)
+            Frames(10);
+        FO_EnemyShip enemy = Instance.Enemies[0];
+        Vector3 toPlayer = -fromPlayer.normalized;
+        enemy.transform.position = player.transform.position + fromPlayer;
+        enemy.transform.rotation = rotation;
+        enemy.ShipRigidBody.position = enemy.transform.position;
+        enemy.ShipRigidBody.rotation = rotation;
+        enemy.ShipRigidBody.velocity = toPlayer * 30f;
+        GameObject rock = new GameObject("Rock", typeof(BoxCollider));
+        rock.GetComponent<BoxCollider>().size = Vector3.one * 20f;
+        // Its near face 30 beyond the sphere the enemy casts (its bounds' half-diagonal).
+        rock.transform.position = enemy.transform.position + toPlayer * (enemy.Bounds.extents.magnitude + 40f);
+        return enemy;
+    }
+
+    [Fact]
+    public void AvoidObject_RockClose_KeepsOwnHeading()
+    {
+        // Facing the player along the world's x axis: the close rock leaves the nose where it is.
+        FO_EnemyShip enemy = EnemyRushingAtRock(new Vector3(300f, 0f, 0f), Quaternion.LookRotation(Vector3.left));
+        Frames(30);
+        Assert.True(Vector3.Angle(enemy.transform.forward, Vector3.left) < 2f, "forward " + enemy.transform.forward);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AvoidObject_RockBelow_DodgesOffTheLine()
+    {
+        // The player straight below: the way the AI steers still leads well off the line through the rock.
+        FO_EnemyShip enemy = EnemyRushingAtRock(new Vector3(0f, 300f, 0f), Quaternion.identity);
+        Frames(10);
+        Vector3 toPlayer = Instance.ActiveShip.transform.position - enemy.transform.position;
+        Vector3 steer = enemy.GetComponentInChildren<FO_AI_Blackboard>().DesiredDirection;
+        Assert.True(Vector3.Angle(steer, toPlayer) > 30f, "steers " + steer + " to player " + toPlayer);
+        Assert.Empty(Errors);
+    }
+
     [Fact]
     public void Freighter_DrainsItsAsteroid()
     {
