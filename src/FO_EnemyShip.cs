@@ -166,6 +166,7 @@ public class FO_EnemyShip : FO_Ship
         {
             FO_InstanceData.Instance.Unregister(this);
         }
+        _isRegistered = false;
     }
 
     public static FO_EnemyShip Generate()

@@ -126,14 +126,14 @@ public class FO_InstanceData : MonoBehaviour
     }
 
     /// <summary>
-    /// True if any registered enemy targets the active ship. With no active ship, it compares
-    /// against null, so any enemy with no target also counts.
+    /// True if any registered enemy targets the active ship. With no active ship (docked), none
+    /// does.
     /// </summary>
     internal bool IsPlayerTargeted()
     {
         foreach (var enemy in Enemies)
         {
-            if (enemy.TargetedShip == ActiveShip)
+            if (ActiveShip != null && enemy.TargetedShip == ActiveShip)
                 return true;
         }
         return false;

@@ -126,11 +126,24 @@ public class EnemyTests : SceneTest
         for (int i = 0; i < 60 && enemy.TargetedShip == null; i++)
             Frames(5);
         Assert.Same(player, enemy.TargetedShip);
+        Assert.True(Instance.IsPlayerTargeted());
 
         // Docked, there is no active ship to target.
         Run("press F", "frames 30");
         Assert.True(Instance.IsInBase);
         Assert.Null(enemy.TargetedShip);
+        Assert.False(Instance.IsPlayerTargeted());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void Enemy_DisabledAndEnabled_IsListedAgain()
+    {
+        FO_EnemyShip enemy = PlaceEnemy(GameScene.ShipStart + new Vector3(0f, 0f, 600f));
+        enemy.gameObject.SetActive(false);
+        Assert.DoesNotContain(enemy, Instance.Enemies);
+        enemy.gameObject.SetActive(true);
+        Assert.Contains(enemy, Instance.Enemies);
         Assert.Empty(Errors);
     }
 
