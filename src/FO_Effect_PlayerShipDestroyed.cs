@@ -11,6 +11,7 @@ public class FO_Effect_PlayerShipDestroyed : CX_Effect
 	public override float RawEffectTime { get { return 0f; } }
 	public override void StartEffect()
 	{
-		CX_EventSystem.ThrowEvent(new FO_Event_PlayerShipDestroyed());
+		if (_enable)
+			CX_EventSystem.ThrowEvent(new FO_Event_PlayerShipDestroyed());
 	}
 }

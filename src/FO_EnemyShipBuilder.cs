@@ -388,8 +388,8 @@ public class FO_EnemyShipBuilder : MonoBehaviour
                     List<FO_PG_Connection> localUnusedConnections = part.Connections;
                     // Connections are removed in reflected pairs. The loop ends with a connection
                     // only when it finds one whose reflection is missing. If every connection has
-                    // a reflection, the list empties and the centre-line option is refused. This
-                    // mutates part.Connections directly.
+                    // a reflection, the list empties and the centre-line option is refused.
+                    // part.Connections hands out a copy, so the part keeps all its connections.
                     while( localUnusedConnections.Count > 0 )
                     {
                         unusedConnection = CX_Utility.SelectRandom(localUnusedConnections);

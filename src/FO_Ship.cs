@@ -728,13 +728,13 @@ public class FO_Ship : MonoBehaviour {
 
         if (desiredAngularVelocity.sqrMagnitude > 0) {
             // evaluate current use
-            evaluation = _movementMangager.FindTorqueInDirection(rotationAxis);
+            evaluation = _movementMangager.FindTorqueInDirection(desiredAngularVelocity.normalized);
             float minAngularAcceleration = MomentOfIntertia * (minAngularSpeed / Time.deltaTime);
             float maxAngularAcceleration = Mathf.Max(evaluation.Force, minAngularAcceleration);
             float angularAcceleration = MomentOfIntertia * (desiredAngularVelocity.magnitude / Time.deltaTime);
             float assignedAngularAcceleration = Mathf.Min(maxAngularAcceleration, angularAcceleration);
 
-            Vector3 desiredAngularAcceleration = rotationAxis * (assignedAngularAcceleration * MomentOfIntertiaInv * Time.deltaTime);
+            Vector3 desiredAngularAcceleration = desiredAngularVelocity.normalized * (assignedAngularAcceleration * MomentOfIntertiaInv * Time.deltaTime);
             currentRotationalVelocity += desiredAngularAcceleration;
 
             desiredUsage = evaluation.Force > 0 ? (assignedAngularAcceleration / evaluation.Force) : 0;
