@@ -434,7 +434,9 @@ public class FO_PartLibrary : MonoBehaviour
                     break;
                 case FO_PartDetailLevel.CollisionShapes:
                     var collisionShapes = GetCollisionShapes(requestDetails);
-                    if (collisionShapes != null)
+                    // An entry made for another detail level holds an empty list until the shapes
+                    // are built, which counts as not built, as in IsRequestComplete.
+                    if (collisionShapes != null && collisionShapes.Count > 0)
                     {
                         success = true;
                         requestingPart.AssignCollisionShapes(collisionShapes);

@@ -102,6 +102,23 @@ public class PartGenerationTests : IDisposable
     }
 
     [Fact]
+    public void PartLibrary_APartAskedForItsLookBeforeItsFirstRebuild_GetsCollisionShapes()
+    {
+        // A part not yet started (inactive) is given a configuration, which asks the library for its
+        // visual mesh alone; the library's entry for the seed then exists without collision shapes.
+        FO_PG_ShipPart part = FO_PG_ShipPart.Generate(31, FO_PartBuildType.SurfaceOfRevolution_Standard);
+        part.gameObject.SetActive(false);
+        part.SetPartConfiguration(FO_PartConfiguration.Build);
+        RunUntil(part.IsMeshAssigned);
+
+        // Shown, it starts and rebuilds.
+        part.gameObject.SetActive(true);
+        RunUntil(() => part.IsInitialized);
+        Assert.NotEmpty(part.GetPhysicsColliders());
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
     public void ConnectionPair_BetweenTwoParts_HasAMesh()
     {
         FO_PG_ShipPart part = BuildPart(11, FO_PartBuildType.SurfaceOfRevolution_Standard);
