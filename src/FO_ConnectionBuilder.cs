@@ -363,7 +363,14 @@ public class FO_ConnectionBuilder : MonoBehaviour
 
             foreach (ConnectionPairRequest request in completedRequests)
             {
-                AttemptMeshAssignment(request);
+                // A request made at a pose the entry no longer holds was overtaken by a newer
+                // request for the pair, which is still queued and assigns when it completes. It is
+                // dropped, so that it does not reset the entry back to its old pose.
+                ConnectionPairData data = GetConnectionPairData(request);
+                if (request.CurrentPosition == data.StoredPosition && request.CurrentRotation == data.StoredRotation)
+                {
+                    AttemptMeshAssignment(request);
+                }
 
                 if (request.RequestDetails.DetailLevel == FO_ConnectionPairDetailLevel.IntersectObject)
                 {
@@ -481,10 +488,11 @@ public class FO_ConnectionBuilder : MonoBehaviour
         }
         else
         {
-            // Any change to the owners' pose throws away the cached data for every detail level.
+            // Any change to the owners' pose throws away the cached data for every detail level,
+            // under the lock, as the builder thread may be storing into the entry.
             if (request.CurrentPosition != data.StoredPosition || request.CurrentRotation != data.StoredRotation)
             {
-                data.Reset(request.CurrentPosition, request.CurrentRotation);
+                StoreData(request, conpair => conpair.Reset(request.CurrentPosition, request.CurrentRotation));
                 return false;
             }
         }
@@ -621,8 +629,11 @@ public class FO_ConnectionBuilder : MonoBehaviour
         if (currentRequest.RequestDetails.DetailLevel == FO_ConnectionPairDetailLevel.IntersectObject)
         {
             CX_IntersectObject obj = FO_Generation_ConnectionPair.GenerateIntersectObject(currentRequest.Details, currentRequest.LocalizedDetails);
+            // Results built for a pose the entry no longer holds are not stored, as they would be
+            // handed out for the new pose.
             StoreData(currentRequest, meshData => {
-                meshData.IntersectObject = obj;
+                if (meshData.StoredPosition == currentRequest.CurrentPosition && meshData.StoredRotation == currentRequest.CurrentRotation)
+                    meshData.IntersectObject = obj;
             });
         }
         else
@@ -652,7 +663,8 @@ public class FO_ConnectionBuilder : MonoBehaviour
             // The lambda parameter is named after the class but is the cache entry for this pair.
             StoreData(currentRequest, (ConnectionPairData) =>
             {
-                ConnectionPairData.Store(currentRequest.RequestDetails, meshInfo, connectionDetails);
+                if (ConnectionPairData.StoredPosition == currentRequest.CurrentPosition && ConnectionPairData.StoredRotation == currentRequest.CurrentRotation)
+                    ConnectionPairData.Store(currentRequest.RequestDetails, meshInfo, connectionDetails);
             });
 
         }

@@ -118,13 +118,12 @@ public class PartGenerationTests : IDisposable
         Assert.True(_errors.Count == 0, string.Join("\n", _errors));
     }
 
-    [Fact]
-    public void ConnectionPair_BetweenTwoParts_HasAMesh()
+    /// <summary>As the enemy builder: the best facing connections of two parts set apart along them, and a pair between them.</summary>
+    static FO_PG_ConnectionPair NewPair(out FO_PG_ShipPart other)
     {
         FO_PG_ShipPart part = BuildPart(11, FO_PartBuildType.SurfaceOfRevolution_Standard);
-        FO_PG_ShipPart other = BuildPart(12, FO_PartBuildType.SurfaceOfRevolution_Standard);
+        other = BuildPart(12, FO_PartBuildType.SurfaceOfRevolution_Standard);
 
-        // As the enemy builder: the best facing connections, the parts set apart along them.
         FO_PG_Connection conA = part.FindBestConnection(Vector3.right);
         FO_PG_Connection conB = other.FindBestConnection(Vector3.left);
         part.transform.rotation = Quaternion.FromToRotation(conA.Normal, Vector3.right);
@@ -132,8 +131,14 @@ public class PartGenerationTests : IDisposable
         part.transform.position = Vector3.left * 20f;
         other.transform.position = Vector3.right * 20f;
 
-        FO_PG_ConnectionPair pair = FO_PG_ConnectionPair.Instantiate(new FO_PG_ConnectionPair_Details(conA, conB,
+        return FO_PG_ConnectionPair.Instantiate(new FO_PG_ConnectionPair_Details(conA, conB,
             (conA.transform.position - conB.transform.position).magnitude));
+    }
+
+    [Fact]
+    public void ConnectionPair_BetweenTwoParts_HasAMesh()
+    {
+        FO_PG_ConnectionPair pair = NewPair(out _);
         pair.Rebuild();
         Mesh temporary = pair.Filter.sharedMesh;
         RunUntil(() => pair.IsInitialized);
@@ -144,6 +149,28 @@ public class PartGenerationTests : IDisposable
         Assert.NotSame(temporary, mesh);
         Assert.True(mesh.vertexCount > 0);
         Assert.True(mesh.triangles.Length >= 3);
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
+    public void ConnectionPair_MovedTwiceBeforeItsMeshIsBuilt_GetsTheMeshOfItsLastPose()
+    {
+        FO_PG_ConnectionPair pair = NewPair(out FO_PG_ShipPart other);
+        pair.Rebuild();
+        RunUntil(() => pair.IsInitialized);
+        Mesh before = pair.Filter.sharedMesh;
+
+        // A part moves on while the visual mesh asked for at its last place is still queued.
+        FO_ConnectionRequestDetails visual = new FO_ConnectionRequestDetails(FO_ConnectionPairDetailLevel.Visual, pair.GetPartConfiguration());
+        other.transform.position += Vector3.up * 2f;
+        FO_ConnectionBuilder.Request(pair, visual);
+        other.transform.position += Vector3.up * 2f;
+        FO_ConnectionBuilder.Request(pair, visual);
+        RunUntil(() => pair.Filter.sharedMesh != before, 300);
+
+        Vector3[] expected = FO_Generation_ConnectionPair.GenerateVisualMeshInfo(pair.Details,
+            new FO_Generation_ConnectionPair.LocalizedConnectionDetails(pair.Details.ConnectionA, pair.Details.ConnectionB)).Generate().vertices;
+        Assert.Equal(expected, pair.Filter.sharedMesh.vertices);
         Assert.True(_errors.Count == 0, string.Join("\n", _errors));
     }
 
