@@ -183,7 +183,8 @@ public class FO_PG_ConnectionPair : FO_BuilderIntersectable
     private long _constructionID = -1;
 
     /// <summary>
-    /// Flag representing if the mesh triangles are currently reversed.
+    /// Flag representing if the mesh triangles are currently reversed. Cleared whenever a new mesh
+    /// is put on the filter, since a new mesh comes unflipped.
     /// </summary>
     private bool _inverted;
 
@@ -347,6 +348,7 @@ public class FO_PG_ConnectionPair : FO_BuilderIntersectable
         _intersectObject = null;
         SelectableMesh.Reset();
         ClearMesh();
+        _inverted = false;
     }
 
     /// <summary>
@@ -362,6 +364,7 @@ public class FO_PG_ConnectionPair : FO_BuilderIntersectable
             var tempMeshInfo = FO_Generation_ConnectionPair.GenerateTemporaryVisualMeshInfo(Details, localConnectionDetails);
 
             Filter.mesh = tempMeshInfo.Generate();
+            _inverted = false;
 
             // mesh is stale. try again next frame
             _isDirty = true;
@@ -450,6 +453,7 @@ public class FO_PG_ConnectionPair : FO_BuilderIntersectable
     internal void AssignVisualMesh(Mesh mesh)
     {
         AssignMesh(mesh);
+        _inverted = false;
     }
 
     internal void UpdateConnections(FO_PG_ConnectionPair_Details newDetails)

@@ -175,6 +175,25 @@ public class PartGenerationTests : IDisposable
     }
 
     [Fact]
+    public void ConnectionPair_RebuiltWhileHighlighted_IsNotTurnedInsideOutAfterwards()
+    {
+        FO_PG_ConnectionPair pair = NewPair(out _);
+        pair.SetPartConfiguration(FO_PartConfiguration.Build);
+        pair.Rebuild();
+        RunUntil(() => pair.IsInitialized);
+
+        // Highlighting flips the shown triangles; the rebuild puts a new, unflipped mesh in their place.
+        pair.SetPartConfiguration(FO_PartConfiguration.Build_MouseOverHighlight);
+        pair.Rebuild();
+        RunUntil(() => pair.IsInitialized);
+        int[] rebuilt = (int[])pair.Filter.sharedMesh.triangles.Clone();
+
+        pair.SetPartConfiguration(FO_PartConfiguration.Build);
+        Assert.Equal(rebuilt, pair.Filter.sharedMesh.triangles);
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
     public void Thruster_HousingOverTwoEngineCores_HasTriangles()
     {
         // As in the builder: the part belongs to a ship, whose part manager its component managers report to.
