@@ -97,7 +97,8 @@ public class FO_Generation_ConnectionPair
 			// gives 0 instead of dividing by zero.
 			float t = ((!(num7 != 0f)) ? 0f : ((num7 - num5) / (num7 - num6)));
 			list.Add(vector * t + vector2 * (1f - t));
-			num4 += (details.Border_ConA[i] - details.Border_ConA[(i + 1) % details.Border_ConA.Count]).magnitude;
+			// A's arc is measured from its closest point, whose match starts the walk along B.
+			num4 += (details.Border_ConA[(index + i) % details.Border_ConA.Count] - details.Border_ConA[(index + i + 1) % details.Border_ConA.Count]).magnitude;
 		}
 		// Rotates the matched list right by the A closest-point index so matches line up with A's
 		// own indices.

@@ -38,8 +38,8 @@ public static class FO_RotationalBlend
         shapes.Add(new FO_Box(midPoint - CX_Math.FindTangent(direction) * 8, Vector3.one * 14));
         for (int subDiv = 0; subDiv <= zSubdivisions; subDiv++)
         {
-            // If distanceTraveled is 0, zSubdivisions is 0 and this divides 0 by 0.
-            float percent = (float)subDiv / (float)zSubdivisions;
+            // If distanceTraveled is 0, zSubdivisions is 0 and the single ring lies at percent 0.
+            float percent = (float)subDiv / (float)Mathf.Max(zSubdivisions, 1);
             for (int i = 0; i < startCurve.Points.Count; i++)
             {
                 // Ring points are walked backwards from the leading edge.
@@ -122,7 +122,8 @@ public static class FO_RotationalBlend
             Vector3 adjustedEndPoint = endPointA * (inBetweenOfEndPoints) + endPointB * (1 - inBetweenOfEndPoints);
             Vector3 adjustedEndPointDireciton = adjustedEndPoint - endCurve.Center;
             orderedEndPointDirections.Add(adjustedEndPointDireciton);
-            soFarStartArc += (startCurve.Points[i] - startCurve.Points[(i + 1) % startCurve.Points.Count]).magnitude;
+            // The arc is measured from the leading edge, whose match starts the end walk.
+            soFarStartArc += (startCurve.Points[(startIndex + i) % startCurve.Points.Count] - startCurve.Points[(startIndex + i + 1) % startCurve.Points.Count]).magnitude;
         }
         // Each step moves the last entry to the front, startIndex times.
         for (int i = 0; i < startIndex; i++)
