@@ -77,7 +77,7 @@ public class FO_Details_SurfaceOfRevolution_HardEdge : FO_Details_SurfaceOfRevol
 	// Selection Mesh
 	public override CX_MeshInfo GenerateSelectionMeshInfo()
 	{
-		CX_MeshInfo mesh = FO_Generator_SurfaceOfRevolution.GenerateHardEdge(Length, Radius, VertScalar, Length/17, CrossSection, new List<FO_Generator_SurfaceOfRevolution.ExclusionArea>(), 8);
+		CX_MeshInfo mesh = FO_Generator_SurfaceOfRevolution.GenerateHardEdge(Length, Radius, VertScalar, Length/17, CrossSection, new List<FO_Generator_SurfaceOfRevolution.ExclusionArea>(), NumFaces);
 
 		int count = mesh.UVs.Count;
 		for (int i = count, iEnd = mesh.Verts.Count; i < iEnd; i++)

@@ -166,10 +166,11 @@ public static class FO_Generator_SurfaceOfRevolution
             float minIndent = FindMinIndentation(indentedLoop,loopVerts);
             for(int i = 0 ; i < indentedLoop.Count;i++)
             {
+                temp = indentedLoop[i];
                 temp.z = 0;
-                temp = indentedLoop[i].normalized;
-                // Each corner moves toward the origin along its own direction by the fixed depth
-                // plus the extra depth.
+                temp.Normalize();
+                // Each corner moves toward the tube's axis, radially, by the fixed depth plus the
+                // extra depth.
                 indentedLoop[i] = indentedLoop[i] - temp *(indentationDistance + minIndent);
             }
             return indentedLoop;
@@ -898,15 +899,15 @@ public static class FO_Generator_SurfaceOfRevolution
             List<float> evenlySpaced = FindEvenlySpacedValues(breakPoints[i],breakPoints[i+1],sectionSize);
             
             // The ends of each piece are dropped so that breakpoints shared by neighbouring pieces
-            // are not duplicated. The range ends are added back and the list is sorted.
+            // are not duplicated. The breakpoints, range ends included, are added back once each
+            // and the list is sorted.
             evenlySpaced.RemoveAt(0);
             evenlySpaced.RemoveAt(evenlySpaced.Count-1);
             filledAngles.AddRange(evenlySpaced);
             
         }
 
-        filledAngles.Insert(0,angleStart);
-        filledAngles.Add(angleEnd);
+        filledAngles.AddRange(breakPoints);
         filledAngles.Sort();
         return filledAngles;
     }

@@ -160,6 +160,22 @@ public class PartGenerationTests : IDisposable
     }
 
     [Fact]
+    public void HardEdge_SideAreaCutOut_EndsAtTheAreasAngles()
+    {
+        // Four flat faces, columns 30 degrees apart; the face through 0 degrees runs from -45 to 45
+        // and holds an area from -18 to 18.
+        var area = new FO_Generator_SurfaceOfRevolution.ExclusionArea(0f, 36f, -2f, 2f);
+        CX_MeshInfo mesh = FO_Generator_SurfaceOfRevolution.GenerateHardEdge(10f, 1f, 1f, Mathf.PI / 6f,
+            new FO_CurveFunction_SurfaceOfRevolution(1), new List<FO_Generator_SurfaceOfRevolution.ExclusionArea> { area }, 4);
+
+        // On that face x / y runs from 1 at -45 degrees to -1 at 45, so -18 and 18 lie at 0.4 and -0.4.
+        List<Vector3> loop = area.FindLoopVerts(mesh.Verts);
+        Assert.NotEmpty(loop);
+        foreach (Vector3 v in loop)
+            Assert.True(Mathf.Abs(v.x / v.y) < 0.41f, "loop vertex " + v + " outside the area");
+    }
+
+    [Fact]
     public void Region_SeedsRepeat_AndTheRandomStateIsRestored()
     {
         UnityEngine.Random.InitState(5);
