@@ -92,9 +92,9 @@ public abstract class FO_ShipComponent : FO_BuilderSelectable
     /// <returns></returns>
     public virtual FO_ShipComponent Copy()
     {
-        // This instantiates a fresh prefab for the type and size, so Seed, Level and ID are not
-        // carried over.
-        return Object.Instantiate(FO_GameData.Instance.GetComponentPrefab(ComponentType, BaseSizeX, BaseSizeZ));
+        // This instantiates a fresh prefab for the type and size with Seed and Level set; the ID is
+        // not carried over.
+        return Generate(GenerateDetails());
     }
 
     public FO_ShipComponent_Details GenerateDetails()
@@ -104,7 +104,10 @@ public abstract class FO_ShipComponent : FO_BuilderSelectable
 
     public static FO_ShipComponent Generate(FO_ShipComponent_Details details)
     {
-        return Object.Instantiate(FO_GameData.Instance.GetComponentPrefab(details.ComponentType, details.SizeX, details.SizeZ));
+        FO_ShipComponent component = Object.Instantiate(FO_GameData.Instance.GetComponentPrefab(details.ComponentType, details.SizeX, details.SizeZ));
+        component.Seed = details.Seed;
+        component.Level = details.Level;
+        return component;
     }
     #endregion
     #region Private Methods
@@ -131,8 +134,7 @@ public class FO_ShipComponent_Details
     #region Public Fields
     public int SizeX, SizeZ, Seed, Level;
     /// <summary>
-    /// Holds what Generate needs to rebuild a component; Seed and Level are stored but Generate
-    /// uses only type and size.
+    /// Holds what Generate needs to rebuild a component: type, size, Seed and Level.
     /// </summary>
     public FO_ShipComponentType ComponentType = FO_ShipComponentType.Engine;
     #endregion

@@ -176,6 +176,15 @@ public class PartGenerationTests : IDisposable
     }
 
     [Fact]
+    public void Component_FromItsDetails_KeepsSeedAndLevel()
+    {
+        // As the builder makes a component from an inventory entry's details.
+        FO_ShipComponent_Details details = new FO_ShipComponent_Details(5, 2, 1, 1, FO_ShipComponentType.Engine);
+        FO_ShipComponent_Details again = FO_ShipComponent.Generate(details).GenerateDetails();
+        Assert.Equal((details.Seed, details.Level), (again.Seed, again.Level));
+    }
+
+    [Fact]
     public void Region_SeedsRepeat_AndTheRandomStateIsRestored()
     {
         UnityEngine.Random.InitState(5);
