@@ -235,6 +235,7 @@ public class FO_PG_ShipPart : FO_BuilderIntersectable
                 }
                 manager.RemoveComponent(comp);
             }
+            components.RemoveAll(comp => comp == null);
 
             // Managers with no components store no entry, so only managers that had components are
             // refilled and redrawn.
@@ -602,8 +603,7 @@ public class FO_PG_ShipPart : FO_BuilderIntersectable
     }
     
     /// <summary>
-    /// Level is left at its default here, so copies made through this overload lose the source
-    /// part's level.
+    /// Level is left at its default here.
     /// </summary>
     public static FO_PG_ShipPart Generate(int seed, FO_PartBuildType buildType)
     {
@@ -615,7 +615,7 @@ public class FO_PG_ShipPart : FO_BuilderIntersectable
 
     internal static FO_PG_ShipPart Generate(FO_PG_ShipPart part)
     {
-        return Generate(part._seed, part._buildType);
+        return Generate(new FO_ShipPart_Details(part._seed, part._partLevel, part._buildType));
     }
 
     public static FO_PG_ShipPart Copy(FO_PG_ShipPart part)

@@ -78,9 +78,7 @@ public class FO_PG_ShipPartManager : MonoBehaviour
         {
             if (part.isActiveAndEnabled)
             {
-                // The local average is subtracted from world position, which matches only while
-                // the part parent has no rotation or scale relative to world space.
-                part.transform.position -= average;
+                part.transform.localPosition -= average;
             }
         }
 
@@ -88,7 +86,7 @@ public class FO_PG_ShipPartManager : MonoBehaviour
         {
             if (connectionPair.isActiveAndEnabled)
             {
-                connectionPair.transform.position -= average;
+                connectionPair.transform.localPosition -= average;
             }
         }
 
@@ -440,8 +438,8 @@ public class FO_PG_ShipPartManager : MonoBehaviour
         {
             newPart = FO_PG_ShipPart.Copy(part);
             partManager.AddPart(newPart);
-            // Copies into the new managers right after Rebuild. In play mode that rebuild is
-            // asynchronous, so the managers may not exist yet.
+            // Copies into the new managers right after Rebuild. The library already holds the
+            // source's seed, level and type, so in play mode too the rebuild completes at once.
             for (int i = 0; i < part.ComponentManagers.Count; i ++)
             {
                 newPart.ComponentManagers[i].CopyComponents(part.ComponentManagers[i]);

@@ -176,6 +176,77 @@ public class PartGenerationTests : IDisposable
     }
 
     [Fact]
+    public void Rebuild_OfAPartWithADestroyedComponent_Initializes()
+    {
+        FO_PG_ShipPart part = BuildPart(21, FO_PartBuildType.SurfaceOfRevolution_Standard);
+        GameScene.Find("PlayerShip").GetComponent<FO_Ship>().PartManager.AddPart(part);
+        FO_ComponentManager manager = part.ComponentManagers.Find(m => m.Grid.FindAvailableAreas(1, 1).Count > 0);
+        FO_ShipComponent engine = UnityEngine.Object.Instantiate(FO_GameData.Instance.GetComponentPrefab(FO_ShipComponentType.Engine, 1, 1));
+        manager.AddComponent(engine, manager.Grid.FindAvailableAreas(1, 1)[0]);
+        UnityEngine.Object.DestroyImmediate(engine.gameObject);
+
+        part.Rebuild();
+        RunUntil(() => part.IsInitialized);
+        foreach (FO_ComponentManager m in part.ComponentManagers)
+            Assert.True(m.ShipComponents.TrueForAll(c => c != null), "a destroyed component is listed");
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    /// <summary>An enemy ship of two parts of a level side by side, as the enemy builder makes a design.</summary>
+    static FO_PG_ShipPart[] EnemyWithParts(int level, Quaternion rotation, out FO_EnemyShip ship)
+    {
+        ship = UnityEngine.Object.Instantiate(GamePrefabs.EnemyShip, new Vector3(50f, 0f, 0f), rotation);
+        FO_PG_ShipPart[] parts = new FO_PG_ShipPart[2];
+        for (int i = 0; i < 2; i++)
+        {
+            parts[i] = FO_PG_ShipPart.Generate(new FO_ShipPart_Details(11 + i, level, FO_PartBuildType.SurfaceOfRevolution_Standard));
+            ship.PartManager.AddPart(parts[i], new Vector3(20f * i, 0f, 0f));
+            parts[i].gameObject.SetActive(true);
+        }
+        RunUntil(() => parts[0].IsInitialized && parts[1].IsInitialized);
+        return parts;
+    }
+
+    [Fact]
+    public void EnemyCopy_OfLevelOneParts_HasTheirMeshesComponentAndPair()
+    {
+        FO_EnemyShip design;
+        FO_PG_ShipPart[] parts = EnemyWithParts(1, Quaternion.identity, out design);
+        FO_ComponentManager manager = parts[0].ComponentManagers.Find(m => m.Grid.FindAvailableAreas(1, 1).Count > 0);
+        FO_ShipComponent engine = UnityEngine.Object.Instantiate(FO_GameData.Instance.GetComponentPrefab(FO_ShipComponentType.Engine, 1, 1));
+        engine.Seed = 5;
+        engine.Level = 2;
+        manager.AddComponent(engine, manager.Grid.FindAvailableAreas(1, 1)[0]);
+        FO_PG_Connection conA = parts[0].FindBestConnection(Vector3.right);
+        FO_PG_Connection conB = parts[1].FindBestConnection(Vector3.left);
+        FO_PG_ConnectionPair pair = FO_PG_ConnectionPair.Instantiate(new FO_PG_ConnectionPair_Details(conA, conB,
+            (conA.transform.position - conB.transform.position).magnitude));
+        design.PartManager.AddConnectionPair(pair, false);
+        pair.Rebuild();
+        RunUntil(() => pair.IsInitialized);
+
+        // As the actor manager spawns one.
+        FO_EnemyShip copy = FO_EnemyShip.Generate(design);
+        Assert.Equal(2, copy.PartManager.Parts.Count);
+        for (int i = 0; i < 2; i++)
+            Assert.Same(parts[i].Filter.sharedMesh, copy.PartManager.Parts[i].Filter.sharedMesh);
+        FO_EngineCore copiedEngine = Assert.Single(copy.PartManager.FindEngineCores());
+        Assert.Equal((5, 2), (copiedEngine.Seed, copiedEngine.Level));
+        Assert.Single(copy.PartManager.ConnectionPairs);
+        Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+    }
+
+    [Fact]
+    public void PartManager_OfATurnedShip_CentresItsPartsInItsOwnSpace()
+    {
+        FO_EnemyShip ship;
+        FO_PG_ShipPart[] parts = EnemyWithParts(0, Quaternion.Euler(0f, 90f, 0f), out ship);
+        RunUntil(() => !ship.PartManager.IsBuilding);
+        Assert.True((parts[0].transform.localPosition - new Vector3(-10f, 0f, 0f)).magnitude < 0.01f, "first part at " + parts[0].transform.localPosition);
+        Assert.True((parts[1].transform.localPosition - new Vector3(10f, 0f, 0f)).magnitude < 0.01f, "second part at " + parts[1].transform.localPosition);
+    }
+
+    [Fact]
     public void Component_FromItsDetails_KeepsSeedAndLevel()
     {
         // As the builder makes a component from an inventory entry's details.
