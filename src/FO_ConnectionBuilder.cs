@@ -69,6 +69,14 @@ public class FO_ConnectionBuilder : MonoBehaviour
 
         }
 
+        /// <summary>
+        /// True while the entry holds the pose the request was made at.
+        /// </summary>
+        public bool HoldsPoseOf(ConnectionPairRequest request)
+        {
+            return StoredPosition == request.CurrentPosition && StoredRotation == request.CurrentRotation;
+        }
+
 
 
         #endregion
@@ -367,7 +375,7 @@ public class FO_ConnectionBuilder : MonoBehaviour
                 // request for the pair, which is still queued and assigns when it completes. It is
                 // dropped, so that it does not reset the entry back to its old pose.
                 ConnectionPairData data = GetConnectionPairData(request);
-                if (request.CurrentPosition == data.StoredPosition && request.CurrentRotation == data.StoredRotation)
+                if (data.HoldsPoseOf(request))
                 {
                     AttemptMeshAssignment(request);
                 }
@@ -490,7 +498,7 @@ public class FO_ConnectionBuilder : MonoBehaviour
         {
             // Any change to the owners' pose throws away the cached data for every detail level,
             // under the lock, as the builder thread may be storing into the entry.
-            if (request.CurrentPosition != data.StoredPosition || request.CurrentRotation != data.StoredRotation)
+            if (!data.HoldsPoseOf(request))
             {
                 StoreData(request, conpair => conpair.Reset(request.CurrentPosition, request.CurrentRotation));
                 return false;
@@ -632,7 +640,7 @@ public class FO_ConnectionBuilder : MonoBehaviour
             // Results built for a pose the entry no longer holds are not stored, as they would be
             // handed out for the new pose.
             StoreData(currentRequest, meshData => {
-                if (meshData.StoredPosition == currentRequest.CurrentPosition && meshData.StoredRotation == currentRequest.CurrentRotation)
+                if (meshData.HoldsPoseOf(currentRequest))
                     meshData.IntersectObject = obj;
             });
         }
@@ -663,7 +671,7 @@ public class FO_ConnectionBuilder : MonoBehaviour
             // The lambda parameter is named after the class but is the cache entry for this pair.
             StoreData(currentRequest, (ConnectionPairData) =>
             {
-                if (ConnectionPairData.StoredPosition == currentRequest.CurrentPosition && ConnectionPairData.StoredRotation == currentRequest.CurrentRotation)
+                if (ConnectionPairData.HoldsPoseOf(currentRequest))
                     ConnectionPairData.Store(currentRequest.RequestDetails, meshInfo, connectionDetails);
             });
 

@@ -305,7 +305,6 @@ public class FO_ShipMovementEvaluation {
             foreach (KeyValuePair<ThrusterEvalution, float> evalData in solution.EvaluationData) {
                 foreach (FO_EngineCore testCore in evalData.Key.Thrusters) {
                     if (testCore == core) {
-                        usage.Core = core;
                         usage.Usage = Mathf.Max(usage.Usage, evalData.Value);
                     }
                 }
