@@ -17,22 +17,30 @@ public class ToolTests : IDisposable
         EngineHost.Reset();
     }
 
-    [Fact]
-    public void TerrainFitting_RaisesUnderTheFloorSmoothsAndClears()
+    /// <summary>A square terrain 100 high with samples × samples heights over size units, a floor quad at the
+    /// height of its corners from one corner to the other, and the fitting tool set on both.</summary>
+    static CX_FormTerrainToPolygons TerrainTool(int samples, float size, Vector3 floorFrom, Vector3 floorTo, out Terrain terrain)
     {
-        // A 128 x 128 terrain of 65 x 65 samples (2 units apart), 100 high; a floor quad at y 50 over x, z 20..44.
         GameObject terrainObject = new GameObject("Terrain");
-        Terrain terrain = terrainObject.AddComponent<Terrain>();
-        terrain.terrainData = new TerrainData { heightmapResolution = 65, size = new Vector3(128, 100, 128) };
+        terrain = terrainObject.AddComponent<Terrain>();
+        terrain.terrainData = new TerrainData { heightmapResolution = samples, size = new Vector3(size, 100, size) };
 
         GameObject floor = new GameObject("Floor");
         Mesh quad = new Mesh();
-        quad.vertices = new[] { new Vector3(20, 50, 20), new Vector3(20, 50, 44), new Vector3(44, 50, 44), new Vector3(44, 50, 20) };
+        quad.vertices = new[] { floorFrom, new Vector3(floorFrom.x, floorFrom.y, floorTo.z), floorTo, new Vector3(floorTo.x, floorFrom.y, floorFrom.z) };
         quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
         floor.AddComponent<MeshCollider>().sharedMesh = quad;
 
         CX_FormTerrainToPolygons tool = new GameObject("Tool").AddComponent<CX_FormTerrainToPolygons>();
         tool.Set("_terrain", terrain).Set("_floor", floor);
+        return tool;
+    }
+
+    [Fact]
+    public void TerrainFitting_RaisesUnderTheFloorSmoothsAndClears()
+    {
+        // A 128 x 128 terrain of 65 x 65 samples (2 units apart), 100 high; a floor quad at y 50 over x, z 20..44.
+        CX_FormTerrainToPolygons tool = TerrainTool(65, 128f, new Vector3(20, 50, 20), new Vector3(44, 50, 44), out Terrain terrain);
 
         tool.FitTerrainToFloor();
         // Under the floor the surface sits 5 units below it; the far corner, beyond the spread and smoothing, stays flat.
@@ -52,16 +60,7 @@ public class ToolTests : IDisposable
     public void TerrainFitting_OnA1025Heightmap_FillsBesideTheFloor()
     {
         // 1025 x 1025 samples 1 unit apart; a floor strip at y 50 over x 0..10.5 along the whole z side.
-        GameObject terrainObject = new GameObject("Terrain");
-        Terrain terrain = terrainObject.AddComponent<Terrain>();
-        terrain.terrainData = new TerrainData { heightmapResolution = 1025, size = new Vector3(1024, 100, 1024) };
-        GameObject floor = new GameObject("Floor");
-        Mesh quad = new Mesh();
-        quad.vertices = new[] { new Vector3(-0.5f, 50, -0.5f), new Vector3(-0.5f, 50, 1024.5f), new Vector3(10.5f, 50, 1024.5f), new Vector3(10.5f, 50, -0.5f) };
-        quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
-        floor.AddComponent<MeshCollider>().sharedMesh = quad;
-        CX_FormTerrainToPolygons tool = new GameObject("Tool").AddComponent<CX_FormTerrainToPolygons>();
-        tool.Set("_terrain", terrain).Set("_floor", floor);
+        CX_FormTerrainToPolygons tool = TerrainTool(1025, 1024f, new Vector3(-0.5f, 50, -0.5f), new Vector3(10.5f, 50, 1024.5f), out Terrain terrain);
 
         tool.FitTerrainToFloor();
         // The first sample beside the strip takes the strip's height; locked samples past z 1000 stand in for no other.
