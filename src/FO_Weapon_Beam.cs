@@ -86,14 +86,14 @@ public class FO_Weapon_Beam : FO_Weapon
         }
 
         bool isMining = false;
-        bool hitsClosest = false;
+        bool hitsObject = false;
 
         float beamLength = _range;
         RaycastHit hitInfo;
         if(Physics.Raycast(transform.position, direction,out hitInfo, _range, _mask))
         {
             // Any hit inside the mask counts as hitting something, whatever the component.
-            hitsClosest = true;
+            hitsObject = true;
             beamLength = hitInfo.distance;
             FO_MinableVoxel voxel = hitInfo.collider.GetComponent<FO_MinableVoxel>();
             if(voxel != null)
@@ -117,17 +117,17 @@ public class FO_Weapon_Beam : FO_Weapon
             if(part != null)
             {
                 beamLength = hitInfo.distance;
-                hitsClosest = true;
+                hitsObject = true;
             }
         }
 
         // Swaps between the idle and contact loops only on the frame the hit state changes.
-        if(hitsClosest && !_wasHittingObject)
+        if(hitsObject && !_wasHittingObject)
         {
             FO_AudioManager_SFX.Instance.Play(_audioProfile, transform, FO_ClipTypeControl.Variation);
             FO_AudioManager_SFX.Instance.Stop(_audioProfile, transform, FO_ClipTypeControl.Standard);
         }
-        else if(!hitsClosest && _wasHittingObject)
+        else if(!hitsObject && _wasHittingObject)
         {
             FO_AudioManager_SFX.Instance.Play(_audioProfile, transform, FO_ClipTypeControl.Standard);
             FO_AudioManager_SFX.Instance.Stop(_audioProfile, transform, FO_ClipTypeControl.Variation);
@@ -162,15 +162,15 @@ public class FO_Weapon_Beam : FO_Weapon
 
         if(_flashContact != null)
         {
-            _flashContact.SetActive(hitsClosest);
-            if(hitsClosest)
+            _flashContact.SetActive(hitsObject);
+            if(hitsObject)
             {
                 _flashContact.transform.position = transform.position + direction.normalized * (beamLength - 5);
             }
         }
 
         // Saved last so that next frame can detect a change in the hit state.
-        _wasHittingObject = hitsClosest;
+        _wasHittingObject = hitsObject;
     }
 
     protected override void PerformCeaseFire()
@@ -204,7 +204,7 @@ public class FO_Weapon_Beam : FO_Weapon
 
     protected void GenerateWave(Vector3 lookAt)
     {
-        FO_LaserWave wave = GameObject.Instantiate(_beamWavePrefab, transform.position, transform.rotation) as FO_LaserWave;
+        FO_LaserWave wave = GameObject.Instantiate(_beamWavePrefab, transform.position, transform.rotation);
         // Parented to this weapon's parent, so the wave follows the ship without inheriting this
         // weapon's rotation.
         wave.transform.parent = transform.parent;

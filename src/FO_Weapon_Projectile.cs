@@ -66,7 +66,7 @@ public class FO_Weapon_Projectile : FO_Weapon
 
     private void FireProjectile(FO_Ship owner, Vector3 direction)
     {
-        FO_Projectile projectile = GameObject.Instantiate(_projectilePrefab) as FO_Projectile;
+        FO_Projectile projectile = GameObject.Instantiate(_projectilePrefab);
         // The owner's velocity is passed in so shots inherit the ship's motion.
         projectile.Initialize(this, transform.position, direction, owner.ShipRigidBody.velocity, _normalizedEnergy);
         projectile.transform.position = transform.position + direction;

@@ -99,10 +99,10 @@ public class FO_Weapon_TractorBeam : FO_Weapon_Beam
 
         if (_targetRigidBody != null)
         {
-            // This is a plain distance despite the variable name, compared directly against range.
-            float targetSqrDist = (transform.position - _targetRigidBody.position).magnitude;
+            // This is a plain distance, compared directly against range.
+            float targetDistance = (transform.position - _targetRigidBody.position).magnitude;
             // A 20% margin keeps a held target from dropping at the exact edge of range.
-            if (targetSqrDist > _range * 1.2f)
+            if (targetDistance > _range * 1.2f)
             {
                 _targetRigidBody = null;
             }
@@ -200,10 +200,10 @@ public class FO_Weapon_TractorBeam : FO_Weapon_Beam
         _bezierBeam.UpdatePoints(startPos, GetTargetPosition(), startTangent, endTangent);
 
         float maxAcceleration = _maxForce / _targetRigidBody.mass;
-        // This is a stopping time (speed / acceleration), despite the name.
-        float sqrDistToStop = _targetRigidBody.velocity.magnitude / maxAcceleration;
+        // This is a stopping time (speed / acceleration).
+        float timeToStop = _targetRigidBody.velocity.magnitude / maxAcceleration;
         // The position reached after braking at full acceleration: position + v * t / 2.
-        Vector3 stopLocation = GetTargetPosition() + _targetRigidBody.velocity * 0.5f * sqrDistToStop;
+        Vector3 stopLocation = GetTargetPosition() + _targetRigidBody.velocity * 0.5f * timeToStop;
 
         float desiredSpeed = _maxSpeed;
         // Brakes once the predicted stop point lies within collection distance of the destination.
