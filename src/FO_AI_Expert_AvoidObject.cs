@@ -99,7 +99,7 @@ public class FO_AI_Expert_AvoidObject : FO_AI_Expert_Move
         else
         {
             Vector3 toTarget = (data.Objective_Location - transform.position).normalized;
-            Vector3 forceToControl = data.Ship.ShipRigidBody.velocity;
+            Vector3 velocity = data.Ship.ShipRigidBody.velocity;
             
             // Builds two axes perpendicular to the direction to the target. The cross product uses
             // the ship's right axis when the target lies mostly above or below, so the product does
@@ -114,23 +114,23 @@ public class FO_AI_Expert_AvoidObject : FO_AI_Expert_Move
             decisionTree.AddFact(optionB, Vector3.Dot(targetDirection, optionB));
             decisionTree.AddFact(-optionB, Vector3.Dot(targetDirection, -optionB));
 
-            float dotValue = 0;
+            float urgency = 0;
             float maxDecelerationTime = FO_GameData.Instance.Ship_MaxDecelerationTime;
             float maxSpeed = data.Ship.FindMaxSpeedInCurrentDirection();
 
 
             if(maxSpeed > 0)
             {
-                float currentSpeed = forceToControl.magnitude;
-                float timeToImpact = hitInfo.distance / forceToControl.magnitude;
+                float currentSpeed = velocity.magnitude;
+                float timeToImpact = hitInfo.distance / velocity.magnitude;
                 // Urgency goes from 0 at _timeToImpact_Concern or later to 1 at
                 // _timeToImpact_Panic or sooner. For example, with 1.5 and 0.5, an impact at 1 s
                 // gives 0.5.
-                dotValue = 1f - Mathf.Clamp01((timeToImpact - _timeToImpact_Panic) / (_timeToImpact_Concern - _timeToImpact_Panic));
+                urgency = 1f - Mathf.Clamp01((timeToImpact - _timeToImpact_Panic) / (_timeToImpact_Concern - _timeToImpact_Panic));
             }
             Vector3 decision = decisionTree.GetDecision();
             data.DesiredDirection = (decision + toTarget).normalized;               
-            data.DesiredLookDirection = (dotValue > 0) ? data.Ship.transform.forward : data.DesiredDirection;          
+            data.DesiredLookDirection = (urgency > 0) ? data.Ship.transform.forward : data.DesiredDirection;          
         }
         data.Ship.ShipRigidBody.detectCollisions = true;
     }

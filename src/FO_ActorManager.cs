@@ -72,20 +72,20 @@ public class FO_ActorManager : MonoBehaviour
 
     private void SpawnEnemy(Vector3 position)
     {
-        FO_EnemyShip NewAI = _enemyBuilder.GenerateShip();
+        FO_EnemyShip newEnemy = _enemyBuilder.GenerateShip();
         // If the builder returns null, that ship is skipped and the loop still counts it.
-        if (NewAI == null)
+        if (newEnemy == null)
         {
             return;
         }
 
-        NewAI.SetRegion(_activeRegion);
+        newEnemy.SetRegion(_activeRegion);
 
-        NewAI.SetMaterialMode(FO_PartConfiguration.Travel);
+        newEnemy.SetMaterialMode(FO_PartConfiguration.Travel);
         // The true flag is passed through to SetLayer, presumably for children. The mask must hold
         // exactly one layer for GetSingleLayer.
-        NewAI.gameObject.SetLayer(_enemyLayer.GetSingleLayer(), true);
-        NewAI.transform.position = position;
-        NewAI.transform.SetParent(transform);        
+        newEnemy.gameObject.SetLayer(_enemyLayer.GetSingleLayer(), true);
+        newEnemy.transform.position = position;
+        newEnemy.transform.SetParent(transform);        
     }
 }

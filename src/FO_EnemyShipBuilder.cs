@@ -28,7 +28,7 @@ public class FO_EnemyShipBuilder : MonoBehaviour
 
     //  Methods :: Public
     //----------------------
-    public void QueueShip( int ID ) { _desiredShipSeeds.Add( ID ); }
+    public void QueueShip( int seed ) { _desiredShipSeeds.Add( seed ); }
     public bool IsReady() { return _generatedShipDesigns.Count > 0; }
     public System.Action<FO_EnemyShip> OnShipCompleted;
 
@@ -36,9 +36,9 @@ public class FO_EnemyShipBuilder : MonoBehaviour
     {
         if( _generatedShipDesigns.Count > 0 )
         {
-            FO_EnemyShip retShip = CX_Utility.SelectRandom( _generatedShipDesigns ).ShipDesign;
+            FO_EnemyShip design = CX_Utility.SelectRandom( _generatedShipDesigns ).ShipDesign;
             // Spawns a copy built from a randomly chosen stored design.
-            FO_EnemyShip newShip = FO_EnemyShip.Generate( retShip );
+            FO_EnemyShip newShip = FO_EnemyShip.Generate( design );
             newShip.FinalizeEnemyShip();
 
             return newShip;
@@ -66,13 +66,13 @@ public class FO_EnemyShipBuilder : MonoBehaviour
 
         // Ships are always built from the first region. The queue is handled one ship at a time
         // because _isGeneratingShip is set by the coroutine itself.
-        StartCoroutine( GeneratedShipDesign( _regions[0], _desiredShipSeeds[0] ) );
+        StartCoroutine( GenerateShipDesign( _regions[0], _desiredShipSeeds[0] ) );
         _desiredShipSeeds.RemoveAt( 0 );
     }
 
     //  Methods :: Protected
     //-------------------------
-    IEnumerator GeneratedShipDesign( FO_RegionData region, int seed )
+    IEnumerator GenerateShipDesign( FO_RegionData region, int seed )
     {
         _isGeneratingShip = true;
         // Part prefabs come from the region, so generation waits for its initialization coroutine
@@ -89,7 +89,7 @@ public class FO_EnemyShipBuilder : MonoBehaviour
 
         yield return new WaitForEndOfFrame();
 
-        _generatingShip = Instantiate( FO_GameData.Instance.Prefab_EnemyShip, Vector3.zero, Quaternion.identity ) as FO_EnemyShip;
+        _generatingShip = Instantiate( FO_GameData.Instance.Prefab_EnemyShip, Vector3.zero, Quaternion.identity );
         yield return new WaitForEndOfFrame();
 
         _addPartsetSuccessful = true;
@@ -159,7 +159,7 @@ public class FO_EnemyShipBuilder : MonoBehaviour
         }
 
         // This inner loop already runs until a placement fails, so the outer loop in
-        // GeneratedShipDesign exits after one pass.
+        // GenerateShipDesign exits after one pass.
         while( _addPartsetSuccessful )
         {
             yield return StartCoroutine( AddSecondaryPartSet( region ) );
