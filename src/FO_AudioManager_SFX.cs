@@ -201,14 +201,14 @@ public class FO_AudioManager_SFX : MonoBehaviour {
 	{
 		if(FO_ActiveAudio.IsCompleted(activeAudio))
 		{
-			Dictionary<FO_AudioProfile, FO_ActiveAudio> profile = _inUse[activeAudio.PlayAt];
-			profile.Remove(activeAudio.Profile);
+			Dictionary<FO_AudioProfile, FO_ActiveAudio> sourceProfiles = _inUse[activeAudio.PlayAt];
+			sourceProfiles.Remove(activeAudio.Profile);
 			foreach(KeyValuePair<FO_ClipType, FO_AudioSource_SFX> pair in activeAudio.ActiveSources)
 			{
 				pair.Value.Reset();
 				_available.Add(pair.Value);
 			}
-			if(profile.Count == 0)
+			if(sourceProfiles.Count == 0)
 			{
 				_inUse.Remove(activeAudio.PlayAt);
 			}

@@ -329,13 +329,13 @@ public class FO_Ship : MonoBehaviour {
         }
     }
 
-    public void SetMaterialMode(FO_PartConfiguration _configuration) {
+    public void SetMaterialMode(FO_PartConfiguration configuration) {
         foreach (FO_PG_ShipPart part in PartManager.Parts) {
-            part.SetPartConfiguration(_configuration);
+            part.SetPartConfiguration(configuration);
             part.UpdateSubmeshVisibility();
         }
         foreach (var connection in PartManager.ConnectionPairs) {
-            connection.SetPartConfiguration(_configuration);
+            connection.SetPartConfiguration(configuration);
         }
     }
 

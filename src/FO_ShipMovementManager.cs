@@ -11,37 +11,37 @@ public class FO_ShipMovementManager {
     /// three nearby samples.
     /// </summary>
     static FO_ShipMovementManager() {
-        List<Vector3> list = new List<Vector3>();
+        List<Vector3> directions = new List<Vector3>();
         // Pure axes
-        list.Add(Vector3.forward);
-        list.Add(Vector3.back);
-        list.Add(Vector3.left);
-        list.Add(Vector3.right);
-        list.Add(Vector3.up);
-        list.Add(Vector3.down);
+        directions.Add(Vector3.forward);
+        directions.Add(Vector3.back);
+        directions.Add(Vector3.left);
+        directions.Add(Vector3.right);
+        directions.Add(Vector3.up);
+        directions.Add(Vector3.down);
         // Diagonal directions
-        list.Add((Vector3.forward + Vector3.right).normalized);
-        list.Add((Vector3.forward + Vector3.right + Vector3.up).normalized);
-        list.Add((Vector3.forward + Vector3.right + Vector3.down).normalized);
-        list.Add((Vector3.forward + Vector3.left).normalized);
-        list.Add((Vector3.forward + Vector3.left + Vector3.up).normalized);
-        list.Add((Vector3.forward + Vector3.left + Vector3.down).normalized);
-        list.Add((Vector3.forward + Vector3.up).normalized);
-        list.Add((Vector3.forward + Vector3.down).normalized);
-        list.Add((Vector3.back + Vector3.right).normalized);
-        list.Add((Vector3.back + Vector3.right + Vector3.up).normalized);
-        list.Add((Vector3.back + Vector3.right + Vector3.down).normalized);
-        list.Add((Vector3.back + Vector3.left).normalized);
-        list.Add((Vector3.back + Vector3.left + Vector3.up).normalized);
-        list.Add((Vector3.back + Vector3.left + Vector3.down).normalized);
-        list.Add((Vector3.back + Vector3.up).normalized);
-        list.Add((Vector3.back + Vector3.down).normalized);
-        list.Add((Vector3.right + Vector3.up).normalized);
-        list.Add((Vector3.right + Vector3.down).normalized);
-        list.Add((Vector3.left + Vector3.up).normalized);
-        list.Add((Vector3.left + Vector3.down).normalized);
+        directions.Add((Vector3.forward + Vector3.right).normalized);
+        directions.Add((Vector3.forward + Vector3.right + Vector3.up).normalized);
+        directions.Add((Vector3.forward + Vector3.right + Vector3.down).normalized);
+        directions.Add((Vector3.forward + Vector3.left).normalized);
+        directions.Add((Vector3.forward + Vector3.left + Vector3.up).normalized);
+        directions.Add((Vector3.forward + Vector3.left + Vector3.down).normalized);
+        directions.Add((Vector3.forward + Vector3.up).normalized);
+        directions.Add((Vector3.forward + Vector3.down).normalized);
+        directions.Add((Vector3.back + Vector3.right).normalized);
+        directions.Add((Vector3.back + Vector3.right + Vector3.up).normalized);
+        directions.Add((Vector3.back + Vector3.right + Vector3.down).normalized);
+        directions.Add((Vector3.back + Vector3.left).normalized);
+        directions.Add((Vector3.back + Vector3.left + Vector3.up).normalized);
+        directions.Add((Vector3.back + Vector3.left + Vector3.down).normalized);
+        directions.Add((Vector3.back + Vector3.up).normalized);
+        directions.Add((Vector3.back + Vector3.down).normalized);
+        directions.Add((Vector3.right + Vector3.up).normalized);
+        directions.Add((Vector3.right + Vector3.down).normalized);
+        directions.Add((Vector3.left + Vector3.up).normalized);
+        directions.Add((Vector3.left + Vector3.down).normalized);
 
-        EvaluationDirections = list;
+        EvaluationDirections = directions;
     }
     static List<Vector3> EvaluationDirections;
     private FO_Ship _ship;
