@@ -146,11 +146,11 @@ public class FO_PartLibrary : MonoBehaviour
         lock (_meshLibrary)
         {
             Dictionary<int, PartData> typeDict;
-            PartData meshData;
-            if (_meshLibrary.TryGetValue( details.Seed, out typeDict ) != false)
+            PartData partData;
+            if (_meshLibrary.TryGetValue( details.Seed, out typeDict ))
             {
-                if (typeDict.TryGetValue( GetLevelTypeHash( details ), out meshData ) != false)
-                    return meshData;
+                if (typeDict.TryGetValue( GetLevelTypeHash( details ), out partData ))
+                    return partData;
             }
         }
         return null;
@@ -161,11 +161,11 @@ public class FO_PartLibrary : MonoBehaviour
         lock (_meshLibrary)
         {
             Dictionary<int, PartData> typeDict;
-            PartData meshData;
-            if (_meshLibrary.TryGetValue( details.Seed, out typeDict ) != false)
+            PartData partData;
+            if (_meshLibrary.TryGetValue( details.Seed, out typeDict ))
             {
-                if (typeDict.TryGetValue( GetLevelTypeHash( details ), out meshData ) != false)
-                    return meshData.IntersectObject;
+                if (typeDict.TryGetValue( GetLevelTypeHash( details ), out partData ))
+                    return partData.IntersectObject;
             }
         }
         return null;
@@ -176,11 +176,11 @@ public class FO_PartLibrary : MonoBehaviour
         lock (_meshLibrary)
         {
             Dictionary<int, PartData> typeDict;
-            PartData meshData;
-            if (_meshLibrary.TryGetValue( details.Seed, out typeDict ) != false)
+            PartData partData;
+            if (_meshLibrary.TryGetValue( details.Seed, out typeDict ))
             {
-                if (typeDict.TryGetValue( GetLevelTypeHash( details ), out meshData ) != false)
-                    return meshData.CollisionShapes;
+                if (typeDict.TryGetValue( GetLevelTypeHash( details ), out partData ))
+                    return partData.CollisionShapes;
             }
         }
         return null;
@@ -200,15 +200,15 @@ public class FO_PartLibrary : MonoBehaviour
                 typeDict = new Dictionary<int, PartData>();
                 _meshLibrary.Add( details.Seed, typeDict );
             }
-            PartData meshData;
+            PartData partData;
             int levelTypeHash = GetLevelTypeHash( details );
-            if (!typeDict.TryGetValue( levelTypeHash, out meshData ))
+            if (!typeDict.TryGetValue( levelTypeHash, out partData ))
             {
-                meshData = new PartData();
-                typeDict.Add( levelTypeHash, meshData );
+                partData = new PartData();
+                typeDict.Add( levelTypeHash, partData );
             }
 
-            storeFunction( meshData );
+            storeFunction( partData );
         }
     }
     #endregion
@@ -510,12 +510,12 @@ public class FO_PartLibrary : MonoBehaviour
 
             // The cached part data is written only through StoreData, so it is done under the
             // lock.
-            StoreData( currentRequest.Details, ( meshData ) => meshData.IntersectObject = intersectObject );
+            StoreData( currentRequest.Details, ( partData ) => partData.IntersectObject = intersectObject );
         }
         else if (currentRequest.Details.DetailLevel == FO_PartDetailLevel.CollisionShapes)
         {
             var collisionShapes = details.GenerateCollisionShapes();
-            StoreData( currentRequest.Details, ( meshData ) => meshData.CollisionShapes = collisionShapes );
+            StoreData( currentRequest.Details, ( partData ) => partData.CollisionShapes = collisionShapes );
         }
         else
         {
@@ -542,7 +542,7 @@ public class FO_PartLibrary : MonoBehaviour
                     break;
             }
 
-            StoreData( currentRequest.Details, ( meshData ) => meshData.Store( currentRequest.Details, meshInfo, conDetails ) );
+            StoreData( currentRequest.Details, ( partData ) => partData.Store( currentRequest.Details, meshInfo, conDetails ) );
         }
     }
 
@@ -606,7 +606,7 @@ public class FO_PartLibrary : MonoBehaviour
                     break;
             }
 
-            StoreData( details, ( meshData ) => meshData.GenerationDetails = generationDetails );
+            StoreData( details, ( partData ) => partData.GenerationDetails = generationDetails );
         }
         return generationDetails;
     }
