@@ -639,9 +639,9 @@ public class FO_ConnectionBuilder : MonoBehaviour
             CX_IntersectObject obj = FO_Generation_ConnectionPair.GenerateIntersectObject(currentRequest.Details, currentRequest.LocalizedDetails);
             // Results built for a pose the entry no longer holds are not stored, as they would be
             // handed out for the new pose.
-            StoreData(currentRequest, meshData => {
-                if (meshData.HoldsPoseOf(currentRequest))
-                    meshData.IntersectObject = obj;
+            StoreData(currentRequest, conPair => {
+                if (conPair.HoldsPoseOf(currentRequest))
+                    conPair.IntersectObject = obj;
             });
         }
         else
@@ -668,11 +668,11 @@ public class FO_ConnectionBuilder : MonoBehaviour
 
             }
 
-            // The lambda parameter is named after the class but is the cache entry for this pair.
-            StoreData(currentRequest, (ConnectionPairData) =>
+            // The lambda parameter conPair is the cache entry for this pair.
+            StoreData(currentRequest, (conPair) =>
             {
-                if (ConnectionPairData.HoldsPoseOf(currentRequest))
-                    ConnectionPairData.Store(currentRequest.RequestDetails, meshInfo, connectionDetails);
+                if (conPair.HoldsPoseOf(currentRequest))
+                    conPair.Store(currentRequest.RequestDetails, meshInfo, connectionDetails);
             });
 
         }
