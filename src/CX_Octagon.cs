@@ -59,11 +59,11 @@ public static class CX_Octagon
 
         // Each pair of faces uses mirrored Right axes so both octagons wind the same way when seen
         // from outside.
-        List<Vector3> TopOct = CreateOctagon(OctWidth, Vector3.down * 0.5f, Vector3.forward, Vector3.left); //Bottom
-        List<Vector3> BottomOct = CreateOctagon(OctWidth, Vector3.up * 0.5f, Vector3.forward, Vector3.right);  //Top
+        List<Vector3> BottomOct = CreateOctagon(OctWidth, Vector3.down * 0.5f, Vector3.forward, Vector3.left); //Bottom
+        List<Vector3> TopOct = CreateOctagon(OctWidth, Vector3.up * 0.5f, Vector3.forward, Vector3.right);  //Top
 
-        Octi_MI.Verts.AddRange(TopOct);
         Octi_MI.Verts.AddRange(BottomOct);
+        Octi_MI.Verts.AddRange(TopOct);
 
         // Vertices 0-15 are the bottom and top faces; planar UVs project onto X/Z, so a face point
         // at x = -0.34 maps to u = 0.16.
