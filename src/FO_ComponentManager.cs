@@ -165,10 +165,10 @@ public class FO_ComponentManager : FO_BuilderSelectable
         FO_PG_ShipPartManager manager = Connection.Owner.Owner;
         // Components push opposite to the face normal, expressed in the part manager's local
         // space.
-        Vector3 cachedWorldForward = manager.transform.InverseTransformDirection(-Connection.WorldNormal);
+        Vector3 localForward = manager.transform.InverseTransformDirection(-Connection.WorldNormal);
         Vector3 componentLocalLocation = manager.transform.InverseTransformPoint(component.transform.position);
 
-        component.Recalculate(componentLocalLocation, cachedWorldForward);
+        component.Recalculate(componentLocalLocation, localForward);
     }
 
     private FO_ShipComponent FindComponent(long id)
@@ -219,16 +219,16 @@ public class FO_ComponentManager : FO_BuilderSelectable
         _thrusters.Clear();
         List<FO_ComponentGridNeighbourGroup> neighbourGroups = Grid.FindNeighbourGroups(FO_ShipComponentType.Engine);
 
-        foreach (FO_ComponentGridNeighbourGroup nog in neighbourGroups)
+        foreach (FO_ComponentGridNeighbourGroup group in neighbourGroups)
         {
             FO_ThrusterVisual thrust = MonoBehaviour.Instantiate(FO_GameData.Instance.Prefab_Thruster);
             thrust.transform.SetParent(_generatedVisualsParent);
             CX_Utility.ResetLocal(thrust.transform);
             _shipComponentVisuals.Add(thrust);
 
-            List<Vector3> border = nog.Border;
+            List<Vector3> border = group.Border;
             List<FO_EngineCore> engineCores = new List<FO_EngineCore>();
-            foreach (long id in nog.Components)
+            foreach (long id in group.Components)
             {
                 FO_EngineCore ec = FindComponent(id) as FO_EngineCore;
                 if (ec != null)
