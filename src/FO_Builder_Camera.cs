@@ -243,10 +243,10 @@ public class FO_Builder_Camera : MonoBehaviour
 
         float circumference = 2f * Mathf.PI * _distance;
         float horzAngle = (delta.x / circumference) * 360 * _trackballSpeed;
-        float vertAngl = (delta.y / circumference) * 360 * _trackballSpeed;
+        float vertAngle = (delta.y / circumference) * 360 * _trackballSpeed;
 
         Vector3 currentDirection = transform.position - _focalPoint;
-        Vector3 newDirection = Quaternion.AngleAxis(horzAngle, Vector3.up) * Quaternion.AngleAxis(vertAngl, axis1) * vToBase;
+        Vector3 newDirection = Quaternion.AngleAxis(horzAngle, Vector3.up) * Quaternion.AngleAxis(vertAngle, axis1) * vToBase;
         // A non-positive dot means the new direction has swung over a pole onto the other side,
         // flipping the horizontal heading. That step is rejected, the position stays, and the drag
         // anchor is not moved.
@@ -255,16 +255,16 @@ public class FO_Builder_Camera : MonoBehaviour
         // Rotate the point around the pivot
         if (dot > 0)
         {
-            Vector3 dotValue = newDirection.normalized;
+            Vector3 normalizedDirection = newDirection.normalized;
             // Limits the pitch so the view direction stays within acos(_maxDot) of straight up or
             // down. With 0.95 that is about 18 degrees. Without this limit, LookAt would become
             // unstable near the poles.
-            if (Vector3.Dot(dotValue, Vector3.up) > _maxDot)
+            if (Vector3.Dot(normalizedDirection, Vector3.up) > _maxDot)
             {
                 Vector3 axis = Vector3.Cross(Vector3.up, newDirection);
                 newDirection = Quaternion.AngleAxis(Mathf.Acos(_maxDot) * Mathf.Rad2Deg, axis) * Vector3.up * newDirection.magnitude;
             }
-            else if (Vector3.Dot(dotValue, Vector3.up) < - _maxDot)
+            else if (Vector3.Dot(normalizedDirection, Vector3.up) < - _maxDot)
             {
                 Vector3 axis = Vector3.Cross(-Vector3.up, newDirection);
                 newDirection = Quaternion.AngleAxis(Mathf.Acos(_maxDot) * Mathf.Rad2Deg, axis) * -Vector3.up * newDirection.magnitude;
@@ -280,13 +280,13 @@ public class FO_Builder_Camera : MonoBehaviour
     }
     private void UpdateAltDragLocation()
     {
-        Vector3 v1 = FindDragPlanePoint(_screenLocation_StartDrag);
-        Vector3 v2 = FindDragPlanePoint(Input.mousePosition);
+        Vector3 startPoint = FindDragPlanePoint(_screenLocation_StartDrag);
+        Vector3 currentPoint = FindDragPlanePoint(Input.mousePosition);
 
         // The pan offset is measured from the press point and applied to the focus captured at
         // press time. The focus is set directly with no smoothing, so the pan follows the cursor
         // exactly.
-        Vector3 delta = v1 - v2;
+        Vector3 delta = startPoint - currentPoint;
         _targetFocalPoint = _startFocalPoint + delta;
         _targetFocalPoint = CX_Math.Clamp(_targetFocalPoint, _focalPointBoundsMin, _focalPointBoundsMax);
         _focalPoint = _targetFocalPoint;
@@ -313,16 +313,16 @@ public class FO_Builder_Camera : MonoBehaviour
 
         // Each plane fades in as the view becomes more perpendicular to it. For example, |dot| 0.2
         // or less gives alpha 0, and |dot| 1 gives 0.72.
-        float xy = Mathf.Clamp01((Mathf.Abs(Vector3.Dot(Vector3.right, transform.forward)) - 0.2f) * 0.9f);
-        float xz = Mathf.Clamp01((Mathf.Abs(Vector3.Dot(Vector3.up, transform.forward)) - 0.2f) * 0.9f);
-        float yz = Mathf.Clamp01((Mathf.Abs(Vector3.Dot(Vector3.forward, transform.forward)) - 0.2f) * 0.9f);
+        float yzAlpha = Mathf.Clamp01((Mathf.Abs(Vector3.Dot(Vector3.right, transform.forward)) - 0.2f) * 0.9f);
+        float xzAlpha = Mathf.Clamp01((Mathf.Abs(Vector3.Dot(Vector3.up, transform.forward)) - 0.2f) * 0.9f);
+        float xyAlpha = Mathf.Clamp01((Mathf.Abs(Vector3.Dot(Vector3.forward, transform.forward)) - 0.2f) * 0.9f);
         
         _lineMaterial.SetPass(0);
         GL.Begin(GL.LINES);
 
-        if (xy > 0)
+        if (yzAlpha > 0)
         {
-            GL.Color(new Color(_YZ.r, _YZ.g, _YZ.b, xy));
+            GL.Color(new Color(_YZ.r, _YZ.g, _YZ.b, yzAlpha));
 
             for (int j = -TEMP_HalfSize.y; j <= TEMP_HalfSize.y; j += _gridSize)
             {
@@ -336,9 +336,9 @@ public class FO_Builder_Camera : MonoBehaviour
             }
 
         }
-        if (xz > 0)
+        if (xzAlpha > 0)
         {
-            GL.Color(new Color(_XZ.r, _XZ.g, _XZ.b, xz));
+            GL.Color(new Color(_XZ.r, _XZ.g, _XZ.b, xzAlpha));
 
             for (int i = -TEMP_HalfSize.x; i <= TEMP_HalfSize.x; i += _gridSize)
             {
@@ -352,9 +352,9 @@ public class FO_Builder_Camera : MonoBehaviour
                 GL.Vertex(_gridCenter + new Vector3(TEMP_HalfSize.x, yMin, j));
             }
         }
-        if (yz > 0)
+        if (xyAlpha > 0)
         {
-            GL.Color(new Color(_XY.r, _XY.g, _XY.b, yz));
+            GL.Color(new Color(_XY.r, _XY.g, _XY.b, xyAlpha));
 
             for (int i = -TEMP_HalfSize.x; i <= TEMP_HalfSize.x; i += _gridSize)
             {
