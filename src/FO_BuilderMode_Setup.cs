@@ -26,39 +26,39 @@ public static class FO_ShipBuilderTools
     /// </summary>
     public static FO_ComponentPlacementData FindPlacementData(FO_ShipComponent component, FO_Ship ship, Ray cameraRay, float distance)
     {
-        FO_ComponentPlacementData sd = null;
-        FO_Selection data = ship.PartManager.FindSelectionData(cameraRay, distance);
+        FO_ComponentPlacementData placementData = null;
+        FO_Selection selection = ship.PartManager.FindSelectionData(cameraRay, distance);
 
-        if (data.ShipPart != null)
+        if (selection.ShipPart != null)
         {
-            sd = new FO_ComponentPlacementData();
-            sd.Update(data.ShipPart_SD, cameraRay);
+            placementData = new FO_ComponentPlacementData();
+            placementData.Update(selection.ShipPart_SD, cameraRay);
 
-            FO_ComponentManager cm = data.ShipComponentManager;
+            FO_ComponentManager componentManager = selection.ShipComponentManager;
             // Only open faces take components, so a face whose connection is already joined to
             // another part is skipped.
-            if (cm != null && !cm.Connection.IsConnected)
+            if (componentManager != null && !componentManager.Connection.IsConnected)
             {
-                sd.Update(data.ShipComponentManager_SD, cameraRay);
+                placementData.Update(selection.ShipComponentManager_SD, cameraRay);
                 // A negative dot means the ray runs against the face normal, so the camera is
                 // looking at the front of the face rather than through it from behind.
-                if (Vector3.Dot(cm.Connection.WorldNormal, cameraRay.direction) < 0)
+                if (Vector3.Dot(componentManager.Connection.WorldNormal, cameraRay.direction) < 0)
                 {
-                    List<FO_ComponentPlacementOption> freeAreas = cm.Grid.FindAvailableAreas(component);
-                    sd.SelectedOption = FindClosest(sd.SelectedLocation, freeAreas, cm.transform);
-                    sd.SelectedNormal = cm.Connection.WorldNormal;
-                    if (sd.SelectedOption != null)
+                    List<FO_ComponentPlacementOption> freeAreas = componentManager.Grid.FindAvailableAreas(component);
+                    placementData.SelectedOption = FindClosest(placementData.SelectedLocation, freeAreas, componentManager.transform);
+                    placementData.SelectedNormal = componentManager.Connection.WorldNormal;
+                    if (placementData.SelectedOption != null)
                     {
-                        sd.SelectedLocation = cm.transform.TransformPoint(sd.SelectedOption.LocalLocation);
-                        sd.SelectedUp = FO_ComponentManager.FindUpVector(sd.SelectedOption.Cells, cm.transform);
+                        placementData.SelectedLocation = componentManager.transform.TransformPoint(placementData.SelectedOption.LocalLocation);
+                        placementData.SelectedUp = FO_ComponentManager.FindUpVector(placementData.SelectedOption.Cells, componentManager.transform);
                         // Records which manager owns the option so later placement knows which
                         // grid to add it to.
-                        sd.SelectedOption.ComponentManager = cm;
+                        placementData.SelectedOption.ComponentManager = componentManager;
                     }
                 }
             }
         }
-        return sd;
+        return placementData;
     }
 
     public static FO_ComponentPlacementOption FindPlacementOption(FO_ComponentManager componentManager, Vector3 location, FO_ShipComponent component)
@@ -249,16 +249,16 @@ public static class FO_ShipBuilderTools
     static FO_ComponentPlacementOption FindClosest(Vector3 position, List<FO_ComponentPlacementOption> options, Transform parent)
     {
         FO_ComponentPlacementOption closest = null;
-        float shortestDistance = float.MaxValue;
-        float tempDist = 0;
-        Vector3 temp;
+        float shortestSqrDistance = float.MaxValue;
+        float sqrDistance = 0;
+        Vector3 location;
         foreach (FO_ComponentPlacementOption option in options)
         {
-            temp = parent.TransformPoint(option.LocalLocation);
-            tempDist = (temp - position).sqrMagnitude;
-            if (tempDist < shortestDistance)
+            location = parent.TransformPoint(option.LocalLocation);
+            sqrDistance = (location - position).sqrMagnitude;
+            if (sqrDistance < shortestSqrDistance)
             {
-                shortestDistance = tempDist;
+                shortestSqrDistance = sqrDistance;
                 closest = option;
             }
         }
