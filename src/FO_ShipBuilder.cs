@@ -889,11 +889,11 @@ public class FO_ShipBuilder : MonoBehaviour
                 {
                     part.SetPartConfiguration(FO_PartConfiguration.Build_Invisible);
 
-                    foreach(FO_ComponentManager comp in part.ComponentManagers)
+                    foreach(FO_ComponentManager manager in part.ComponentManagers)
                     {
-                        foreach(FO_ShipComponent comp2 in comp.ShipComponents)
+                        foreach(FO_ShipComponent component in manager.ShipComponents)
                         {
-                            FO_Inventory.Instance.AddToStack(comp2, 1);
+                            FO_Inventory.Instance.AddToStack(component, 1);
                         }
                     }
                 }
@@ -927,11 +927,11 @@ public class FO_ShipBuilder : MonoBehaviour
                 {
                     part.SetPartConfiguration(FO_PartConfiguration.Build_Selected);
 
-                    foreach (FO_ComponentManager comp in part.ComponentManagers)
+                    foreach (FO_ComponentManager manager in part.ComponentManagers)
                     {
-                        foreach (FO_ShipComponent comp2 in comp.ShipComponents)
+                        foreach (FO_ShipComponent component in manager.ShipComponents)
                         {
-                            FO_Inventory.Instance.RemoveFromStack(comp2, 1);
+                            FO_Inventory.Instance.RemoveFromStack(component, 1);
                         }
                     }
                 }
@@ -1203,7 +1203,6 @@ public class FO_ShipBuilder : MonoBehaviour
         // part's bounds may not be ready yet.
         _xAxisSnapDistance = 0f;
         _movementPlane = FO_ShipBuilderTools.FindMovementPlane(transform.position);
-        Vector3 projectedHitPosition = FO_ShipBuilderTools.FindProjectedLocation(FO_Input.Instance.MousePosition, _movementPlane);
         _selectedOffset = Vector3.zero;
 
         _selectedType = SelectionOptions.Parts;
