@@ -208,7 +208,7 @@ public class FO_Inventory : MonoBehaviour
     /// </summary>
     private void TakePicture(PartDetails_UI partDetails)
     {
-        RenderTexture temp = RenderTexture.active;
+        RenderTexture previousActive = RenderTexture.active;
 
         if (partDetails.Part == null)
         {
@@ -247,7 +247,7 @@ public class FO_Inventory : MonoBehaviour
             partDetails.Part.SetPartConfiguration(FO_PartConfiguration.Build_Invisible);
         }
 
-        RenderTexture.active = temp;
+        RenderTexture.active = previousActive;
     }
 
     #region Creation
@@ -316,13 +316,13 @@ public class FO_Inventory : MonoBehaviour
         button.OnButtonPressed += OnButtonPressed;
         button.OnButtonDrag += OnButtonDrag;
 
-        PartDetails_UI parts = new PartDetails_UI(shipComponent, button, rotater) { StackNum = stackNum };
+        PartDetails_UI detailsUI = new PartDetails_UI(shipComponent, button, rotater) { StackNum = stackNum };
 
-        _componentDetails.Add(details, parts);
+        _componentDetails.Add(details, detailsUI);
 
         shipComponent.transform.LookAt(Vector3.up);
 
-        TakePicture(parts);
+        TakePicture(detailsUI);
 
         shipComponent.SetPartConfiguration(FO_PartConfiguration.Travel);
         shipComponent.gameObject.SetLayer(_viewableLayer.GetSingleLayer(), true);
