@@ -119,9 +119,9 @@ public class FO_Tool_Slider : MonoBehaviour
                 Vector3 positionOnPlane = ray.GetPoint(rayDistance);
                 // Projects the cursor onto the track axis and normalises by the track length. It
                 // is clamped so the handle cannot leave either end.
-                float tempAlpha = Mathf.Clamp01(Vector3.Dot(_sliderInfo.Direction, (positionOnPlane - _sliderInfo.Position)) / _length);
+                float alpha = Mathf.Clamp01(Vector3.Dot(_sliderInfo.Direction, (positionOnPlane - _sliderInfo.Position)) / _length);
                 
-                UpdateHandlePosition(tempAlpha);                
+                UpdateHandlePosition(alpha);                
             }
         }
     }
