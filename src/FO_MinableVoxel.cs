@@ -141,12 +141,12 @@ public class FO_MinableVoxel : MonoBehaviour
             FO_AudioManager_SFX.Instance.Play(_audioProfile_Destroyed, _damageAudioStopTime, transform);
 
 
-        FO_VoxelDestruction vd = Instantiate(_destructionPrefab);
-        vd.transform.position = transform.position + _collider.center;
+        FO_VoxelDestruction destruction = Instantiate(_destructionPrefab);
+        destruction.transform.position = transform.position + _collider.center;
         // The effect faces the voxel's own position unless the effect point is at the world
         // origin, in which case it faces the main camera.
-        vd.transform.LookAt((transform.position + _collider.center).sqrMagnitude > 0f ? transform.position : Camera.main.transform.position);
-        vd.SetScale(_collider.size.magnitude * 0.71f);
+        destruction.transform.LookAt((transform.position + _collider.center).sqrMagnitude > 0f ? transform.position : Camera.main.transform.position);
+        destruction.SetScale(_collider.size.magnitude * 0.71f);
 
         _destroyed = true;
 
