@@ -12,11 +12,11 @@ public class FO_ShipDockingPapers
     public FO_PlayerBase Base;
     public FO_Ship Ship;
     public Vector3 Offset = Vector3.zero;
-    Quaternion StoredRotation = Quaternion.identity;
+    Quaternion _storedRotation = Quaternion.identity;
     /// <summary>
     /// The stored pose is captured at construction and is not read back on departure in this class.
     /// </summary>
-    Vector3 StoredPosition = Vector3.zero;// Z-Axis is probably the only thing that needs storing, but storing all.
+    Vector3 _storedPosition = Vector3.zero;// Z-Axis is probably the only thing that needs storing, but storing all.
     #endregion
     #endregion
 
@@ -27,8 +27,8 @@ public class FO_ShipDockingPapers
     public FO_ShipDockingPapers(FO_Ship ship, FO_PlayerBase playerBase)
     {
         Ship = ship;
-        StoredRotation = Ship.transform.rotation;
-        StoredPosition = ship.transform.position;
+        _storedRotation = Ship.transform.rotation;
+        _storedPosition = ship.transform.position;
         Base = playerBase;
     }
     #endregion
