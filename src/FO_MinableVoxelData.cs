@@ -1107,43 +1107,43 @@ public class FO_MinableVoxelData
         int neighbourCount = 0;
         // Each present neighbour pulls the centre 0.25 toward itself. Opposite pairs cancel, so a
         // fully enclosed voxel has a zero offset.
-        float voxelSize = 0.25f;
+        float neighbourPull = 0.25f;
 
         Vector3 weightedOffset = Vector3.zero;
 
         if (voxel.Right != null)
         {
-            weightedOffset += new Vector3(voxelSize, 0f, 0f);
+            weightedOffset += new Vector3(neighbourPull, 0f, 0f);
             neighbourCount++;
         }
 
         if (voxel.Left != null)
         {
-            weightedOffset += new Vector3(-voxelSize, 0f, 0f);
+            weightedOffset += new Vector3(-neighbourPull, 0f, 0f);
             neighbourCount++;
         }
 
         if (voxel.Up != null)
         {
-            weightedOffset += new Vector3(0f, voxelSize, 0f);
+            weightedOffset += new Vector3(0f, neighbourPull, 0f);
             neighbourCount++;
         }
 
         if (voxel.Down != null)
         {
-            weightedOffset += new Vector3(0f, -voxelSize, 0f);
+            weightedOffset += new Vector3(0f, -neighbourPull, 0f);
             neighbourCount++;
         }
 
         if (voxel.Forward != null)
         {
-            weightedOffset += new Vector3(0f, 0f, voxelSize);
+            weightedOffset += new Vector3(0f, 0f, neighbourPull);
             neighbourCount++;
         }
 
         if (voxel.Back != null)
         {
-            weightedOffset += new Vector3(0f, 0f, -voxelSize);
+            weightedOffset += new Vector3(0f, 0f, -neighbourPull);
             neighbourCount++;
         }
 
@@ -1266,12 +1266,12 @@ public class FO_MinableVoxelData
         var size = voxel.WorldVoxel.NormalizedHealth;
         var corner = primaryCorner ? GetCornerValuePrimary(voxel) : GetCornerValueSecondary(voxel);
 
-        var dir = Vector3.Dot(direction, voxel.WeightedOffset);
+        var projection = Vector3.Dot(direction, voxel.WeightedOffset);
 
         // The health factor blends between the weighted-offset projection and 0.5, then scales by
         // the corner factor. For example, with health 1, offset 0.95 and primary corner 0.95 on
-        // rock, the result is lerp(dir, 0.5, 1) * 0.95 = 0.475.
-        return Mathf.Lerp(dir, 0.5f, CalculateOffset(size)) * corner;
+        // rock, the result is lerp(projection, 0.5, 1) * 0.95 = 0.475.
+        return Mathf.Lerp(projection, 0.5f, CalculateOffset(size)) * corner;
     }
 
     private static float CalculateOffset(float alpha)
