@@ -48,9 +48,6 @@ public class CX_Box : CX_IntersectObject
       new HashSet<int>(){3, 7},
   };
 
-
-  static Comparison<PointDistance> ch;
-
   private Vector3 _localCenter = Vector3.zero;
 
   public Vector3 Extents = Vector3.zero;
@@ -499,7 +496,7 @@ public class CX_Box : CX_IntersectObject
   /// Draws the box axis-aligned from _localCenter and Extents, ignoring _activeTransform, so it
   /// matches the world shape only with no transform or an identity one.
   /// </summary>
-  public void Draw2(Color color, float time, bool depthTest)
+  public void DrawLocal(Color color, float time, bool depthTest)
   {
    
     Vector3 localCenter = _localCenter;
