@@ -118,22 +118,21 @@ public class CX_Capsule : CX_IntersectObject
         sphere2.Draw(Color.blue, time, depthTest);
         int points = 10;
         List<List<Vector3>> lines = new List<List<Vector3>>();
-        List<float> data = new List<float>();
+        List<float> angles = new List<float>();
         for (int i = 0; i < points; i++) {
-            data.Add((i / (float)points) * (360f * Mathf.Deg2Rad));
+            angles.Add((i / (float)points) * (360f * Mathf.Deg2Rad));
         }
-        for (int i = 0; i < data.Count; i++) {
-            List<Vector3> line;
-            lines.Add(line = new List<Vector3> {
-                CX_Math.GetPointOnCircle(Line.Start, Line.Direction, Radius, data[i]),
-                CX_Math.GetPointOnCircle(Line.End, Line.Direction, Radius, data[i])
+        for (int i = 0; i < angles.Count; i++) {
+            lines.Add(new List<Vector3> {
+                CX_Math.GetPointOnCircle(Line.Start, Line.Direction, Radius, angles[i]),
+                CX_Math.GetPointOnCircle(Line.End, Line.Direction, Radius, angles[i])
             });
         }
 
         for (int n = 0; n < lines.Count; n++) {
-            List<Vector3> points1 = lines[n];
-            for (int i = 0; i < points1.Count - 1; i++) {
-                Debug.DrawLine(points1[i], points1[i + 1], color, time, depthTest);
+            List<Vector3> linePoints = lines[n];
+            for (int i = 0; i < linePoints.Count - 1; i++) {
+                Debug.DrawLine(linePoints[i], linePoints[i + 1], color, time, depthTest);
             }
         }
     }

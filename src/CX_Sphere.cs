@@ -102,35 +102,35 @@ public class CX_Sphere : CX_IntersectObject
     public override void Draw(Color color, float time, bool depthTest)
     {
         int heights = 10;
-        int latitudes = 10;
+        int longitudes = 10;
 
         List<List<Vector3>> allPoints = new List<List<Vector3>>();
 
         List<float> heightData = new List<float>();
-        List<float> latitudeData = new List<float>();
+        List<float> longitudeData = new List<float>();
 
         for (int i = 0; i < heights; i++) {
             heightData.Add((i / (float)heights) * (180f * Mathf.Deg2Rad));
         }
-        for (int i = 0; i < latitudes; i++) {
-            latitudeData.Add((i / (float)latitudes) * (360f * Mathf.Deg2Rad));
+        for (int i = 0; i < longitudes; i++) {
+            longitudeData.Add((i / (float)longitudes) * (360f * Mathf.Deg2Rad));
         }
 
         for (int i = 0; i < heightData.Count; i++) {
             List<Vector3> vectors = new List<Vector3>();
             allPoints.Add(vectors);
-            for (int j = 0; j < latitudeData.Count; j++) {
-                vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, heightData[i], latitudeData[j]));
+            for (int j = 0; j < longitudeData.Count; j++) {
+                vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, heightData[i], longitudeData[j]));
             }
             vectors.Add(vectors[0]);
         }
-        for (int j = 0; j < latitudeData.Count; j++) {
+        for (int j = 0; j < longitudeData.Count; j++) {
             List<Vector3> vectors = new List<Vector3>();
             allPoints.Add(vectors);
             for (int i = 0; i < heightData.Count; i++) {
-                vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, heightData[i], latitudeData[j]));
+                vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, heightData[i], longitudeData[j]));
             }
-            vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, Mathf.PI, latitudeData[j]));
+            vectors.Add(CX_Math.GetPointOnSphere(Center, Radius, Mathf.PI, longitudeData[j]));
         }
 
         for (int n = 0; n < allPoints.Count; n++) {
