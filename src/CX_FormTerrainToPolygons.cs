@@ -55,7 +55,7 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
         }
         Ray myRay;
         RaycastHit myHit;
-        HashSet<int> currentHeights = new HashSet<int>(); //Where we will store indexes
+        HashSet<int> lockedCells = new HashSet<int>(); //Where we will store indexes
 
         float[,] heightArray = new float[_terrain.terrainData.heightmapResolution, _terrain.terrainData.heightmapResolution];
         for (int x = 0; x < _terrain.terrainData.heightmapResolution; x++)
@@ -77,7 +77,7 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
                     height = (myHit.point.y - _terrain.transform.position.y - 5) / _terrain.terrainData.size.y;
                     // Cells that hit the floor are locked, and the spreading passes below never
                     // change them.
-                    currentHeights.Add(GetHash(x, z));
+                    lockedCells.Add(GetHash(x, z));
                 }
                 // Indexed [z, x] because SetHeights takes rows first.
                 heightArray[z, x] = height;
@@ -92,21 +92,21 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
 
         for (int i = 0; i < numberOfIterations; i++)
         {
-            HashSet<int> somethingSomething = new HashSet<int>();
+            HashSet<int> filledThisPass = new HashSet<int>();
             for (int x = 0; x < heightArray.GetLength(1); x++)
             {
                 for (int z = 0; z < heightArray.GetLength(0); z++)
                 {
                     int hash = GetHash(x, z);
-                    if (currentHeights.Contains(hash) == false)
+                    if (lockedCells.Contains(hash) == false)
                     {
-                        float neighbours = GetLockedNeighboursAverage(heightArray, currentHeights, x, z);
+                        float neighboursAverage = GetLockedNeighboursAverage(heightArray, lockedCells, x, z);
                         // An average of 0 or below is treated the same as having no locked
                         // neighbour, and the cell is left alone.
-                        if (neighbours > 0)
+                        if (neighboursAverage > 0)
                         {
-                            somethingSomething.Add(hash);
-                            heightArray[z, x] = neighbours;
+                            filledThisPass.Add(hash);
+                            heightArray[z, x] = neighboursAverage;
 
                             // Only cells filled on the last pass are kept, and they become the
                             // centres for smoothing.
@@ -121,12 +121,12 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
             }
             // Cells filled in this pass are locked only now, so they never feed a neighbour within
             // the same pass. This limits growth to exactly one ring per pass.
-            currentHeights.UnionWith(somethingSomething);
+            lockedCells.UnionWith(filledThisPass);
         }
         for (int i = 0; i < xValues.Count; i++)
         {
             // Each outer-ring cell blends unlocked cells within 20 world units downward toward 0.
-            SmoothAround(_terrain, heightArray, currentHeights, xValues[i], zValues[i], 20);
+            SmoothAround(_terrain, heightArray, lockedCells, xValues[i], zValues[i], 20);
         }
 
         _terrain.terrainData.SetHeights(0, 0, heightArray);
@@ -151,54 +151,54 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
     static float GetLockedNeighboursAverage(float[,] heights, HashSet<int> locked, int x, int z)
     {
         float sum = 0;
-        float num = 0;
+        float count = 0;
 
         if (x > 0 && locked.Contains(GetHash(x - 1, z)))
         {
             sum += heights[z, x - 1];
-            num++;
+            count++;
         }
 
         if (z > 0 && locked.Contains(GetHash(x, z - 1)))
         {
             sum += heights[z - 1, x];
-            num++;
+            count++;
         }
         if (z + 1 < heights.GetLength(0) && locked.Contains(GetHash(x, z + 1)))
         {
             sum += heights[z + 1, x];
-            num++;
+            count++;
         }
         if (x + 1 < heights.GetLength(1) && locked.Contains(GetHash(x + 1, z)))
         {
             sum += heights[z, x + 1];
-            num++;
+            count++;
         }
 
         if (x + 1 < heights.GetLength(1) && z + 1 < heights.GetLength(0) && locked.Contains(GetHash(x + 1, z + 1)))
         {
             sum += heights[z + 1, x + 1];
-            num++;
+            count++;
         }
         if (x > 0 && z > 0 && z > 0 && locked.Contains(GetHash(x - 1, z - 1)))
         {
             sum += heights[z - 1, x - 1];
-            num++;
+            count++;
         }
 
         if (x > 0 && z + 1 < heights.GetLength(0) && locked.Contains(GetHash(x - 1, z + 1)))
         {
             sum += heights[z + 1, x-1];
-            num++;
+            count++;
         }
         if (x + 1 < heights.GetLength(1) && z > 0 && z > 0 && locked.Contains(GetHash(x + 1, z - 1)))
         {
             sum += heights[z - 1, x + 1];
-            num++;
+            count++;
         }
 
         // Returns 0 when no neighbour is locked, and the caller reads that as nothing to copy.
-        return (num == 0 ? 0 : sum / num);
+        return (count == 0 ? 0 : sum / count);
     }
 
     /// <summary>
@@ -224,13 +224,12 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
         int bottomEdge = Mathf.Min(heights.GetLength(0), zValue + zRadius);
 
         float height = heights[zValue, xValue];
-        float zero = 0;
 
         float smallXDis = 0;
         float smallZDis = 0;
 
         float normalised = 1 / (radius * radius); //since we get distance squared, we can prestore 1/radius squared for a slight speed up
-        float ab = 0;
+        float normalisedDistanceSqr = 0;
 
         for (int x = leftEdge; x < rightEdge; x++)
         {
@@ -240,12 +239,12 @@ public class CX_FormTerrainToPolygons : MonoBehaviour
                 if (locked.Contains(GetHash(x, z)) == false)
                 {
                     smallZDis = Mathf.Abs(zValue - z) * terrain.terrainData.heightmapScale.z;
-                    ab = (smallXDis * smallXDis + smallZDis * smallZDis) * normalised;
-                    if (ab < 1)
+                    normalisedDistanceSqr = (smallXDis * smallXDis + smallZDis * smallZDis) * normalised;
+                    if (normalisedDistanceSqr < 1)
                     {
                         // Max keeps any height that is already higher, so smoothing only ever
                         // raises cells.
-                        heights[z, x] = Mathf.Max(heights[z, x], Mathf.SmoothStep(height, zero, ab));
+                        heights[z, x] = Mathf.Max(heights[z, x], Mathf.SmoothStep(height, 0, normalisedDistanceSqr));
                     }
                 }
             }
