@@ -221,7 +221,7 @@ public abstract class CX_IntersectObject
         }
         return true;
     }
-    static void FindMaxMinDot(List<Vector3> directions, Vector3 axis, out float min, out float max)
+    static void FindMaxMinDot(List<Vector3> points, Vector3 axis, out float min, out float max)
     {
         axis.Normalize();
 
@@ -230,8 +230,8 @@ public abstract class CX_IntersectObject
 
         float dot;
 
-        foreach (Vector3 dir in directions) {
-            dot = Vector3.Dot(dir, axis);
+        foreach (Vector3 point in points) {
+            dot = Vector3.Dot(point, axis);
             min = Mathf.Min(dot, min);
             max = Mathf.Max(dot, max);
         }
@@ -353,18 +353,18 @@ public abstract class CX_IntersectObject
     public static bool Intersects(CX_Box box, CX_Line line, float leeway)
     {
         AxisProjection axis;
-        List<Vector3> dirs = new List<Vector3> {
+        List<Vector3> points = new List<Vector3> {
             line.Start,
             line.End
         };
 
         foreach (var kvp in box.ProjectionData) {
-            axis = new AxisProjection(kvp.Key, dirs);
+            axis = new AxisProjection(kvp.Key, points);
             if (kvp.Value.Max < axis.Min || kvp.Value.Min > axis.Max) {
                 return false;
             }
             Vector3 crossAxis = Vector3.Cross(line.Direction, kvp.Key);
-            axis = new AxisProjection(crossAxis, dirs);
+            axis = new AxisProjection(crossAxis, points);
             AxisProjection boxAxis = new AxisProjection(crossAxis, box.Corners);
             if (boxAxis.Max < axis.Min || boxAxis.Min > axis.Max) {
                 return false;
@@ -416,12 +416,12 @@ public abstract class CX_IntersectObject
     {
         AxisProjection axis;
 
-        List<Vector3> dirs;
+        List<Vector3> points;
 
-        dirs = new List<Vector3> { sphere.Center };
+        points = new List<Vector3> { sphere.Center };
 
         foreach (var kvp in box.ProjectionData) {
-            axis = new AxisProjection(kvp.Key, dirs);
+            axis = new AxisProjection(kvp.Key, points);
             axis.Min -= sphere.Radius;
             axis.Max += sphere.Radius;
 
@@ -436,8 +436,8 @@ public abstract class CX_IntersectObject
         // every projection is 0 and the final test passes.
         Vector3 axis2 = (closestPoint - sphere.Center).normalized;
 
-        dirs = new List<Vector3> { sphere.Center };
-        var sAxis = new AxisProjection(axis2, dirs);
+        points = new List<Vector3> { sphere.Center };
+        var sAxis = new AxisProjection(axis2, points);
         sAxis.Min -= sphere.Radius;
         sAxis.Max += sphere.Radius;
 
@@ -489,10 +489,10 @@ public abstract class CX_IntersectObject
     {
         private AxisProjection() { }
 
-        public AxisProjection(Vector3 axis, List<Vector3> directions)
+        public AxisProjection(Vector3 axis, List<Vector3> points)
         {
             Axis = axis;
-            FindMaxMinDot(directions, axis, out Min, out Max);
+            FindMaxMinDot(points, axis, out Min, out Max);
         }
 
         public Vector3 Axis = Vector3.forward;

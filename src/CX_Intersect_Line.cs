@@ -270,9 +270,9 @@ public class CX_Intersect_Line
 		// A flat distance of 3 on a flat length of 6 gives the 3D midpoint. The result is not
 		// clamped, and a Magnitude2D of zero gives a non-finite scaler.
 		float scaler	= fromStart2D.magnitude / edge.Magnitude2D;
-		Vector3 dir		= edge.Start + (edge.Direction * (scaler * edge.Magnitude));
+		Vector3 pointOnEdge	= edge.Start + (edge.Direction * (scaler * edge.Magnitude));
 
-		return dir;
+		return pointOnEdge;
 	}
 	
 	/// <summary>
